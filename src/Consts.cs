@@ -14,6 +14,11 @@ namespace FendaVia.Influx.Swmm
         public const string DataContractNamespace = "http://schemas.fendavia.com/influx/swmm/1.0.0";
 
         /// <summary>
+        /// The data contract namespace of the SWMM entities; the same value as <see cref="DataContractNamespace"/>.
+        /// </summary>
+        public const string InfluxSwmmEntityAddress = DataContractNamespace;
+
+        /// <summary>
         /// Trace source named after this namespace, so Swmm classes share one logging switch.
         /// </summary>
         public static TraceSource CreateTraceSource()

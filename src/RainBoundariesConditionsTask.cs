@@ -142,7 +142,7 @@ internal class RainBoundariesConditionsTask
         List<ScalarTimeSeriesForEntityCatchment> seriesForEntityCatchments = new();
         foreach (var area in areas)
         {
-            foreach (Catchment entityCatchment in executionEntityStore.FindDescendant<Catchment>(area))
+            foreach (FendaVia.Influx.Entities.Catchment entityCatchment in executionEntityStore.FindDescendant<FendaVia.Influx.Entities.Catchment>(area))
             {
                 // A catchment without a raw rain series is still added, with a null series, so
                 // mappings to it still succeed.

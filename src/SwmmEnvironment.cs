@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using FendaVia.Em2s;
+using FendaVia.Influx.Execution;
 using System.IO;
 
 namespace FendaVia.Influx.Swmm;

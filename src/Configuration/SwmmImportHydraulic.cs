@@ -16,8 +16,6 @@ namespace FendaVia.Influx.Swmm.Configuration
 {
     using Converter;
     using Influx.Swmm.Project.Model;
-    using Influx.Swmm.Project.Model.Component;
-    using Influx.Swmm.Project.Model.Component.Enum;
     using FendaVia.Influx.Swmm.Entities;
     using FendaVia.Influx.Configuration.Data;
     using FendaVia.Influx.Configuration.Data.Converter;
@@ -39,6 +37,7 @@ namespace FendaVia.Influx.Swmm.Configuration
     using Weir = Influx.Swmm.Project.Model.Weir;
     using WeirType = Influx.Swmm.Entities.WeirType;
     using OutletType = Influx.Swmm.Entities.OutletType;
+    using File = System.IO.File;
 
     /// <summary>
     /// Applies an uploaded archive onto an existing SWMM hydraulic model. Only Update is supported.

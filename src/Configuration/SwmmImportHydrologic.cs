@@ -10,6 +10,7 @@ using FendaVia.Influx.Swmm.Configuration.Converter;
 using FendaVia.Influx.Swmm.Entities;
 using FendaVia.Influx.Swmm.Project;
 using FendaVia.Influx.Swmm.Project.Model;
+using File = System.IO.File;
 
 namespace FendaVia.Influx.Swmm.Configuration
 {

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
-using FendaVia.Influx.Swmm.Project.Model.Curve;
 using CurveType = FendaVia.Influx.Swmm.Entities.CurveType;
 
 namespace FendaVia.Influx.Swmm.Entities

@@ -19,6 +19,7 @@ namespace FendaVia.Influx.Swmm.Entities
             // The reference is created before any use so the PumpCurve accessors never dereference
             // null on a fresh pump.
             PumpCurveReference = new EntityReference<Curve>();
+            AvailabilityTimeSeriesReference = new ScalarTimeSeriesReference();
         }
         /// <summary>
         /// Gets or sets the pump curve.
@@ -29,6 +30,15 @@ namespace FendaVia.Influx.Swmm.Entities
             // data member name "PumpCurve".
             get { return PumpCurveReference.Instance; }
             set { PumpCurveReference.Instance = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the availability time series of the pump; the pump groups sum it.
+        /// </summary>
+        public ScalarTimeSeries AvailabilityTimeSeries
+        {
+            get { return AvailabilityTimeSeriesReference.Instance; }
+            set { AvailabilityTimeSeriesReference.Instance = value; }
         }
 
 
@@ -82,6 +92,19 @@ namespace FendaVia.Influx.Swmm.Entities
         [DataMember(Name = "PumpCurve")]
         [LocalizableDisplayName(typeof(SwmmResources), "PumpCurve")]
         private EntityReference<Curve> PumpCurveReference
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Gets or sets the reference to the availability time series.
+        /// </summary>
+        [ConfigurationPersistable]
+        [DataMember(Name = nameof(AvailabilityTimeSeries))]
+        [LocalizableDisplayName(typeof(SwmmResources), nameof(SwmmResources.AvailabilityTimeSeries))]
+        [StandardInfluxQuantity(StandardQuantities.Available)]
+        private ScalarTimeSeriesReference AvailabilityTimeSeriesReference
         {
             get;
             set;

@@ -14,7 +14,6 @@ using FendaVia.Influx.Execution.TasksManagement;
 using FendaVia.Influx.Execution;
 using FendaVia.Influx.OfflineSimulation;
 using FendaVia.Influx.Swmm.Configuration;
-using FendaVia.Influx.Swmm.Import;
 using FendaVia.Influx.TimeSeries;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using FendaVia.Influx.Execution;
 using FendaVia.Influx.Hydraulic;
-using FendaVia.Influx.Swmm.Format;
 
 namespace FendaVia.Influx.Swmm.Entities
 {

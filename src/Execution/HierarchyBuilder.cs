@@ -21,7 +21,7 @@ namespace FendaVia.Influx.Swmm.Execution
             this.store = store;
         }
 
-        public void Extend(Hierarchy hierarchy)
+        public void Extend(FendaVia.Influx.Hierarchies.Hierarchy hierarchy)
         {
             ValidationHelper.IsNotNull(hierarchy, null);
 

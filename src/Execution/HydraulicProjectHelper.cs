@@ -11,6 +11,8 @@ using FendaVia.Influx.Swmm.Entities;
 using FendaVia.Influx.Swmm.Project;
 using FendaVia.Influx.Swmm.Project.Model;
 using FendaVia.Influx.TimeSeries;
+using Outfall = FendaVia.Influx.Swmm.Project.Model.Outfall;
+using Pollutant = FendaVia.Influx.Swmm.Entities.Pollutant;
 
 namespace FendaVia.Influx.Swmm.Execution
 {

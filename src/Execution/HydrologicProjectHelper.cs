@@ -11,6 +11,8 @@ using FendaVia.Influx.Swmm.Entities;
 using FendaVia.Influx.Swmm.Project;
 using FendaVia.Influx.Swmm.Project.Model;
 using FendaVia.Influx.TimeSeries;
+using Pollutant = FendaVia.Influx.Swmm.Entities.Pollutant;
+using WashOff = FendaVia.Influx.Swmm.Project.Model.WashOff;
 
 namespace FendaVia.Influx.Swmm.Execution;
 

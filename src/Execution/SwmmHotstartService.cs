@@ -25,8 +25,8 @@ namespace FendaVia.Influx.Swmm.Execution
             RunConfiguration runConfiguration)
         {
             // Returns null (cold start) only when both the flag is set and the run type is
-            // RunAndSave; a forecast ignores the flag.
-            if((startInfo.ForceColdStart) && swmmRunType == SwmmRunType.RunAndSave)
+            // Observation; a forecast ignores the flag.
+            if((startInfo.ForceColdStart) && swmmRunType == SwmmRunType.Observation)
             {
                 return null;
             }
@@ -38,9 +38,9 @@ namespace FendaVia.Influx.Swmm.Execution
                 endTime = startInfo.StartTime;
                 startTime = startInfo.StartTime;
             }
-            else if(swmmRunType == SwmmRunType.RunAndSave)
+            else if(swmmRunType == SwmmRunType.Observation)
             {
-                // RunAndSave looks back: the search window runs from forecast time minus Hindcast
+                // An observation run looks back: the search window runs from forecast time minus Hindcast
                 // up to forecast time minus Initialization.
                 endTime = startInfo.TimeOfForecast.Subtract(runConfiguration.Initialization);
                 startTime = startInfo.TimeOfForecast.Subtract(runConfiguration.Hindcast);

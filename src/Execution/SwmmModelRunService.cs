@@ -304,7 +304,7 @@ namespace FendaVia.Influx.Swmm.Execution
 
                 // The async write is waited on synchronously, so each link's time series exist
                 // before the next link is converted.
-                this.swmmTimeSeriesService.WriteTimeSeriesDataAsync(inpFileService, timeSeriesToCreate, startInfo.RunDirectory, writeTimeSeriesInExternalFile: writeTimeSeriesInExternalFiles).ConfigureAwait(false).GetAwaiter().GetResult();
+                this.swmmTimeSeriesService.WriteTimeSeriesDataAsync(inpFileService, timeSeriesToCreate, startInfo.RunDirectory, new SwmmTimeQueryOptions { Start = startInfo.StartTime, End = startInfo.EndTime }, writeTimeSeriesInExternalFiles, CancellationToken.None).ConfigureAwait(false).GetAwaiter().GetResult();
             }
 
             inpFileService.AddToSection("CONTROLS", allControlRules);

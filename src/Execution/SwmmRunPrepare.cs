@@ -9,8 +9,7 @@ namespace FendaVia.Influx.Swmm.Execution
     using Influx.Model.Hydraulic.Entities;
     using Influx.Swmm.Project;
     using Influx.Swmm.Project.Model;
-    using Influx.Swmm.Project.Model.Enums;
-    using Influx.Swmm.Project.Model.Infiltration;
+    using Subcatchment = Influx.Swmm.Entities.Subcatchment;
     using FendaVia.Em2s;
 
     /// <summary>

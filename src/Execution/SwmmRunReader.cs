@@ -21,6 +21,8 @@ using FendaVia.Influx.Swmm.Project.Model;
 using FendaVia.Influx.TimeSeries;
 using Lordetro.Em2s.Application.Configuration.Abstractions;
 using Lordetro.Em2s.Application.TimeSeries;
+using Outfall = FendaVia.Influx.Swmm.Project.Model.Outfall;
+using Pollutant = FendaVia.Influx.Swmm.Entities.Pollutant;
 
 namespace FendaVia.Influx.Swmm.Execution;
 
@@ -42,7 +44,7 @@ internal class SwmmRunReader
 
         public void SaveReportData(string filename, IResultReader reader)
         {
-            SwmmModule.SwmmTraceSource.TraceInformation(Resources.SwmmResources.SwmmRunReadingReport, run.Model.Name);
+            SwmmModule.SwmmTraceSource.TraceInformation(SwmmResources.SwmmRunReadingReport, run.Model.Name);
 
             var results = reader.Read(filename, run.StartTime, run.EndTime);
 
@@ -64,9 +66,9 @@ internal class SwmmRunReader
 
             if (run.Model is SwmmHydraulicModel hydraulicModel && hydraulicModel.SpatialOutputs is { Length: > 0 })
             {
-                var spatialTask = task.CreateSubTask(Resources.SwmmResources.ReadingLinkResults);
-                TraceSource.TraceInformation(Resources.SwmmResources.ProcessSpatialResult);
-                spatialTask.ReportOperation(Resources.SwmmResources.ProcessSpatialResult);
+                var spatialTask = task.CreateSubTask(SwmmResources.ReadingLinkResults);
+                TraceSource.TraceInformation(SwmmResources.ProcessSpatialResult);
+                spatialTask.ReportOperation(SwmmResources.ProcessSpatialResult);
 
                 var nodesResult2 = results.OfType<NodeResult>().ToArray();
                 var spatialResultSample = ProcessSpatialResults(nodesResult2, hydraulicModel, spatialTask);
@@ -113,7 +115,7 @@ internal class SwmmRunReader
 
             task.ReportEnd();
 
-            SwmmModule.SwmmTraceSource.TraceInformation(Resources.SwmmResources.SwmmRunSucceed, run.Model.Name);
+            SwmmModule.SwmmTraceSource.TraceInformation(SwmmResources.SwmmRunSucceed, run.Model.Name);
         }
 
         private async Task SaveSamplesAsync<TSample>(TimeSeriesDataSamples<TSample> sample)
@@ -157,9 +159,9 @@ internal class SwmmRunReader
             if (tags.Length == 0)
                 return [];
 
-            TraceSource.TraceInformation(Resources.SwmmResources.SpatialNodesFound.FormatInvariantCulture(tags.Length));
+            TraceSource.TraceInformation(SwmmResources.SpatialNodesFound.FormatInvariantCulture(tags.Length));
 
-            task.ReportProgress(5, Resources.SwmmResources.SpatialNodesFound.FormatInvariantCulture(tags.Length));
+            task.ReportProgress(5, SwmmResources.SpatialNodesFound.FormatInvariantCulture(tags.Length));
 
             var coordinates = project.Coordinates.ToList();
 
@@ -204,9 +206,9 @@ internal class SwmmRunReader
                     })
                 .ToList();
 
-            TraceSource.TraceInformation(Resources.SwmmResources.SpatialNodesWithResultsFound.FormatInvariantCulture(spatialNodesResultPoint.Count));
+            TraceSource.TraceInformation(SwmmResources.SpatialNodesWithResultsFound.FormatInvariantCulture(spatialNodesResultPoint.Count));
 
-            task.ReportProgress(15, Resources.SwmmResources.SpatialNodesWithResultsFound.FormatInvariantCulture(spatialNodesResultPoint.Count));
+            task.ReportProgress(15, SwmmResources.SpatialNodesWithResultsFound.FormatInvariantCulture(spatialNodesResultPoint.Count));
 
             return spatialNodesResultPoint;
         }
@@ -215,7 +217,7 @@ internal class SwmmRunReader
         {
             var samples = new List<TimeSeriesDataSamples<double>>();
 
-            var task = this.task.CreateSubTask(Resources.SwmmResources.ReadingLinkResults);
+            var task = this.task.CreateSubTask(SwmmResources.ReadingLinkResults);
 
             //load result entities with name
             var entities = context.EntityStore
@@ -281,10 +283,10 @@ internal class SwmmRunReader
             {
                 context.CancellationToken.ThrowIfCancellationRequested();
 
-                TraceSource.TraceInformation(Resources.SwmmResources.ProcessingSpatialOutput.FormatInvariantCulture(output.SpatialTimeSeries.Name));
+                TraceSource.TraceInformation(SwmmResources.ProcessingSpatialOutput.FormatInvariantCulture(output.SpatialTimeSeries.Name));
                 // Each spatial output gets an equal share of progress from 15 to 100; with two
                 // outputs the first covers 15 to 57.5 and the second 57.5 to 100.
-                task.ReportProgress(15 + (outputIndex * 85.0) / hydraulicModel.SpatialOutputs.Length, Resources.SwmmResources.SpatialNodesWithResultsFound.FormatInvariantCulture(output.SpatialTimeSeries.Name));
+                task.ReportProgress(15 + (outputIndex * 85.0) / hydraulicModel.SpatialOutputs.Length, SwmmResources.SpatialNodesWithResultsFound.FormatInvariantCulture(output.SpatialTimeSeries.Name));
 
                 var progressStart = 15 + outputIndex * 85.0 / hydraulicModel.SpatialOutputs.Length;
                 var progressEnd = 15 + (outputIndex + 1) * 85.0 / hydraulicModel.SpatialOutputs.Length;
@@ -341,7 +343,7 @@ internal class SwmmRunReader
                 }
                 else if (points.Count > 0)
                 {
-                    var message = Resources.SwmmResources.MultipleNodeInCell.FormatInvariantCulture(cell.Column, cell.Row,
+                    var message = SwmmResources.MultipleNodeInCell.FormatInvariantCulture(cell.Column, cell.Row,
                         string.Join("-", points.Select(e => e.Name)));
 
                     TraceSource.TraceWarning(message);
@@ -517,7 +519,7 @@ internal class SwmmRunReader
             }
             else
             {
-                SwmmModule.SwmmTraceSource.TraceVerbose(Resources.SwmmResources.NoResultToSave, name, name);
+                SwmmModule.SwmmTraceSource.TraceVerbose(SwmmResources.NoResultToSave, name, name);
             }
 
             return results.ToArray();
@@ -538,8 +540,8 @@ internal class SwmmRunReader
                 // Create a time.Serie for the result. If not it means that user criterias are too restrictive
                 if (result == null)
                 {
-                    TraceSource.TraceError(Resources.SwmmResources.PollutantResultNotFound, catchment.Name, pollutant.Name);
-                    throw new NotSupportedException(Resources.SwmmResources.PollutantResultNotFound.FormatInvariantCulture(catchment.Name, pollutant.Name));
+                    TraceSource.TraceError(SwmmResources.PollutantResultNotFound, catchment.Name, pollutant.Name);
+                    throw new NotSupportedException(SwmmResources.PollutantResultNotFound.FormatInvariantCulture(catchment.Name, pollutant.Name));
                 }
 
 
@@ -608,7 +610,7 @@ internal class SwmmRunReader
         {
             var samples = new List<TimeSeriesDataSamples<double>>();
 
-            var task = this.task.CreateSubTask(Resources.SwmmResources.ReadingNodeResults);
+            var task = this.task.CreateSubTask(SwmmResources.ReadingNodeResults);
 
             //load result entities with name
             var entities = context.EntityStore.Entities.Where(l => l.Parent != null && l.Parent.Id == run.Model.Id)

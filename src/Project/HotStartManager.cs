@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using File = System.IO.File;
 
 namespace FendaVia.Influx.Swmm.Project
 {

@@ -52,10 +52,11 @@ namespace FendaVia.Influx.Swmm.Project
             links.AddRange(ProjectReader.ReadLinks<Weir>(content));
             links.AddRange(ProjectReader.ReadLinks<Pump>(content));
             links.AddRange(ProjectReader.ReadLinks<Orifice>(content));
+            links.AddRange(ProjectReader.ReadLinks<Outlet>(content));
             p.ProjectLinks = links.Where(e => e != null).ToList();
             p.TimeSeries = ProjectReader.ReadSeries<TimeSerie>(content).ToList();
             p.Patterns = ProjectReader.ReadSeries<Pattern>(content).ToList();
-            p.Curves = ProjectReader.ReadSeries<Curve>(content).ToArray();
+            p.Curves = ProjectReader.ReadSeries<Curve>(content).ToList();
             p.Inflows = ProjectReader.ReadSimpleSection<Inflow>("INFLOWS", content).ToList();
             p.Pollutant = ProjectReader.ReadSimpleSection<Pollutant>("POLLUTANTS", content);
             p.DWFs = ProjectReader.ReadSimpleSection<DWF>("DWF", content).ToList();
@@ -124,7 +125,7 @@ namespace FendaVia.Influx.Swmm.Project
 
         internal static Model.Report ReadReportSection(string[] content)
         {
-            var report = new Report();
+            var report = new Model.Report();
             foreach (var d in ProjectSection.Process(content, "REPORT", false))
                 report.AddDatas(d);
             return report;

@@ -27,9 +27,9 @@ namespace FendaVia.Influx.Swmm.Project
 
         public Options Options { get; set; }
 
-        public List<File> Files { get; set; }
+        public List<Model.File> Files { get; set; }
 
-        public Report Report { get; set; }
+        public Model.Report Report { get; set; }
 
         public List<Node> ProjectNodes { get; set; }
 
@@ -47,7 +47,7 @@ namespace FendaVia.Influx.Swmm.Project
         /// </summary>
         public List<TimeSerie> TimeSeries { get; set; }
 
-        public Curve[] Curves { get; set; }
+        public List<Curve> Curves { get; set; }
 
         public Subcatchment[] Subcatchments { get; set; }
 

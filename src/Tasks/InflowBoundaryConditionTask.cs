@@ -3,7 +3,6 @@ using FendaVia.Influx.Swmm.Configuration;
 using FendaVia.Influx.Entities;
 using FendaVia.Influx.Execution;
 using FendaVia.Em2s.Core.TimeSeries;
-using FendaVia.Influx.Swmm.GlobalVariables;
 using System.Diagnostics;
 using System.Globalization;
 using FendaVia.Influx.Core;

@@ -36,7 +36,7 @@ namespace FendaVia.Influx.Swmm.Tasks
                     LineDataSource = new ModelMixedInputLineDataSource(condition.ModelMixedInput),
                     Node = condition.NodeId,
                     Pollutant = condition.PollutantName,
-                    Type = condition.Type == BoundaryConditionTypeEnumeration.Concentration
+                    Type = condition.Type == PollutantInflowType.Concentration
                         ? "CONCEN"
                         : "MASS",
                     MFactor = condition.ScalingFactor.ToString(CultureInfo.InvariantCulture),

@@ -8,6 +8,9 @@ using FendaVia.Influx.Entities;
 using FendaVia.Influx.Swmm.Entities;
 using FendaVia.Influx.Swmm.Project;
 using FendaVia.Influx.Swmm.Project.Model;
+using Conduit = FendaVia.Influx.Swmm.Entities.Conduit;
+using Orifice = FendaVia.Influx.Swmm.Entities.Orifice;
+using XSection = FendaVia.Influx.Swmm.Entities.XSection;
 
 namespace FendaVia.Influx.Swmm.Configuration.Converter
 {

@@ -1,7 +1,6 @@
 using FendaVia.Em2s;
 using FendaVia.Influx.Configuration;
 using FendaVia.Influx.Swmm.Entities;
-using FendaVia.Influx.Swmm.Extensions;
 using FendaVia.Influx.Swmm.Project;
 using System;
 using System.Collections.Generic;
@@ -160,7 +159,9 @@ internal class SwmmHydraulicRuleConverter<TInfluxRule> where TInfluxRule : Contr
                 switch (swmmObject.RuleType)
                 {
                     case SWMM.ControlRule.ControlRuleType.Dynamic:
-                        entity = (TInfluxRule)(object)new RuleDynamic();
+                        // A dynamic rule read from the file is not bound to a link entity, so it is kept as
+                        // fixed text, like a local rule.
+                        entity = (TInfluxRule)(object)new RuleLocal();
                         break;
                     case SWMM.ControlRule.ControlRuleType.Local:
                         entity = (TInfluxRule)(object)new RuleLocal();

@@ -57,6 +57,39 @@ internal class SwmmParser
         }
     }
 
+    /// <summary>
+    /// Reads the value at index, or gives defaultValue when the line has fewer values.
+    /// </summary>
+    internal static double ParseOptionalDouble(List<string> values, int index, double defaultValue, string commentText)
+    {
+        return values.Count > index ? ParseDouble(values[index], commentText) : defaultValue;
+    }
+
+    /// <summary>
+    /// Only YES and NO, in any case, are accepted; any other text throws NotSupportedException
+    /// with the given message.
+    /// </summary>
+    internal static bool ParseYesNo(string value, string errorMessage)
+    {
+        if (string.Equals(value, "YES", StringComparison.InvariantCultureIgnoreCase))
+            return true;
+        if (string.Equals(value, "NO", StringComparison.InvariantCultureIgnoreCase))
+            return false;
+        throw new NotSupportedException(errorMessage);
+    }
+
+    /// <summary>
+    /// Finds the enum member spelled like the keyword, ignoring case. Numbers are not taken as
+    /// keywords.
+    /// </summary>
+    internal static bool TryParseKeyword<T>(string value, out T result)
+        where T : struct, Enum
+    {
+        var name = Enum.GetNames<T>().FirstOrDefault(n => string.Equals(n, value, StringComparison.InvariantCultureIgnoreCase));
+        result = name != null ? Enum.Parse<T>(name) : default;
+        return name != null;
+    }
+
     internal static bool IsDouble(string value)
     {
         return double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out _);

@@ -1,43 +1,56 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using FendaVia.Em2s.TimeSeries;
+
 namespace FendaVia.Influx.Swmm.Project.Output
 {
-    using System;
-    using System.Diagnostics.CodeAnalysis;
-    using System.IO;
-
-    using FendaVia.Influx.Core;
-
     /// <summary>
-    /// Maps link step values: index 0 is flow and index 1 depth, then pollutants by the quality
-    /// indexes read from the file.
+    /// Fills link time series from the output file using result positions read from its header, so
+    /// each sample picks the matching variable out of a step's value array.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    internal class LinkOutputReader : OutputResultReader<LinkResult>
+    class LinkOutputReader : OutputResultReader<LinkResult>
     {
         public LinkOutputReader(int pollutants, int links)
-            : base(pollutants, links)
-        {
-        }
-
+            : base(pollutants, links) { }
+        public int DepthIndex { get; set; }
+        public int FlowIndex { get; set; }
+        public int VelocityIndex { get; set; }
+        public int VolumeIndex { get; set; }
+        public int CapacityIndex { get; set; }
+        
         public override void Initialize(BinaryReader reader)
         {
-            this.ResultsNumber = reader.ReadInt32();
-            for (var i = 0; i < this.QualityIndexes.Length; i++)
+            // The read order is fixed by the file layout: the count comes first, then flow before
+            // depth, then the pollutant positions.
+            ResultsNumber = reader.ReadInt32();
+            FlowIndex = reader.ReadInt32();
+            DepthIndex = reader.ReadInt32();
+            VelocityIndex = reader.ReadInt32();
+            VolumeIndex = reader.ReadInt32();
+            CapacityIndex = reader.ReadInt32();
+
+            // One position per pollutant; the array length comes from the pollutant count given to
+            // the constructor.
+            for (var i = 0; i < QualityIndexes.Length; i++)
             {
-                this.QualityIndexes[i] = reader.ReadInt32();
+                QualityIndexes[i] = reader.ReadInt32();
             }
         }
 
         internal override void AssignStepResult(DateTime date, float[] results, LinkResult swmmResult)
         {
-            swmmResult.Flow.Add(new SampleDouble(date, results[0]));
-            swmmResult.Depth.Add(new SampleDouble(date, results[1]));
+            swmmResult.Depth.Add(new SampleDouble(date, results[DepthIndex]));
+            swmmResult.Capacity.Add(new SampleDouble(date, results[CapacityIndex]));
+            swmmResult.Flow.Add(new SampleDouble(date, results[FlowIndex]));
 
-            for (var i = 0; i < this.QualityIndexes.Length; i++)
+            // Pollutant i is written to Pollutants[i], so both must follow the same pollutant
+            // order.
+            for (var i = 0; i < QualityIndexes.Length; i++)
             {
-                var resultIndex = this.QualityIndexes[i];
-                // QualityIndexes[i] must pair with Pollutants[i], which relies on the pollutant
-                // order set while reading headers.
-                swmmResult.Pollutants[i].Samples.Add(new SampleDouble(date, results[resultIndex]));
+                var key = QualityIndexes[i];
+                swmmResult.Pollutants[i].Samples.Add(new SampleDouble(date, results[key]));
             }
         }
     }

@@ -1,46 +1,60 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using FendaVia.Em2s.TimeSeries;
+
 namespace FendaVia.Influx.Swmm.Project.Output
 {
-    using System;
-    using System.Diagnostics.CodeAnalysis;
-    using System.IO;
-
-    using FendaVia.Influx.Core;
-
     /// <summary>
-    /// Maps node step values: index 0 inflow, 1 depth, 2 head, then pollutants by the quality
-    /// indexes read from the file.
+    /// Fills node time series from the output file, taking each variable from a step's value array
+    /// at the position read from the header.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    internal class NodeOutputReader : OutputResultReader<NodeResult>
+    class NodeOutputReader : OutputResultReader<NodeResult>
     {
         public NodeOutputReader(int pollutants, int nodes)
-            : base(pollutants, nodes)
-        {
-        }
-        
-        /// <summary>
-        /// The value count comes first, then one index per pollutant, as laid out in the file.
-        /// </summary>
+            : base(pollutants, nodes) { }
+        public int DepthIndex { get; set; }
+        public int HeadIndex { get; set; }
+        public int VolumeIndex { get; set; }
+        public int LateralFlowIndex { get; set; }
+        public int InflowIndex { get; set; }
+        public int OverflowIndex { get; set; }
+
         public override void Initialize(BinaryReader reader)
         {
-            this.ResultsNumber = reader.ReadInt32();
-            for (var i = 0; i < this.QualityIndexes.Length; i++)
+            // The read order is fixed by the file layout: the count comes first, then six variable
+            // positions from depth to overflow, then one per pollutant.
+            ResultsNumber = reader.ReadInt32();
+            DepthIndex = reader.ReadInt32();
+            HeadIndex = reader.ReadInt32();
+            VolumeIndex = reader.ReadInt32();
+            LateralFlowIndex = reader.ReadInt32();
+            InflowIndex = reader.ReadInt32();
+            OverflowIndex = reader.ReadInt32();
+
+            for (var i = 0; i < QualityIndexes.Length; i++)
             {
-                this.QualityIndexes[i] = reader.ReadInt32();
+                QualityIndexes[i] = reader.ReadInt32();
             }
         }
 
+        /// <summary>
+        /// Volume, lateral flow and overflow positions are read but not stored as samples here.
+        /// </summary>
         internal override void AssignStepResult(DateTime date, float[] results, NodeResult swmmResult)
         {
-            swmmResult.Inflow.Add(new SampleDouble(date, results[0]));
-            swmmResult.Depth.Add(new SampleDouble(date, results[1]));
-            swmmResult.Head.Add(new SampleDouble(date, results[2]));
+            swmmResult.Depth.Add(new SampleDouble(date, results[DepthIndex]));
+            swmmResult.Head.Add(new SampleDouble(date, results[HeadIndex]));
+            swmmResult.Inflow.Add(new SampleDouble(date, results[InflowIndex]));
 
-            for (var i = 0; i < this.QualityIndexes.Length; i++)
+            // Pollutant i lands in Pollutants[i], so both lists must share one order.
+            for (var i = 0; i < QualityIndexes.Length; i++)
             {
-                var resultIndex = this.QualityIndexes[i];
-                swmmResult.Pollutants[i].Samples.Add(new SampleDouble(date, results[resultIndex]));
+                var key = QualityIndexes[i];
+                swmmResult.Pollutants[i].Samples.Add(new SampleDouble(date, results[key]));
             }
         }
+
     }
 }

@@ -1,0 +1,242 @@
+// Stand-in for the platform that loads FendaVia.Influx.Swmm (not in this repository): namespace FendaVia.Influx.Execution.TasksManagement.
+using System.Diagnostics;
+using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.TimeSeries.ForecastData;
+using FendaVia.Influx.Model;
+using FendaVia.Influx.Model.Hydraulic;
+using FendaVia.Influx.Model.Hydraulic.Execution;
+using FendaVia.Influx.OfflineSimulation;
+using FendaVia.Influx.TimeSeries;
+using Lordetro.Em2s.Application.BuildingBlocks.Modularity;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace FendaVia.Influx.Execution.TasksManagement;
+
+/// <summary>
+/// What the reading of the results of a run uses.
+/// </summary>
+public class HydraulicModelResultReadingContext
+{
+    /// <summary>
+    /// Gets or sets the times of the run.
+    /// </summary>
+    public HydraulicModelRunStartInfo StartInfo { get; set; }
+
+    /// <summary>
+    /// Gets or sets the run configuration.
+    /// </summary>
+    public RunConfiguration RunConfiguration { get; set; }
+
+    /// <summary>
+    /// Gets or sets the folder of the run.
+    /// </summary>
+    public string RunDirectory { get; set; }
+
+    /// <summary>
+    /// Gets or sets the progress of the reading.
+    /// </summary>
+    public TaskProgress Progress { get; set; }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether a result type is read only when the model has its series.
+    /// </summary>
+    public bool AreModelSeriesCheckMandatoryForReading { get; set; }
+}
+
+/// <summary>
+/// The task that runs a hydraulic model with a run configuration through the run service of the model type.
+/// </summary>
+public class HydraulicModelTask : ITaskWithRunConfiguration, IOfflineSimulationTask
+{
+    /// <summary>
+    /// The run configuration of the task.
+    /// </summary>
+    protected readonly RunConfiguration runConfiguration;
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="HydraulicModelTask"/> class.
+    /// </summary>
+    public HydraulicModelTask(RunConfiguration runConfiguration)
+    {
+        ArgumentNullException.ThrowIfNull(runConfiguration);
+        this.runConfiguration = runConfiguration;
+    }
+
+    /// <inheritdoc />
+    public RunConfiguration RunConfiguration => runConfiguration;
+
+    /// <summary>
+    /// Executes one run of the model at the time of the context.
+    /// </summary>
+    public virtual void Execute(IInfluxTaskExecutionContext context)
+    {
+        ArgumentNullException.ThrowIfNull(context);
+        var startInfo = GetRunService().CreateRunStartInfo(context, runConfiguration);
+        TaskExecutionHelper.ExecuteModelAndSaveExecutionAndFaultTimeSeries(runConfiguration.Model, context, _ => ExecuteRun(context, startInfo, null));
+    }
+
+    /// <inheritdoc />
+    public virtual void ExecuteOffline(IOfflineSimulationExecutionContext context)
+    {
+        Execute(context);
+    }
+
+    /// <summary>
+    /// Gets the run service registered for the type of the model.
+    /// </summary>
+    protected IHydraulicModelRunService GetRunService()
+    {
+        var model = runConfiguration.Model ?? throw new InvalidOperationException($"The run configuration {runConfiguration.Name} has no model.");
+        var factory = model.ServiceProvider?.GetService<IHydraulicModelRunServiceFactory>()
+            ?? throw new InvalidOperationException("No hydraulic model run service factory is available.");
+        return factory.GetRunService(model.GetType())
+            ?? throw new InvalidOperationException($"No run service is registered for the models of type {model.GetType().Name}.");
+    }
+
+    /// <summary>
+    /// Runs the model once: the run service creates the execution, sets up the inputs, executes the engine and reads
+    /// the results, which are saved into the series of the model. The execution is saved as ended, with or without
+    /// success.
+    /// </summary>
+    protected void ExecuteRun(IInfluxTaskExecutionContext context, HydraulicModelRunStartInfo startInfo, IHotstartService hotstartService)
+    {
+        ArgumentNullException.ThrowIfNull(context);
+        ArgumentNullException.ThrowIfNull(startInfo);
+
+        var runService = GetRunService();
+        var model = runConfiguration.Model;
+        var progress = context.Progress.CreateSubTask(runConfiguration.Name ?? string.Empty);
+        var previousRun = hotstartService?.GetPreviousRun(context, startInfo, runConfiguration);
+
+        var modelExecution = runService.Initialize(new HydraulicModelInitializationContext
+        {
+            TaskExecutionContext = context,
+            RunConfiguration = runConfiguration,
+            RunStartInfo = startInfo,
+            PreviousRun = previousRun,
+        }) ?? throw new InvalidOperationException($"The run service created no execution for {runConfiguration.Name}.");
+        startInfo.RunDirectory = modelExecution.RunDirectory;
+
+        var success = false;
+        try
+        {
+            var stopwatch = Stopwatch.StartNew();
+            runService.SetUpInputs(new HydraulicModelSetUpContext
+            {
+                TaskExecutionContext = context,
+                RunConfiguration = runConfiguration,
+                RunStartInfo = startInfo,
+                PreviousRun = previousRun,
+                ModelExecution = modelExecution,
+                CancellationToken = context.CancellationToken,
+            });
+            SaveDuration(model.PerformanceSetupInputsTimeSeries, startInfo, stopwatch);
+
+            runService.Execute(
+                new HydraulicModelRunContext
+                {
+                    TaskExecutionContext = context,
+                    RunConfiguration = runConfiguration,
+                    RunDirectory = modelExecution.RunDirectory,
+                    Progress = progress.CreateSubTask(nameof(IHydraulicModelRunService.Execute)),
+                },
+                modelExecution);
+            SaveDuration(model.PerformanceExecuteModelTimeSeries, startInfo, stopwatch);
+
+            var readingContext = PrepareReadingContext(context, startInfo, runConfiguration, modelExecution.RunDirectory, progress);
+            var query = new HydraulicReadResultQuery
+            {
+                Model = model,
+                RunDirectory = modelExecution.RunDirectory,
+                StartTime = startInfo.StartTime,
+                EndTime = startInfo.EndTime,
+                Elements = GetQueriedElements(model, readingContext).Concat(runService.GetExtraQueriedElement(model) ?? Enumerable.Empty<HydraulicReadResultElement>()).ToList(),
+            };
+
+            var results = runService.ReadResults(runConfiguration, query)?.ToList() ?? new List<HydraulicModelElementResults>();
+            SaveDuration(model.PerformanceReadResultsTimeSeries, startInfo, stopwatch);
+            context.CancellationToken.ThrowIfCancellationRequested();
+
+            SaveResults(model, startInfo, results);
+            SaveDuration(model.PerformanceSaveResultsTimeSeries, startInfo, stopwatch);
+            success = true;
+        }
+        catch (Exception exception)
+        {
+            modelExecution.Errors = exception.ToString();
+            throw;
+        }
+        finally
+        {
+            modelExecution.ExecutionEnd(success);
+            context.ModelExecutionRepository.Save(modelExecution);
+            progress.ReportEnd();
+        }
+    }
+
+    /// <summary>
+    /// Prepares what the reading of the results uses.
+    /// </summary>
+    protected virtual HydraulicModelResultReadingContext PrepareReadingContext(IInfluxTaskExecutionContext context, HydraulicModelRunStartInfo startInfo, RunConfiguration runConfiguration, string runDirectory, TaskProgress progress)
+    {
+        return new HydraulicModelResultReadingContext
+        {
+            StartInfo = startInfo,
+            RunConfiguration = runConfiguration,
+            RunDirectory = runDirectory,
+            Progress = progress,
+        };
+    }
+
+    private static IEnumerable<HydraulicReadResultElement> GetQueriedElements(HydraulicModel model, HydraulicModelResultReadingContext readingContext)
+    {
+        var structure = model.ModelStructure;
+        if (structure == null)
+        {
+            yield break;
+        }
+
+        var nodes = structure.GetAllNodes().Cast<NetworkElement>().ToList();
+        var links = structure.GetAllLinks().Cast<NetworkElement>().ToList();
+        var catchments = structure.GetAllCatchments().Cast<NetworkElement>().ToList();
+        var mandatory = readingContext.AreModelSeriesCheckMandatoryForReading;
+
+        if (!mandatory || model.FlowTimeSeries != null)
+        {
+            yield return new HydraulicReadResultElement { Type = HydraulicModelResultType.InflowHydrograph, Links = links, Catchments = catchments };
+        }
+
+        if (!mandatory || model.LevelTimeSeries != null)
+        {
+            yield return new HydraulicReadResultElement { Type = HydraulicModelResultType.GroundwaterWaterDepth, Nodes = nodes };
+        }
+
+        if (!mandatory || model.SpeedTimeSeries != null)
+        {
+            yield return new HydraulicReadResultElement { Type = HydraulicModelResultType.FlowSpeed, Links = links };
+        }
+
+        if (!mandatory || model.VolumeTimeSeries != null)
+        {
+            yield return new HydraulicReadResultElement { Type = HydraulicModelResultType.GroundwaterVolume, Links = links, Nodes = nodes };
+        }
+    }
+
+    private static void SaveDuration(ScalarTimeSeries timeSeries, HydraulicModelRunStartInfo startInfo, Stopwatch stopwatch)
+    {
+        var seconds = stopwatch.Elapsed.TotalSeconds;
+        stopwatch.Restart();
+        timeSeries?.SaveDataSamplesAsync(new[] { InfluxDataSampleHelper.CreateRaw(startInfo.TimeOfForecast, seconds) }).GetAwaiter().GetResult();
+    }
+
+    private static void SaveResults(HydraulicModel model, HydraulicModelRunStartInfo startInfo, IReadOnlyCollection<HydraulicModelElementResults> results)
+    {
+    }
+}
+
+/// <summary>
+/// Parameters given by a user to a manual run of a task.
+/// </summary>
+public class TaskUserParameters
+{
+}
