@@ -27,12 +27,12 @@ public interface IExecutionEntityStore
     /// <summary>
     /// Gets the direct children of an entity that are of type <typeparamref name="T"/>.
     /// </summary>
-    IEnumerable<T> GetChildren<T>(IInfluxEntity parent);
+    IEnumerable<T> GetChildren<T>(IEntityBase parent);
 
     /// <summary>
     /// Gets the descendants (children, grand-children...) of an entity that are of type <typeparamref name="T"/>.
     /// </summary>
-    IEnumerable<T> FindDescendant<T>(IInfluxEntity ancestor);
+    IEnumerable<T> FindDescendant<T>(IEntityBase ancestor);
 }
 
 /// <summary>
@@ -54,20 +54,20 @@ public class ExecutionEntityStore : IExecutionEntityStore
     public IEnumerable<EntityBase> Entities => entities;
 
     /// <inheritdoc />
-    public IEnumerable<T> GetChildren<T>(IInfluxEntity parent)
+    public IEnumerable<T> GetChildren<T>(IEntityBase parent)
     {
         ArgumentNullException.ThrowIfNull(parent);
         return entities.Where(e => e.Parent != null && e.Parent.Id == parent.Id).OfType<T>().ToList();
     }
 
     /// <inheritdoc />
-    public IEnumerable<T> FindDescendant<T>(IInfluxEntity ancestor)
+    public IEnumerable<T> FindDescendant<T>(IEntityBase ancestor)
     {
         ArgumentNullException.ThrowIfNull(ancestor);
         return entities.Where(e => IsDescendantOf(e, ancestor)).OfType<T>().ToList();
     }
 
-    private static bool IsDescendantOf(EntityBase entity, IInfluxEntity ancestor)
+    private static bool IsDescendantOf(EntityBase entity, IEntityBase ancestor)
     {
         for (var parent = entity.Parent; parent != null; parent = parent.Parent)
         {

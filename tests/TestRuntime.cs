@@ -1,0 +1,31 @@
+using FendaVia.Em2s;
+using FendaVia.Influx.Hosting;
+using Microsoft.Extensions.Configuration;
+
+namespace FendaVia.Influx.Swmm.Tests;
+
+/// <summary>
+/// Starts <see cref="SwmmModule"/> in the platform stand-in's runtime, as the platform does.
+/// </summary>
+internal static class TestRuntime
+{
+    public static IConfiguration Configuration(params (string Key, string Value)[] settings)
+    {
+        var values = new Dictionary<string, string>
+        {
+            ["Swmm:RemoteNodeAddress"] = "localhost",
+            ["Influx:DataDirectory"] = Directory.CreateTempSubdirectory().FullName,
+        };
+        foreach (var (key, value) in settings)
+        {
+            values[key] = value;
+        }
+
+        return new ConfigurationBuilder().AddInMemoryCollection(values).Build();
+    }
+
+    public static ModuleRuntime Start(params IEntityBase[] entities)
+    {
+        return ModuleRuntime.Start(new SwmmModule(), Configuration(), entities);
+    }
+}
