@@ -231,6 +231,56 @@ public interface IInfluxEntitySaveChangesContext : IEntitySavingContext
 }
 
 /// <summary>
+/// In-memory save context over a configuration repository: series created while saving are added to the repository.
+/// </summary>
+public class EntitySaveChangesContext : IInfluxEntitySaveChangesContext
+{
+    /// <summary>
+    /// Initializes a new instance of the <see cref="EntitySaveChangesContext"/> class.
+    /// </summary>
+    public EntitySaveChangesContext(FendaVia.Influx.Configuration.Service.IConfigurationRepository repository, IServiceProvider serviceProvider)
+    {
+        Repository = ValidationHelper.IsNotNull(repository);
+        ServiceProvider = serviceProvider;
+    }
+
+    /// <inheritdoc />
+    public FendaVia.Influx.Configuration.Service.IConfigurationRepository Repository { get; }
+
+    /// <inheritdoc />
+    public IServiceProvider ServiceProvider { get; }
+
+    /// <inheritdoc />
+    public T GetService<T>() => ServiceProvider == null ? default : (T)ServiceProvider.GetService(typeof(T));
+
+    /// <inheritdoc />
+    public ScalarTimeSeries GetOrCreateAttachedSeries(InfluxEntity owner, string tag, string name)
+    {
+        ValidationHelper.IsNotNull(owner);
+        var series = owner.GetAttachedScalarTimeSeries(tag)
+            ?? GetEntities<AttachedScalarTimeSeriesMapping>().FirstOrDefault(m => m.OwnerEntityReference == owner.Id && m.Tag == tag)?.TimeSeries;
+        if (series == null)
+        {
+            series = new ScalarTimeSeries { Name = name, Parent = owner, OwnerEntity = owner };
+            Repository.Add(series);
+            Repository.Add(new AttachedScalarTimeSeriesMapping { Name = tag, Parent = owner, OwnerEntity = owner, Tag = tag, TimeSeries = series });
+        }
+
+        owner.AttachScalarTimeSeries(tag, series);
+        return series;
+    }
+
+    /// <inheritdoc />
+    public T[] GetChildren<T>(Guid parentId) => Repository.GetChildren<T>(parentId, GetService<FendaVia.Em2s.Metadata.IModelMetadata>());
+
+    /// <inheritdoc />
+    public IEnumerable<T> GetEntities<T>() => Repository.Get(new FendaVia.Em2s.Metadata.ObjectCriteria()).OfType<T>();
+
+    /// <inheritdoc />
+    public Quantity GetStandardQuantity(string mnemonic) => GetEntities<Quantity>().FirstOrDefault(q => q.Mnemonic == mnemonic);
+}
+
+/// <summary>
 /// A time series of any value type.
 /// </summary>
 public interface ITimeSeriesBase
@@ -247,6 +297,26 @@ public interface ITimeSeriesBase
 /// </summary>
 public class KeyValueTableTimeSeries : FendaVia.Influx.TimeSeries.TimeSeriesBase<double>
 {
+    private readonly Dictionary<string, FendaVia.Influx.TimeSeries.TimeSeriesBase<double>> keySeries = new Dictionary<string, FendaVia.Influx.TimeSeries.TimeSeriesBase<double>>();
+
+    /// <summary>
+    /// Gets the keys that hold values.
+    /// </summary>
+    public IReadOnlyCollection<string> Keys => keySeries.Keys;
+
+    /// <summary>
+    /// Gets the values of one key, as a series created on first use.
+    /// </summary>
+    public FendaVia.Influx.TimeSeries.TimeSeriesBase<double> GetKeyTimeSeries(string key)
+    {
+        if (!keySeries.TryGetValue(key, out var series))
+        {
+            series = new FendaVia.Influx.TimeSeries.TimeSeriesBase<double> { Name = key, Parent = this };
+            keySeries.Add(key, series);
+        }
+
+        return series;
+    }
 }
 
 /// <summary>

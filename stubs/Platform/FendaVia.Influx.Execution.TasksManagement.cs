@@ -229,8 +229,41 @@ public class HydraulicModelTask : ITaskWithRunConfiguration, IOfflineSimulationT
         timeSeries?.SaveDataSamplesAsync(new[] { InfluxDataSampleHelper.CreateRaw(startInfo.TimeOfForecast, seconds) }).GetAwaiter().GetResult();
     }
 
+    /// <summary>
+    /// Saves each result into the model series of its type, under the id of its element: the values up to the time of
+    /// forecast as observed samples, the later ones as samples of the forecast made at the time of forecast.
+    /// </summary>
     private static void SaveResults(HydraulicModel model, HydraulicModelRunStartInfo startInfo, IReadOnlyCollection<HydraulicModelElementResults> results)
     {
+        foreach (var result in results)
+        {
+            var tableSeries = result.Type switch
+            {
+                HydraulicModelResultType.InflowHydrograph => model.FlowTimeSeries,
+                HydraulicModelResultType.GroundwaterWaterDepth => model.LevelTimeSeries,
+                HydraulicModelResultType.FlowSpeed => model.SpeedTimeSeries,
+                HydraulicModelResultType.GroundwaterVolume => model.VolumeTimeSeries,
+                _ => null,
+            };
+            if (tableSeries == null || string.IsNullOrEmpty(result.ExternalId))
+            {
+                continue;
+            }
+
+            var series = tableSeries.GetKeyTimeSeries(result.ExternalId);
+            var samples = result.Values.Select(v => InfluxDataSampleHelper.CreateRaw(v.Time, v.Value)).ToList();
+            var observedSamples = samples.Where(s => s.Time <= startInfo.TimeOfForecast).ToArray();
+            var forecastSamples = samples.Where(s => s.Time > startInfo.TimeOfForecast).ToArray();
+            if (observedSamples.Length > 0)
+            {
+                series.SaveDataSamplesAsync(observedSamples).GetAwaiter().GetResult();
+            }
+
+            if (forecastSamples.Length > 0)
+            {
+                series.SaveForecastDataSamplesAsync(new ForecastDataSamples<double>(new Forecast(startInfo.TimeOfForecast), forecastSamples)).GetAwaiter().GetResult();
+            }
+        }
     }
 }
 

@@ -124,6 +124,25 @@ public class ModuleRuntime
     }
 
     /// <summary>
+    /// Saves entities as the configurator does: runs the save step of each (connectors' and entities') over a repository
+    /// of the store, then keeps in the store what the save steps added to the repository or deleted from it.
+    /// </summary>
+    public EntitySaveChangesContext SaveEntities(params InfluxEntity[] entities)
+    {
+        var repository = new FendaVia.Influx.Configuration.Service.ConfigurationRepository(EntityStore.Entities.OfType<EntityBase>().Union(entities));
+        var context = new EntitySaveChangesContext(repository, Services);
+        foreach (var entity in entities)
+        {
+            (entity as Lordetro.Em2s.Application.TimeSeries.InfluxDataConnector)?.SaveConnector(context);
+            entity.SaveInfluxEntity(context);
+        }
+
+        EntityStore.Entities.RemoveAll(e => e is EntityBase entity && !repository.Entities.Contains(entity));
+        EntityStore.Entities.AddRange(repository.Entities.Where(e => !EntityStore.Entities.Contains(e)));
+        return context;
+    }
+
+    /// <summary>
     /// Builds the configurator forms with the form builders the module registered.
     /// </summary>
     public FormMetadataService BuildForms()

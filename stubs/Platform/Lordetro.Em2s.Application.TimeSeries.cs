@@ -220,6 +220,11 @@ public class InfluxDataConnector : DataConnector
     }
 
     /// <summary>
+    /// Runs the save step of the connector.
+    /// </summary>
+    internal void SaveConnector(IEntitySavingContext context) => OnSave(context);
+
+    /// <summary>
     /// Called when the connector is saved.
     /// </summary>
     protected virtual void OnSave(IEntitySavingContext context)
