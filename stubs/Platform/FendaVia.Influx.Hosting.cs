@@ -80,6 +80,16 @@ public class ModuleRuntime
     public HierarchyService Hierarchies { get; } = new HierarchyService();
 
     /// <summary>
+    /// Gets the executions of the models run by the tasks.
+    /// </summary>
+    public ModelExecutionRepository ModelExecutionRepository { get; } = new ModelExecutionRepository();
+
+    /// <summary>
+    /// Gets the factory of the compute dispatchers given to the tasks; it keeps the dispatchers and their computes.
+    /// </summary>
+    public Lordetro.Em2s.Application.TimeSeries.ComputeDispatcherFactory ComputeDispatcherFactory { get; } = new Lordetro.Em2s.Application.TimeSeries.ComputeDispatcherFactory();
+
+    /// <summary>
     /// Creates a runtime over the configuration and the entities, and starts the module in it.
     /// </summary>
     public static ModuleRuntime Start(InfluxModule module, IConfiguration configuration, params IEntityBase[] entities)
@@ -96,6 +106,7 @@ public class ModuleRuntime
     {
         ValidationHelper.IsNotNull(module, nameof(module));
         InfluxEnvironment.DataDirectory = Configuration["Influx:DataDirectory"] ?? Path.Combine(Path.GetTempPath(), "Influx");
+        FendaVia.Influx.Core.HydraulicExecution.RemoteExecutionBehavior.Configuration = Configuration;
 
         ServiceCollection.AddLogging();
         ServiceCollection.AddSingleton(Configuration);
@@ -105,6 +116,8 @@ public class ModuleRuntime
         ServiceCollection.AddSingleton<IHydraulicModelRunServiceFactory>(RunServiceFactory);
         ServiceCollection.AddSingleton<IHierarchyGroupProvider>(HierarchyGroups);
         ServiceCollection.AddSingleton<IHierarchyService>(Hierarchies);
+        ServiceCollection.AddTransient<Lordetro.Em2s.Configuration.Services.IConfigurationApplication>(_ => new Lordetro.Em2s.Configuration.Services.ConfigurationApplication(
+            new FendaVia.Influx.Configuration.Service.ConfigurationRepository(EntityStore.Entities.OfType<EntityBase>())));
 
         module.Initialize(new EntityApplicationModuleInitializationContext());
         module.Setup(new ConfigurationApplicationModuleSetup(ServiceCollection));
@@ -121,6 +134,33 @@ public class ModuleRuntime
         var context = new ExecutionApplicationModuleContext(EntityStore, Services);
         module.Starting(context);
         module.Started(context);
+    }
+
+    /// <summary>
+    /// Creates the context the scheduler gives a task run at <paramref name="currentTime"/>: the store's entities, the
+    /// services, the executions repository and the compute dispatcher factory of the runtime.
+    /// </summary>
+    public InfluxTaskExecutionContext CreateTaskExecutionContext(DateTime currentTime)
+    {
+        return new InfluxTaskExecutionContext
+        {
+            CurrentTime = currentTime,
+            EntityStore = Services.GetRequiredService<IExecutionEntityStore>(),
+            ModelExecutionRepository = ModelExecutionRepository,
+            ServiceProvider = Services,
+            ComputeDispatcherFactory = ComputeDispatcherFactory,
+        };
+    }
+
+    /// <summary>
+    /// Applies the result of an asset provider synchronization to the store as the platform does: keeps the entities it
+    /// added and drops those it deleted; updated entities are already the store's.
+    /// </summary>
+    public void ApplySynchronizationResult(Lordetro.Em2s.Configuration.Services.AssetProviderSynchronizationResult result)
+    {
+        ValidationHelper.IsNotNull(result, nameof(result));
+        EntityStore.Entities.RemoveAll(e => result.DeletedEntities.Contains(e));
+        EntityStore.Entities.AddRange(result.AddedEntities.Where(e => !EntityStore.Entities.Contains(e)));
     }
 
     /// <summary>

@@ -308,7 +308,7 @@ internal sealed class InputFile
         ReportStep = Clock(options, "REPORT_STEP", ReportStep);
         if (EndDate <= StartDate)
         {
-            throw new InputException("ERROR 201: simulation end date comes before its start date in [OPTIONS] section");
+            throw new InputException("ERROR 200: simulation end date does not come after its start date in [OPTIONS] section");
         }
 
         if (ReportStep <= TimeSpan.Zero)
@@ -368,8 +368,16 @@ internal sealed class InputFile
         return tokens.Count > index ? Number(tokens[index], at) : 0f;
     }
 
+    /// <summary>
+    /// A number; "*" (a value left to the engine, as conduit offsets may be) reads as 0.
+    /// </summary>
     private static float Number(string text, string at)
     {
+        if (text == "*")
+        {
+            return 0f;
+        }
+
         if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
         {
             throw new InputException($"ERROR 211: invalid number {text} {at}");
