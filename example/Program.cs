@@ -29,6 +29,9 @@ public static class Program
             case "start":
                 Start(configuration);
                 return 0;
+            case "import": return ImportCommand.Run(args);
+            case "pollution": return PollutionCommand.Run(args);
+            case "sync": return SyncCommand.Run(args);
             default:
                 Console.Error.WriteLine("usage: start");
                 return 1;

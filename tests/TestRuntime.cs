@@ -15,6 +15,8 @@ internal static class TestRuntime
         {
             ["Swmm:RemoteNodeAddress"] = "localhost",
             ["Influx:DataDirectory"] = Directory.CreateTempSubdirectory().FullName,
+            ["Swmm:Path"] = Path.Combine(AppContext.BaseDirectory, "Swmm5"),
+            ["ComputeNode:Profiles:Swmm5"] = "Swmm5.dll",
         };
         foreach (var (key, value) in settings)
         {

@@ -370,7 +370,7 @@ public class InpFileService : IInpFileService
         {
             return string.Empty;
         }
-        var endIndex = section.IndexOf("\r\n", index);
+        var endIndex = section.IndexOf(Environment.NewLine, index);
         if (endIndex == -1)
         {
             endIndex = section.Length;

@@ -140,7 +140,7 @@ namespace FendaVia.Influx.Swmm.Configuration
             var entities = context.AllEntities.Where(e => e.Parent != null && e.Parent.Id == this.model.Id).OfType<TInflux>().ToArray();
             // All project collections are merged and filtered by type, so one converter picks up
             // TSwmm objects from whichever list holds them; Union also drops duplicates.
-            var objects = this.project.ProjectLinks.OfType<TSwmm>().Union(this.project.ProjectNodes.OfType<TSwmm>().Union(this.project.ControlRules.OfType<TSwmm>().Union(this.project.Curves.OfType<TSwmm>().Union(this.project.TimeSeries.OfType<TSwmm>().Union(this.project.Patterns.OfType<TSwmm>().Union(this.project.Subcatchments.OfType<TSwmm>().Union(this.project.Pollutant.OfType<TSwmm>().Union(this.project.XSections.OfType<TSwmm>())))))))).ToList();
+            var objects = this.project.ProjectLinks.OfType<TSwmm>().Union(this.project.ProjectNodes.OfType<TSwmm>().Union(this.project.ControlRules.OfType<TSwmm>().Union(this.project.Curves.OfType<TSwmm>().Union(this.project.TimeSeries.OfType<TSwmm>().Union(this.project.Patterns.OfType<TSwmm>().Union(this.project.Subcatchments.OfType<TSwmm>().Union(this.project.Pollutant.OfType<TSwmm>().Union(this.project.XSections.OfType<TSwmm>().Union(this.project.Transects.OfType<TSwmm>()))))))))).ToList();
             
             // An empty filter means every object; otherwise only objects whose name appears in the
             // filter are processed.
@@ -278,6 +278,13 @@ namespace FendaVia.Influx.Swmm.Configuration
                             // only collections is neither reported nor triggers an update.
                             if (!swmmValue.Equals(influxValue))
                             {
+                                // An array target has no Clear and Add, so it is replaced as a whole.
+                                if (pair.Value.PropertyType.IsArray)
+                                {
+                                    pair.Value.SetValue(entity, swmmValue);
+                                    continue;
+                                }
+
                                 var destination = pair.Value.GetValue(entity);
                                 pair.Value.PropertyType.GetMethod("Clear").Invoke(destination, new object[] { });
 

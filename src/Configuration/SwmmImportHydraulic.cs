@@ -273,7 +273,7 @@ namespace FendaVia.Influx.Swmm.Configuration
             dictionaryConfigRule.Process(this.Context);
 
             //Do not select section link when we do not select the link to import
-            if (linkFilter != null && linkFilter.Length > 0)
+            if (linkFilter != null)
             {
                 var sectionObjectHydraulicConfigDictionnary = SwmmHydraulicObjectConverter<Project.Model.XSection, Influx.Swmm.Entities.XSection>.Create(this.SwmmHydraulicModel, this.Project);
                 sectionObjectHydraulicConfigDictionnary.Add(model => model.NameId, solution => solution.Name);

@@ -249,7 +249,7 @@ namespace FendaVia.Influx.Swmm.Execution
             // offsets from the run start, giving the window (start, end].
             if (firstRule.StartTime != runStartTime || firstRule.EndTime != runEndTime)
             {
-                conditions.Add($"AND SIMULATION TIME > {firstRule.StartTime - runStartTime}");
+                conditions.Add($"{(conditions.Count == 0 ? "IF" : "AND")} SIMULATION TIME > {firstRule.StartTime - runStartTime}");
                 conditions.Add($"AND SIMULATION TIME <= {firstRule.EndTime - runStartTime}");
             }
 

@@ -318,6 +318,32 @@ public enum ObjectValidationErrorType
 }
 
 /// <summary>
+/// Validation context of an entity, on its own and against a configuration version: records the errors and warnings
+/// it is given.
+/// </summary>
+public class ObjectValidationContext : IObjectValidationContext, IConfigurationVersionObjectValidationContext
+{
+    /// <summary>
+    /// Initializes a new instance of the <see cref="ObjectValidationContext"/> class over the entities of a configuration version.
+    /// </summary>
+    public ObjectValidationContext(IEnumerable<EntityBase> entities)
+    {
+        EntityStore = new ConfigurationVersionEntityStore(entities);
+    }
+
+    /// <inheritdoc />
+    public ConfigurationVersionEntityStore EntityStore { get; }
+
+    /// <summary>
+    /// Gets the errors and warnings, in the order they were recorded.
+    /// </summary>
+    public List<ObjectValidationError> Errors { get; } = new List<ObjectValidationError>();
+
+    /// <inheritdoc />
+    public void AddError(ObjectValidationError error) => Errors.Add(ValidationHelper.IsNotNull(error));
+}
+
+/// <summary>
 /// Marks a numeric member that must be positive.
 /// </summary>
 public class PositiveValueAttribute : Attribute

@@ -1,4 +1,5 @@
 // Stand-in for the platform that loads FendaVia.Influx.Swmm (not in this repository): namespace FendaVia.Influx.Configuration.Service.
+using System.Reflection;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Metadata;
@@ -208,7 +209,8 @@ public class ConfigurationRepository : IConfigurationRepository
     public IEnumerable<EntityBase> Get(ObjectCriteria criteria)
     {
         ArgumentNullException.ThrowIfNull(criteria);
-        return entities.Where(criteria.IsMatch).ToArray();
+        var candidates = criteria.FlattenEmbedded ? entities.Concat(entities.SelectMany(GetEmbeddedEntities)).Distinct() : entities;
+        return candidates.Where(criteria.IsMatch).ToArray();
     }
 
     /// <inheritdoc />
@@ -246,5 +248,36 @@ public class ConfigurationRepository : IConfigurationRepository
     {
         ArgumentNullException.ThrowIfNull(entity);
         entities.Remove(entity);
+    }
+
+    /// <summary>
+    /// Returns the entities <paramref name="entity"/> owns, at any depth: those of its embedded references and of its
+    /// entity collections.
+    /// </summary>
+    private static IEnumerable<EntityBase> GetEmbeddedEntities(EntityBase entity)
+    {
+        var embedded = new List<EntityBase>();
+        for (var type = entity.GetType(); type != null; type = type.BaseType)
+        {
+            foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var propertyType = property.PropertyType;
+                if (!propertyType.IsGenericType || property.GetIndexParameters().Length > 0 || property.GetValue(entity) is not { } value)
+                {
+                    continue;
+                }
+
+                if (propertyType.GetGenericTypeDefinition() == typeof(EntityReference<>) && (bool)propertyType.GetProperty(nameof(EntityReference<EntityBase>.IsEmbedded)).GetValue(value))
+                {
+                    embedded.AddRange(new[] { propertyType.GetProperty(nameof(EntityReference<EntityBase>.Instance)).GetValue(value) }.OfType<EntityBase>());
+                }
+                else if (propertyType.GetGenericTypeDefinition() == typeof(EntityCollection<>))
+                {
+                    embedded.AddRange(((System.Collections.IEnumerable)propertyType.GetProperty(nameof(EntityCollection<EntityBase>.Collection)).GetValue(value)).OfType<EntityBase>());
+                }
+            }
+        }
+
+        return embedded.Concat(embedded.SelectMany(GetEmbeddedEntities));
     }
 }

@@ -128,6 +128,7 @@ public class HydraulicModelTask : ITaskWithRunConfiguration, IOfflineSimulationT
                 RunStartInfo = startInfo,
                 PreviousRun = previousRun,
                 ModelExecution = modelExecution,
+                ControlRules = GetControlRules(context, startInfo),
                 CancellationToken = context.CancellationToken,
             });
             SaveDuration(model.PerformanceSetupInputsTimeSeries, startInfo, stopwatch);
@@ -185,6 +186,54 @@ public class HydraulicModelTask : ITaskWithRunConfiguration, IOfflineSimulationT
             RunConfiguration = runConfiguration,
             RunDirectory = runDirectory,
             Progress = progress,
+        };
+    }
+
+    /// <summary>
+    /// Converts the control rule entities of the run configuration (the children of its control rule groups) into the
+    /// rules given to the engine: each valid sample of a rule's forcing series gives a rule from its time (or the start
+    /// of the run) to the next sample (or the end of the run). A pump rule sets the pump setting; otherwise the forcing
+    /// rule decides: flow or water level regulation (PID), absolute position, or opening percentage (divided by 100).
+    /// </summary>
+    private IList<ControlRuleBase> GetControlRules(IInfluxTaskExecutionContext context, HydraulicModelRunStartInfo startInfo)
+    {
+        var controlRules = new List<ControlRuleBase>();
+        var entities = runConfiguration.ControlRuleGroups.SelectMany(group => context.EntityStore.GetChildren<ModelControlRuleBase>(group));
+        foreach (var entity in entities.Where(e => e.ForcingRule?.TimeSeries != null))
+        {
+            var samples = entity.ForcingRule.TimeSeries.GetBestDataSamples(startInfo.StartTime, startInfo.EndTime, true).Where(s => s.IsValidAndNotMissing()).ToList();
+            for (var i = 0; i < samples.Count; i++)
+            {
+                var start = samples[i].Time < startInfo.StartTime ? startInfo.StartTime : samples[i].Time;
+                var end = i + 1 < samples.Count ? samples[i + 1].Time : startInfo.EndTime;
+                if (end <= start)
+                {
+                    continue;
+                }
+
+                var controlRule = CreateControlRule(entity, new InfluxPeriodInterval(start, end), samples[i].Value);
+                controlRule.RuleEntityType = entity.GetType();
+                controlRule.InfluxEntityRuleName = entity.Name;
+                controlRules.Add(controlRule);
+            }
+        }
+
+        return controlRules;
+    }
+
+    private static ControlRuleBase CreateControlRule(ModelControlRuleBase entity, InfluxPeriodInterval interval, double value)
+    {
+        if (entity is ModelPumpControlRule)
+        {
+            return new PumpStateControlRule { LinkId = entity.LinkToRegulate, StartTime = interval.Start, EndTime = interval.End, Value = value };
+        }
+
+        return entity.ForcingRule switch
+        {
+            FlowRegulationForcingRule flow => new FlowControlRule { LinkId = entity.LinkToRegulate, ModelLinkToRegulate = entity.LinkToRegulate, Pid = flow.Pid, StartTime = interval.Start, EndTime = interval.End, Value = value },
+            WaterLevelRegulationForcingRule level => new WaterLevelControlRule { LinkId = entity.LinkToRegulate, NodeId = entity.NodeId, Pid = level.Pid, StartTime = interval.Start, EndTime = interval.End, Value = value },
+            OpeningPercentageForcingRule => new GatePositionControlRule(entity.LinkToRegulate, interval, 0, value / 100, PositionForcingRuleType.Standard),
+            _ => new GatePositionControlRule(entity.LinkToRegulate, interval, 0, value, PositionForcingRuleType.Timeseries),
         };
     }
 

@@ -309,11 +309,12 @@ public static class InfluxAsyncQueryOptions
 }
 
 /// <summary>
-/// The environment of the platform: data folders and parallelism.
+/// The environment of the platform: data folders and parallelism. The data folder is kept per execution flow, so
+/// runtimes started side by side (e.g. by tests running in parallel) each keep the folder they set.
 /// </summary>
 public static class InfluxEnvironment
 {
-    private static string dataDirectory = Path.Combine(Path.GetTempPath(), "Influx", "Data");
+    private static readonly AsyncLocal<string> dataDirectory = new AsyncLocal<string>();
     private static string netShareDataDirectory;
 
     /// <summary>
@@ -321,8 +322,8 @@ public static class InfluxEnvironment
     /// </summary>
     public static string DataDirectory
     {
-        get => dataDirectory;
-        set => dataDirectory = value;
+        get => dataDirectory.Value ?? Path.Combine(Path.GetTempPath(), "Influx", "Data");
+        set => dataDirectory.Value = value;
     }
 
     /// <summary>
@@ -330,7 +331,7 @@ public static class InfluxEnvironment
     /// </summary>
     public static string NetShareDataDirectory
     {
-        get => netShareDataDirectory ?? dataDirectory;
+        get => netShareDataDirectory ?? DataDirectory;
         set => netShareDataDirectory = value;
     }
 

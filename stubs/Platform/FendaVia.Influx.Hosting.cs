@@ -183,6 +183,18 @@ public class ModuleRuntime
     }
 
     /// <summary>
+    /// Validates an entity as the configurator does: on its own, then against the configuration version of the store.
+    /// </summary>
+    public ObjectValidationContext Validate(InfluxEntity entity)
+    {
+        ValidationHelper.IsNotNull(entity, nameof(entity));
+        var context = new ObjectValidationContext(EntityStore.Entities.OfType<EntityBase>().Union(new[] { entity }));
+        entity.ValidateEntity((IObjectValidationContext)context);
+        entity.ValidateEntity((IConfigurationVersionObjectValidationContext)context);
+        return context;
+    }
+
+    /// <summary>
     /// Builds the configurator forms with the form builders the module registered.
     /// </summary>
     public FormMetadataService BuildForms()

@@ -21,6 +21,11 @@ namespace FendaVia.Influx.Model.Hydraulic;
 /// </summary>
 public abstract class ForcingRuleBase : InfluxEntity
 {
+    /// <summary>
+    /// Gets or sets the series of the forced values (position, opening percentage, set point or pump setting); each
+    /// sample holds until the next one.
+    /// </summary>
+    public ScalarTimeSeries TimeSeries { get; set; }
 }
 
 /// <summary>
@@ -35,6 +40,10 @@ public class AbsolutePositionForcingRule : ForcingRuleBase
 /// </summary>
 public class FlowRegulationForcingRule : ForcingRuleBase
 {
+    /// <summary>
+    /// Gets or sets the PID terms of the regulation.
+    /// </summary>
+    public PidParameters Pid { get; set; } = new PidParameters();
 }
 
 /// <summary>
@@ -49,6 +58,10 @@ public class OpeningPercentageForcingRule : ForcingRuleBase
 /// </summary>
 public class WaterLevelRegulationForcingRule : ForcingRuleBase
 {
+    /// <summary>
+    /// Gets or sets the PID terms of the regulation.
+    /// </summary>
+    public PidParameters Pid { get; set; } = new PidParameters();
 }
 
 /// <summary>

@@ -1,23 +1,63 @@
 // Stand-in for the platform that loads FendaVia.Influx.Swmm (not in this repository): namespace FendaVia.Influx.Spatial.
+using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.TimeSeries;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 
 namespace FendaVia.Influx.Spatial;
 
 /// <summary>
-/// The projected coordinate system of a model. The stand-in knows no projection: its coordinates are taken as
-/// WGS 84 longitude (x) and latitude (y) already.
+/// The projected coordinate system of a model, defined by its well-known text (<see cref="Wkt"/>) or its EPSG code
+/// (<see cref="EpsgCode"/>). A system with neither takes its coordinates as WGS 84 longitude (x) and latitude (y) already.
 /// </summary>
 public class ProjectionSystem : InfluxEntity
 {
     /// <summary>
+    /// Gets or sets the well-known text (WKT) of the coordinate system; it takes precedence over <see cref="EpsgCode"/>.
+    /// </summary>
+    public string Wkt { get; set; }
+
+    /// <summary>
+    /// Gets or sets the EPSG code of the coordinate system: 4326 (WGS 84), 3857 (Web Mercator) or a WGS 84 UTM zone
+    /// (32601 to 32660 north, 32701 to 32760 south); other systems are given by <see cref="Wkt"/>.
+    /// </summary>
+    public int? EpsgCode { get; set; }
+
+    /// <summary>
     /// Converts projected coordinates to a WGS 84 location.
     /// </summary>
-    /// <param name="x">The x (easting) coordinate, here the longitude.</param>
-    /// <param name="y">The y (northing) coordinate, here the latitude.</param>
+    /// <param name="x">The x (easting) coordinate.</param>
+    /// <param name="y">The y (northing) coordinate.</param>
     public Location ConvertToWgs(double x, double y)
     {
-        return new Location(y, x);
+        var coordinateSystem = GetCoordinateSystem();
+        if (coordinateSystem == null)
+        {
+            return new Location(y, x);
+        }
+
+        var transformation = new CoordinateTransformationFactory().CreateFromCoordinateSystems(coordinateSystem, GeographicCoordinateSystem.WGS84);
+        var (longitude, latitude) = transformation.MathTransform.Transform(x, y);
+        return new Location(latitude, longitude);
+    }
+
+    private CoordinateSystem GetCoordinateSystem()
+    {
+        if (!string.IsNullOrWhiteSpace(Wkt))
+        {
+            return (CoordinateSystem)new CoordinateSystemFactory().CreateFromWkt(Wkt);
+        }
+
+        return EpsgCode switch
+        {
+            null => null,
+            4326 => GeographicCoordinateSystem.WGS84,
+            3857 => ProjectedCoordinateSystem.WebMercator,
+            >= 32601 and <= 32660 => ProjectedCoordinateSystem.WGS84_UTM(EpsgCode.Value - 32600, true),
+            >= 32701 and <= 32760 => ProjectedCoordinateSystem.WGS84_UTM(EpsgCode.Value - 32700, false),
+            _ => throw new NotSupportedException(StringHelper.FormatInvariantCulture("The coordinate system EPSG:{0} must be given by its WKT.", EpsgCode)),
+        };
     }
 }
 

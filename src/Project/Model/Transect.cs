@@ -10,13 +10,18 @@ namespace FendaVia.Influx.Swmm.Project.Model
         }
 
         /// <summary>
-        /// Stores lines verbatim; nothing is parsed.
+        /// Stores lines verbatim; only the name is read, from the X1 line.
         /// </summary>
         public Transect(IEnumerable<ProjectLine> lines)
             : this()
         {
             foreach (var line in lines)
             {
+                if (string.Equals(line.Name, "X1", StringComparison.OrdinalIgnoreCase))
+                {
+                    this.NameId = line.Properties[0];
+                }
+
                 this.Values.Add(line.OriginalContent);
             }
         }
