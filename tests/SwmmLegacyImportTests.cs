@@ -97,6 +97,7 @@ public class SwmmLegacyImportTests
         ST2 150 150
         D1 175 200
 
+
         """;
 
     [Fact]
@@ -104,7 +105,6 @@ public class SwmmLegacyImportTests
     {
         var (runtime, model) = StartHydraulic();
 
-        AppDomain.CurrentDomain.FirstChanceException += (s, e) => System.IO.File.AppendAllText("/tmp/j8/fce.txt", "FCE: " + e.Exception.GetType().Name + " " + e.Exception.Message + "\n" + Environment.StackTrace + "\n");
         var first = await Synchronize(runtime, model, Package(("network.inp", Network)));
 
         Assert.Equal(
@@ -172,7 +172,7 @@ public class SwmmLegacyImportTests
     public async Task ModelWithoutProjectionOrFileWithTimeSeriesIsRefused()
     {
         var (runtime, model) = StartHydraulic();
-        var withSeries = Package(("network.inp", Network + "[TIMESERIES]\nTS1 0:00 1.0\n"));
+        var withSeries = Package(("network.inp", Network + "[TIMESERIES]\nTS1 0:00 1.0\n\n"));
 
         var import = (IConfigurationImport)ActivatorUtilities.CreateInstance(runtime.Services, EntityApplicationModuleInitializationContextExtension.ImportServices["Swmm"]);
         var context = new ImportContext(runtime.Services.GetRequiredService<IConfigurationApplication>());

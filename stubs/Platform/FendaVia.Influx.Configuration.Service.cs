@@ -261,19 +261,25 @@ public class ConfigurationRepository : IConfigurationRepository
         {
             foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                var propertyType = property.PropertyType;
-                if (!propertyType.IsGenericType || property.GetIndexParameters().Length > 0 || property.GetValue(entity) is not { } value)
+                var ownerType = property.PropertyType;
+                while (ownerType != null && !(ownerType.IsGenericType && (ownerType.GetGenericTypeDefinition() == typeof(EntityReference<>) || ownerType.GetGenericTypeDefinition() == typeof(EntityCollection<>))))
+                {
+                    ownerType = ownerType.BaseType;
+                }
+
+                if (ownerType == null || property.GetIndexParameters().Length > 0 || property.GetValue(entity) is not { } value)
                 {
                     continue;
                 }
 
-                if (propertyType.GetGenericTypeDefinition() == typeof(EntityReference<>) && (bool)propertyType.GetProperty(nameof(EntityReference<EntityBase>.IsEmbedded)).GetValue(value))
+                if (ownerType.GetGenericTypeDefinition() == typeof(EntityCollection<>))
                 {
-                    embedded.AddRange(new[] { propertyType.GetProperty(nameof(EntityReference<EntityBase>.Instance)).GetValue(value) }.OfType<EntityBase>());
+                    embedded.AddRange(((System.Collections.IEnumerable)ownerType.GetProperty(nameof(EntityCollection<EntityBase>.Collection)).GetValue(value)).OfType<EntityBase>());
                 }
-                else if (propertyType.GetGenericTypeDefinition() == typeof(EntityCollection<>))
+                else if ((bool)ownerType.GetProperty(nameof(EntityReference<EntityBase>.IsEmbedded)).GetValue(value)
+                    && ownerType.GetProperty(nameof(EntityReference<EntityBase>.Instance)).GetValue(value) is EntityBase instance)
                 {
-                    embedded.AddRange(((System.Collections.IEnumerable)propertyType.GetProperty(nameof(EntityCollection<EntityBase>.Collection)).GetValue(value)).OfType<EntityBase>());
+                    embedded.Add(instance);
                 }
             }
         }

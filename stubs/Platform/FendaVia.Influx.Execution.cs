@@ -309,21 +309,26 @@ public static class InfluxAsyncQueryOptions
 }
 
 /// <summary>
-/// The environment of the platform: data folders and parallelism. The data folder is kept per execution flow, so
-/// runtimes started side by side (e.g. by tests running in parallel) each keep the folder they set.
+/// The environment of the platform: data folders and parallelism.
 /// </summary>
 public static class InfluxEnvironment
 {
-    private static readonly AsyncLocal<string> dataDirectory = new AsyncLocal<string>();
+    private static readonly AsyncLocal<string> flowDataDirectory = new AsyncLocal<string>();
+    private static string dataDirectory = Path.Combine(Path.GetTempPath(), "Influx", "Data");
     private static string netShareDataDirectory;
 
     /// <summary>
-    /// Gets or sets the local data folder.
+    /// Gets or sets the local data folder: the one set in the current execution flow, else the last one set, so
+    /// runtimes started side by side (e.g. by tests running in parallel) each keep the folder they set.
     /// </summary>
     public static string DataDirectory
     {
-        get => dataDirectory.Value ?? Path.Combine(Path.GetTempPath(), "Influx", "Data");
-        set => dataDirectory.Value = value;
+        get => flowDataDirectory.Value ?? dataDirectory;
+        set
+        {
+            dataDirectory = value;
+            flowDataDirectory.Value = value;
+        }
     }
 
     /// <summary>

@@ -242,6 +242,20 @@ public class TimeSeriesBase<T> : InfluxEntity, ITimeSeriesBase
     }
 
     /// <summary>
+    /// Gets the times of the forecasts saved into the series, in order.
+    /// </summary>
+    public IReadOnlyList<DateTime> ForecastTimes => forecastSamples.Keys.ToArray();
+
+    /// <summary>
+    /// Returns the samples saved with the forecast of <paramref name="forecastTime"/>, in time order (none when there is
+    /// no such forecast).
+    /// </summary>
+    public DataSample<T>[] GetForecastDataSamples(DateTime forecastTime)
+    {
+        return forecastSamples.TryGetValue(forecastTime, out var samples) ? samples.Values.ToArray() : Array.Empty<DataSample<T>>();
+    }
+
+    /// <summary>
     /// Returns the best sample in force at <paramref name="time"/> (the last one at or before it), or null.
     /// </summary>
     public DataSample<T> GetDataSample(DateTime time)
