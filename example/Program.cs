@@ -32,6 +32,7 @@ public static class Program
             case "import": return ImportCommand.Run(args);
             case "pollution": return PollutionCommand.Run(args);
             case "sync": return SyncCommand.Run(args);
+            case "run": return RunCommand.Run(args);
             default:
                 Console.Error.WriteLine("usage: start");
                 return 1;

@@ -132,7 +132,7 @@ public static class RunCommand
         if (junction != null)
         {
             var inflow = new FlowBoundaryConfiguration { Name = "Inflow" };
-            inflow.FlowBoundaryConditionalTimeSeries.TimeSeriesCollection.Add(Input(new FlowBoundaryConfigurationTimeSeries { NodeId = junction.Id }, Series("Inflow", i => 0.05 * (i % 12))));
+            inflow.FlowBoundaryConditionalTimeSeries.TimeSeriesCollection.Add(Input(new FlowBoundaryConfigurationTimeSeries { NodeId = junction.Id }, Series("Inflow", i => (i % 12) / 20.0)));
             runConfiguration.FlowBoundaryConfigurations.Add(inflow);
             foreach (var pollutant in model.Pollutants.Take(1))
             {
@@ -182,7 +182,7 @@ public static class RunCommand
             var lines = input.SkipWhile(l => l != $"[{section}]").Skip(1).TakeWhile(l => !l.StartsWith('[')).ToList();
             if (section == "OPTIONS")
             {
-                lines = lines.Where(l => l.Contains("START", StringComparison.Ordinal) || l.Contains("END", StringComparison.Ordinal) || l.StartsWith("REPORT_STEP", StringComparison.Ordinal)).ToList();
+                lines = lines.Where(l => new[] { "START", "END", "REPORT_STEP", "THREADS", "IGNORE_ROUTING" }.Any(o => l.Contains(o, StringComparison.Ordinal))).ToList();
             }
             else if (section == "TIMESERIES")
             {

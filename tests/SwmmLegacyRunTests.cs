@@ -122,8 +122,9 @@ public class SwmmLegacyRunTests
         Assert.Contains(inp, l => l.StartsWith("THEN WEIR W1 SETTING = TIMESERIES TS_HINDCAST_W1", StringComparison.Ordinal));
         Assert.Contains("IF NODE ST1 DEPTH > 2", inp);
 
-        Assert.Equal(Enumerable.Repeat(0.5, 13), j1.SimulationDepthTimeSeries.GetDataSamples(Time.AddHours(-2), Time).Select(s => s.Value));
-        Assert.Equal(new[] { Time.AddMinutes(-10), Time, Time.AddMinutes(-5), Time.AddMinutes(5) }, c1.SimulationFlowTimeSeries.ForecastTimes.Order());
+        var observed = j1.SimulationDepthTimeSeries.GetDataSamples(DateTime.MinValue, DateTime.MaxValue);
+        Assert.Equal(Enumerable.Range(-13, 15).Select(i => (Time.AddMinutes(5 * i), 0.5)), observed.Select(s => (s.Time, s.Value)));
+        Assert.Equal(new[] { Time, Time.AddMinutes(5) }, c1.SimulationFlowTimeSeries.ForecastTimes);
         Assert.Equal(Enumerable.Range(2, 12).Select(i => Time.AddMinutes(5 * i)), c1.SimulationFlowTimeSeries.GetForecastDataSamples(Time.AddMinutes(5)).Select(s => s.Time));
         Assert.Equal(new[] { 0.2, 2.5 }, new[] { Time.AddMinutes(-15), Time.AddMinutes(-5) }.Select(t => st1.SimulationDepthTimeSeries.GetDataSample(t).Value));
     }

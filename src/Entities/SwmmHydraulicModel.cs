@@ -561,7 +561,7 @@ namespace FendaVia.Influx.Swmm.Entities {
     /// <param name="context">An <see cref="AssetConnectorContext" /> instance.</param>
     /// <returns></returns>
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public async Task<AssetProviderSynchronizationResult> SynchronizeAsync(AssetConnectorContext context) {
+    public override async Task<AssetProviderSynchronizationResult> SynchronizeAsync(AssetConnectorContext context) {
       // The import service records added, updated and deleted entities in this context, and those
       // three lists make up the result.
       var context2 = new ImportContext(ServiceProvider.GetService<IConfigurationApplication>());
