@@ -33,6 +33,8 @@ public static class Program
             case "pollution": return PollutionCommand.Run(args);
             case "sync": return SyncCommand.Run(args);
             case "run": return RunCommand.Run(args);
+            case "legacy-run": return LegacyRunCommand.Run(args);
+            case "profile": return ProfileCommand.Run(args);
             default:
                 Console.Error.WriteLine("usage: start");
                 return 1;

@@ -1,15 +1,12 @@
-using System.IO.Compression;
-using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Influx.Entities;
 using FendaVia.Influx.Execution;
-using FendaVia.Influx.Hosting;
 using FendaVia.Influx.Spatial;
 using FendaVia.Influx.Swmm.Entities;
 using FendaVia.Influx.Swmm.Execution;
 using FendaVia.Influx.TimeSeries;
-using Lordetro.Em2s.Configuration.Services;
 using Xunit;
-using Xunit.Abstractions;
+using static FendaVia.Influx.Swmm.Tests.LegacyModels;
 
 namespace FendaVia.Influx.Swmm.Tests;
 
@@ -19,78 +16,6 @@ namespace FendaVia.Influx.Swmm.Tests;
 /// </summary>
 public class SwmmLegacyRunTests
 {
-    private const string Network = """
-        [TITLE]
-        Legacy sewer network
-
-        [OPTIONS]
-        FLOW_UNITS CMS
-        INFILTRATION HORTON
-        FLOW_ROUTING DYNWAVE
-        LINK_OFFSETS DEPTH
-        START_DATE 01/01/2024
-        START_TIME 00:00:00
-        END_DATE 01/01/2024
-        END_TIME 06:00:00
-        REPORT_STEP 00:05:00
-        WET_STEP 00:05:00
-        DRY_STEP 00:05:00
-        ROUTING_STEP 0:00:30
-
-        [JUNCTIONS]
-        J1 10 3 0.5 0 0
-        J2 9 3 0.4 0 0
-        J3 8.5 2.5 0.3 0 0
-
-        [OUTFALLS]
-        O1 8 FREE NO
-
-        [STORAGE]
-        ST1 9 3 0.2 FUNCTIONAL 10 0.5 100 0 0
-
-        [CONDUITS]
-        C1 J1 J2 100 0.013 0 0.1 0.2 0
-        C2 J3 O1 80 0.013 0 0 0.1 0
-
-        [ORIFICES]
-        OR1 ST1 J1 SIDE 0 0.65 NO 0
-
-        [WEIRS]
-        W1 J2 J3 TRANSVERSE 0.5 3.33 NO 0 0 YES
-
-        [XSECTIONS]
-        C1 CIRCULAR 1 0 0 0 1
-        C2 CIRCULAR 0.8 0 0 0 1
-        W1 RECT_OPEN 1.2 2 0 0
-        OR1 RECT_CLOSED 0.5 0.5 0 0
-
-        [CONTROLS]
-        ;;###RULE_PUMP_GROUP
-        ;;###RULE_LOCAL
-        RULE R1
-        IF NODE ST1 DEPTH > 2
-        THEN ORIFICE OR1 SETTING = 0.5
-        ;;###RULE_DYNAMIC
-
-        [COORDINATES]
-        J1 1000 2000
-        J2 1100 2000
-        J3 1150 2000
-        O1 1230 2000
-        ST1 950 2050
-
-
-        """;
-
-    private static readonly DateTime Time = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
-
-    private readonly ITestOutputHelper output;
-
-    public SwmmLegacyRunTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
-
     [Fact]
     public async Task HydraulicModelRunsTwoCyclesFromItsInputsAndSavesObservedAndForecastSamples()
     {
@@ -106,6 +31,8 @@ public class SwmmLegacyRunTests
         st1.HeadForceTimeSeries = new SwmmHotStartForcingInput { TimeSeries = Series(runtime, "ST1 level", i => 2.5) };
         var opening = new DynamicRuleInputTimeSeries();
         opening.Inputs.Add(new SwmmForcingInput { TimeSeries = Series(runtime, "W1 opening", i => 0.5 + 0.25 * (i % 2)) });
+        var grid = new SpatialTimeSeries { Name = "Flooding depth", SpatialGrid = new SpatialGridInflux { Columns = 2, Rows = 1, Cells = [Cell(0, 900, 1050), Cell(1, 1050, 1120)] } };
+        model.SpatialOutputs = [new SwmmSpatialHydraulicOuput { SpatialTimeSeries = grid }];
         runtime.EntityStore.Entities.Add(new WeirRule { Name = "W1 opening", Parent = model, Link = Entity<SwmmWeir>(runtime, "W1"), HindcastInput = opening, ForecastInput = opening });
 
         model.Execute(runtime.CreateTaskExecutionContext(Time));
@@ -122,55 +49,89 @@ public class SwmmLegacyRunTests
         Assert.Contains(inp, l => l.StartsWith("THEN WEIR W1 SETTING = TIMESERIES TS_HINDCAST_W1", StringComparison.Ordinal));
         Assert.Contains("IF NODE ST1 DEPTH > 2", inp);
 
+        // Samples up to each run's forecast time are observed, later ones belong to the run's forecast.
         var observed = j1.SimulationDepthTimeSeries.GetDataSamples(DateTime.MinValue, DateTime.MaxValue);
         Assert.Equal(Enumerable.Range(-13, 15).Select(i => (Time.AddMinutes(5 * i), 0.5)), observed.Select(s => (s.Time, s.Value)));
         Assert.Equal(new[] { Time, Time.AddMinutes(5) }, c1.SimulationFlowTimeSeries.ForecastTimes);
         Assert.Equal(Enumerable.Range(2, 12).Select(i => Time.AddMinutes(5 * i)), c1.SimulationFlowTimeSeries.GetForecastDataSamples(Time.AddMinutes(5)).Select(s => s.Time));
+        // The second cycle's hot start file carries the storage head forced from its series.
         Assert.Equal(new[] { 0.2, 2.5 }, new[] { Time.AddMinutes(-15), Time.AddMinutes(-5) }.Select(t => st1.SimulationDepthTimeSeries.GetDataSample(t).Value));
+        var field = grid.GetForecastDataSamples(Time.AddMinutes(5)).Last().Value;
+        Assert.Equal((0.5, 0.4), (field[0, 0], field[1, 0]));
+        Assert.Contains(runtime.ComputeDispatcherFactory.Dispatchers.SelectMany(d => d.Computes), c => c.TimeSeries == grid && c.ForecastTime == Time.AddMinutes(5));
     }
 
-    private static async Task<(ModuleRuntime Runtime, SwmmHydraulicModel Model)> ImportHydraulic()
+    [Fact]
+    public async Task HydrologicModelRunsTwoCyclesFromRainTemperatureAndPollutionAndSavesTheCatchmentSeries()
     {
-        var projection = new ProjectionSystem { Name = "WGS 84" };
-        var model = new SwmmHydraulicModel { Name = "Network", Projection = projection, Initialization = TimeSpan.FromHours(1), Forecast = TimeSpan.FromHours(1) };
-        var runtime = TestRuntime.Start(projection, model);
-        runtime.ApplySynchronizationResult(await model.SynchronizeAsync(new AssetConnectorContext { AssetConnectorFileContent = Package(("network.inp", Network)) }));
-        return (runtime, model);
-    }
+        var (runtime, model) = await ImportHydrologic();
+        var s1 = Entity<FendaVia.Influx.Entities.Catchment>(runtime, "S1");
+        var tss = Entity<Entities.Pollutant>(runtime, "TSS");
 
-    private static SwmmModelExecution<TModel>[] Runs<TModel>(ModuleRuntime runtime, TModel model) where TModel : FendaVia.Influx.Entities.Model, ISwmmModel
-    {
-        return runtime.ModelExecutionRepository.GetModelExecution<SwmmModelExecution<TModel>>(new ModelExecutionCriteria(model, DateTime.MinValue, DateTime.MaxValue, false)).ToArray();
-    }
+        model.Execute(runtime.CreateTaskExecutionContext(Time));
+        model.Execute(runtime.CreateTaskExecutionContext(Time.AddMinutes(5)));
 
-    private static T Entity<T>(ModuleRuntime runtime, string name) where T : EntityBase
-    {
-        return runtime.EntityStore.GetEntities<T>().Single(e => e.Name == name);
-    }
+        var runs = Runs(runtime, model);
+        Assert.Equal(new[] { "Hindcast 11:50 True", "Forecast 12:00 True", "Hindcast 11:55 True", "Forecast 12:05 True" }, runs.Select(r => $"{r.Name} {r.ForecastTime:HH:mm} {r.Success}"));
+        Assert.True(File.Exists(Path.Combine(runs[2].RunDirectory, "output.out")));
+        var inp = File.ReadAllLines(Path.Combine(runs[2].RunDirectory, "Model.inp"));
+        Assert.Contains("IGNORE_ROUTING\tYES", inp);
+        Assert.Contains("USE\tHOTSTART\t\"HOTSTART_UP_1.HSF\"", inp);
+        Assert.Contains(inp, l => l.StartsWith("R_S1\tINTENSITY\t", StringComparison.Ordinal) && l.EndsWith("TIMESERIES\tTS_S1", StringComparison.Ordinal));
+        Assert.Contains("TIMESERIES    TEMPERATURE", inp);
+        Assert.Contains(inp, l => l.StartsWith("LANDUSE_S1\tTSS\tEXT\t", StringComparison.Ordinal) && l.Contains("TS_S1_TSS", StringComparison.Ordinal));
+        Assert.Contains(inp, l => l.StartsWith("TS_S1\t", StringComparison.Ordinal));
 
-    /// <summary>
-    /// A series in the store with a sample every 5 minutes from 2 hours before to 2 hours after <see cref="Time"/>.
-    /// </summary>
-    private static ScalarTimeSeries Series(ModuleRuntime runtime, string name, Func<int, double> value)
-    {
-        var series = new ScalarTimeSeries { Name = name };
-        series.SaveDataSamplesAsync(Enumerable.Range(0, 49).Select(i => InfluxDataSampleHelper.CreateRaw(Time.AddMinutes(5 * i - 120), value(i))).ToArray()).GetAwaiter().GetResult();
-        runtime.EntityStore.Entities.Add(series);
-        return series;
-    }
-
-    private static byte[] Package(params (string Name, string Text)[] files)
-    {
-        using var stream = new MemoryStream();
-        using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
+        foreach (var series in new[] { Entity<HydrologyModelOutput>(runtime, "S1").FlowTimeSeries, model.GetPollutantSerie(s1, tss), model.GetSnowDepthSerie(s1) })
         {
-            foreach (var (name, text) in files)
-            {
-                using var writer = new StreamWriter(archive.CreateEntry(name).Open());
-                writer.Write(text);
-            }
+            Assert.Equal(Enumerable.Range(-13, 15).Select(i => Time.AddMinutes(5 * i)), series.GetDataSamples(DateTime.MinValue, DateTime.MaxValue).Select(s => s.Time));
+            Assert.Equal(new[] { Time, Time.AddMinutes(5) }, series.ForecastTimes);
         }
+    }
 
-        return stream.ToArray();
+    [Fact]
+    public async Task ManualAndOfflineRunsTakeTheirWindowsAndAFailedEngineRunIsRecordedAsFaulty()
+    {
+        var (runtime, model) = await ImportHydraulic();
+        var j1 = Entity<Junction>(runtime, "J1");
+        j1.SaveDepthResults = true;
+        runtime.SaveEntities(j1);
+        model.FaultTimeSeries = new ScalarTimeSeries { Name = "Fault" };
+
+        // Manual run: the user's window, cold; the next defaults start where its forecast time is.
+        var options = Assert.IsType<SwmmRunUserParameters>(model.GetUserRunDefaultOptions());
+        Assert.True(options.ColdStart);
+        options.TimeOfForecast = options.TimeOfForecast.AddHours(-1);
+        options.HindcastMinutes = 30;
+        options.ForecastMinutes = 20;
+        var manual = runtime.CreateTaskExecutionContext(options.TimeOfForecast);
+        manual.Parameters = options;
+        model.Execute(manual);
+        var runs = Runs(runtime, model);
+        Assert.Equal(new[] { (TimeSpan.FromMinutes(30), TimeSpan.Zero), (TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(20)) }, runs.Select(r => (r.Hindcast, r.Forecast)));
+        Assert.DoesNotContain(File.ReadAllLines(Path.Combine(runs[0].RunDirectory, "Model.inp")), l => l.StartsWith("USE", StringComparison.Ordinal));
+        var next = Assert.IsType<SwmmRunUserParameters>(model.GetUserRunDefaultOptions());
+        Assert.False(next.ColdStart);
+        Assert.Equal((next.TimeOfForecast - runs[1].ForecastTime).TotalMinutes, next.HindcastMinutes);
+
+        // Offline simulation, one step: a cold hindcast over the initialization, then the forecast to the end; in a
+        // simulation the run's window is cleared from the result series before the samples are saved.
+        await j1.SimulationDepthTimeSeries.SaveDataSamplesAsync([InfluxDataSampleHelper.CreateRaw(Time.AddMinutes(-58), 9)]);
+        InfluxAsyncQueryOptions.SimulationId = 1;
+        model.ExecuteOffline(runtime.CreateOfflineExecutionContext(Time, Time.AddMinutes(30), true));
+        InfluxAsyncQueryOptions.SimulationId = null;
+        runs = Runs(runtime, model);
+        Assert.Equal(new[] { (Time, TimeSpan.FromHours(1), TimeSpan.Zero), (Time.AddMinutes(30), TimeSpan.FromMinutes(30), TimeSpan.Zero) }, runs.Skip(2).Select(r => (r.ForecastTime, r.Hindcast, r.Forecast)));
+        // The 11:02 sample is cleared by the hindcast; the forecast's window (12:00 to 12:30) also clears the hindcast's
+        // last sample, at 12:00, and the engine reports from one step after the start.
+        Assert.Equal(Enumerable.Range(-11, 18).Where(i => i != 0).Select(i => (Time.AddMinutes(5 * i), 0.5)), j1.SimulationDepthTimeSeries.GetDataSamples(Time.AddHours(-1), Time.AddHours(1)).Select(s => (s.Time, s.Value)));
+
+        // The engine refuses the input file: the run is saved as failed, the model's fault series flags it.
+        model.FileContent = System.Text.Encoding.UTF8.GetBytes(Network.Replace("C2 J3 O1", "C2 J3 O9", StringComparison.Ordinal));
+        Assert.Throws<InvalidOperationException>(() => model.Execute(runtime.CreateTaskExecutionContext(Time.AddHours(1))));
+        var failed = Runs(runtime, model).Last();
+        Assert.False(failed.Success);
+        Assert.Contains(SwmmResources.SwmmRunSwmmCrashed, failed.Errors, StringComparison.Ordinal);
+        Assert.Equal(new[] { 1.0, 1.0 }, new[] { failed.ForecastTime, Time.AddHours(1) }.Select(t => model.FaultTimeSeries.GetDataSample(t).Value));
     }
 }

@@ -306,9 +306,8 @@ public class SwmmModelRunTests
     }
 
     /// <summary>
-    /// A SwmmModel synchronised from a package (the input file and a side file) in a runtime started in the test's flow,
-    /// with its result series and a run configuration scheduled every hour (6 h hindcast, 1 h initialization, 2 h
-    /// forecast).
+    /// A SwmmModel synchronised from a package (the input file and a side file) in a started runtime, with its result
+    /// series and a run configuration scheduled every hour (6 h hindcast, 1 h initialization, 2 h forecast).
     /// </summary>
     private sealed class Network
     {

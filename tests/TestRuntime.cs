@@ -1,6 +1,11 @@
 using FendaVia.Em2s;
 using FendaVia.Influx.Hosting;
 using Microsoft.Extensions.Configuration;
+using Xunit;
+
+// The platform's environment (InfluxEnvironment.DataDirectory, the module's SwmmEnvironment) is process-wide and each
+// runtime sets it when it starts, so the tests start their runtimes one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace FendaVia.Influx.Swmm.Tests;
 

@@ -313,22 +313,16 @@ public static class InfluxAsyncQueryOptions
 /// </summary>
 public static class InfluxEnvironment
 {
-    private static readonly AsyncLocal<string> flowDataDirectory = new AsyncLocal<string>();
     private static string dataDirectory = Path.Combine(Path.GetTempPath(), "Influx", "Data");
     private static string netShareDataDirectory;
 
     /// <summary>
-    /// Gets or sets the local data folder: the one set in the current execution flow, else the last one set, so
-    /// runtimes started side by side (e.g. by tests running in parallel) each keep the folder they set.
+    /// Gets or sets the local data folder.
     /// </summary>
     public static string DataDirectory
     {
-        get => flowDataDirectory.Value ?? dataDirectory;
-        set
-        {
-            dataDirectory = value;
-            flowDataDirectory.Value = value;
-        }
+        get => dataDirectory;
+        set => dataDirectory = value;
     }
 
     /// <summary>
@@ -336,7 +330,7 @@ public static class InfluxEnvironment
     /// </summary>
     public static string NetShareDataDirectory
     {
-        get => netShareDataDirectory ?? DataDirectory;
+        get => netShareDataDirectory ?? dataDirectory;
         set => netShareDataDirectory = value;
     }
 

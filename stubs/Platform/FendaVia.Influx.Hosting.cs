@@ -113,6 +113,8 @@ public class ModuleRuntime
         ServiceCollection.AddSingleton<IEntityStore>(EntityStore);
         ServiceCollection.AddTransient<IExecutionEntityStore>(_ => new ExecutionEntityStore(EntityStore.Entities.OfType<EntityBase>()));
         ServiceCollection.AddSingleton<ITimeSeriesTrackerManager>(TrackerManager);
+        ServiceCollection.AddSingleton<Lordetro.Em2s.Application.TimeSeries.ITimeSeriesManager>(new Lordetro.Em2s.Application.TimeSeries.TimeSeriesManager());
+        ServiceCollection.AddSingleton<IModelExecutionRepository>(ModelExecutionRepository);
         ServiceCollection.AddSingleton<IHydraulicModelRunServiceFactory>(RunServiceFactory);
         ServiceCollection.AddSingleton<IHierarchyGroupProvider>(HierarchyGroups);
         ServiceCollection.AddSingleton<IHierarchyService>(Hierarchies);
@@ -153,6 +155,26 @@ public class ModuleRuntime
     }
 
     /// <summary>
+    /// Creates the context an offline simulation gives a task over <paramref name="startTime"/> to
+    /// <paramref name="endTime"/>: as <see cref="CreateTaskExecutionContext"/>, at the start of the simulation.
+    /// </summary>
+    public FendaVia.Influx.OfflineSimulation.OfflineSimulationExecutionContext CreateOfflineExecutionContext(DateTime startTime, DateTime endTime, bool singleStepMode)
+    {
+        return new FendaVia.Influx.OfflineSimulation.OfflineSimulationExecutionContext
+        {
+            CurrentTime = startTime,
+            StartTime = startTime,
+            EndTime = endTime,
+            SingleStepMode = singleStepMode,
+            IsStartupTask = true,
+            EntityStore = Services.GetRequiredService<IExecutionEntityStore>(),
+            ModelExecutionRepository = ModelExecutionRepository,
+            ServiceProvider = Services,
+            ComputeDispatcherFactory = ComputeDispatcherFactory,
+        };
+    }
+
+    /// <summary>
     /// Applies the result of an asset provider synchronization to the store as the platform does: keeps the entities it
     /// added and drops those it deleted; updated entities are already the store's.
     /// </summary>
@@ -180,6 +202,22 @@ public class ModuleRuntime
         EntityStore.Entities.RemoveAll(e => e is EntityBase entity && !repository.Entities.Contains(entity));
         EntityStore.Entities.AddRange(repository.Entities.Where(e => !EntityStore.Entities.Contains(e)));
         return context;
+    }
+
+    /// <summary>
+    /// Deletes entities as the configurator does: runs the delete step of each over a repository of the store and removes
+    /// it, then drops from the store what is no longer in the repository.
+    /// </summary>
+    public void DeleteEntities(params InfluxEntity[] entities)
+    {
+        var repository = new FendaVia.Influx.Configuration.Service.ConfigurationRepository(EntityStore.Entities.OfType<EntityBase>());
+        foreach (var entity in entities)
+        {
+            entity.DeleteEntity(repository);
+            repository.Delete(entity);
+        }
+
+        EntityStore.Entities.RemoveAll(e => e is EntityBase entity && !repository.Entities.Contains(entity));
     }
 
     /// <summary>
