@@ -4,6 +4,7 @@ using FendaVia.Em2s.TimeSeries;
 using FendaVia.Influx.Em2sExtensions.Hierarchies;
 using FendaVia.Influx.Entities;
 using FendaVia.Influx.Hosting;
+using FendaVia.Influx.Module;
 using FendaVia.Influx.Swmm.Configuration;
 using FendaVia.Influx.Swmm.Entities;
 using FendaVia.Influx.Swmm.Entities.Pollution;
@@ -38,6 +39,7 @@ public class ModuleStartTests
         Assert.Equal(new[] { typeof(ISwmmModel), typeof(SwmmModel) }, runtime.HierarchyGroups.Groups.Select(g => g.Value));
         Assert.Equal(new[] { typeof(SwmmHydraulicModelHierarchyNodeGrouper), typeof(SwmmHydrologicModelHierarchyNodeGrouper) }, runtime.RuntimeContext.EntityHierarchyNodeGroupers.Select(g => g.GrouperType));
         Assert.Single(runtime.Hierarchies.GetHierarchyExtenders(StandardHierarchies.System));
+        Assert.Contains(typeof(PollutionApiProvider), runtime.RuntimeContext.Features.Get<ConfiguratorFeatureOptions>().ObjectTypes);
         Assert.Equal(new ITimeSeriesBase[] { series }, runtime.TrackerManager.Dependencies[model.Id]);
         Assert.Equal("localhost", SwmmEnvironment.RemoteNodeAddress);
     }
