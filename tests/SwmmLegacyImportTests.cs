@@ -137,6 +137,51 @@ public class SwmmLegacyImportTests
     }
 
     [Fact]
+    public async Task FilesEndingOnAnySectionAndConduitsWithoutMaxFlowImport()
+    {
+        const string Tank = """
+            [OPTIONS]
+            FLOW_UNITS CMS
+
+            [JUNCTIONS]
+            N1 10 3 0 0 0
+
+            [OUTFALLS]
+            EXIT 8 FREE NO
+
+            [STORAGE]
+            TANK 8.5 4 1 FUNCTIONAL 10 0.5 100 0 0
+
+            [CONDUITS]
+            P10 N1 TANK 150 0.013 0 0 0.15
+
+            [ORIFICES]
+            OR9 TANK EXIT SIDE 0 0.65 NO 0
+
+            [COORDINATES]
+            N1 100 200
+            TANK 150 200
+            EXIT 200 200
+
+            """;
+        const string Controls = "\n[CONTROLS]\n;;###RULE_PUMP_GROUP\n;;###RULE_DYNAMIC\n;;###RULE_LOCAL\nRULE R1\nIF NODE TANK DEPTH > 2\nTHEN ORIFICE OR9 SETTING = 0.5\n";
+
+        ModuleRuntime runtime = null;
+        foreach (var text in new[] { Tank, Tank + "\n[TAGS]", Tank + Controls })
+        {
+            (runtime, var model) = StartHydraulic();
+
+            await Synchronize(runtime, model, Package(("network.inp", text)));
+
+            var exit = model.Projection.ConvertToWgs(200, 200);
+            Assert.Equal((exit.Latitude, exit.Longitude), (Entity<Outfall>(runtime, "EXIT").Location.Latitude, Entity<Outfall>(runtime, "EXIT").Location.Longitude));
+            Assert.Equal(0.15, Entity<Conduit>(runtime, "P10").InitFlow);
+        }
+
+        Assert.Single(runtime.EntityStore.GetEntities<RuleLocal>(), e => e.Name == "R1");
+    }
+
+    [Fact]
     public async Task NodeAndLinkFiltersLimitTheImportAndAreThenRequired()
     {
         var (runtime, model) = StartHydraulic();

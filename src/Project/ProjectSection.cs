@@ -37,13 +37,10 @@ namespace FendaVia.Influx.Swmm.Project
                 // the same text appears twice.
                 var index = Array.IndexOf(lines, lineName);
                 index++;
-                // A header on the last line makes index equal to the length, so this read throws
-                // IndexOutOfRangeException.
-                var line = lines[index];
-                // The loop stops before reading the final line of the file, so the last line of
-                // the last section is never added.
-                while (!line.StartsWith("[") && index + 1 != lines.Length)
+                // The section ends at the next header or at the end of the file.
+                while (index < lines.Length && !lines[index].StartsWith("["))
                 {
+                    var line = lines[index];
                     // Comment lines starting with ";" and blank lines are dropped; every other
                     // line becomes one ProjectLine.
                     if (!line.StartsWith(";", StringComparison.InvariantCultureIgnoreCase) && !string.IsNullOrWhiteSpace(line))
@@ -52,7 +49,6 @@ namespace FendaVia.Influx.Swmm.Project
                         content.Add(projectLine);
                     }
                     index++;
-                    line = lines[index];
                 }
             }
             return content;
@@ -73,7 +69,6 @@ namespace FendaVia.Influx.Swmm.Project
             if (lineName != null)
             {
                 var index = Array.IndexOf(lines, lineName) + 1;
-                var line = lines[index];
                 // All three group tags must be present, and exactly three lines may start with
                 // ;;###RULE; otherwise the whole section is rejected.
                 if (lines.Where(e => e.StartsWith(StartTagRule)).Count() == 3 && 
@@ -81,10 +76,9 @@ namespace FendaVia.Influx.Swmm.Project
                     lines.FirstOrDefault(e => LocalRuleGroup.Equals(e, StringComparison.InvariantCultureIgnoreCase)) != null && 
                     lines.FirstOrDefault(e => DynamicRuleGroup.Equals(e, StringComparison.InvariantCultureIgnoreCase)) != null)
                 {
-                    // Unlike Process, there is no end-of-array check here; a CONTROLS section with
-                    // no later "[" header runs past the end and throws.
-                    while (!line.StartsWith("["))
+                    while (index < lines.Length && !lines[index].StartsWith("["))
                     {
+                        var line = lines[index];
                         if (!string.IsNullOrWhiteSpace(line))
                         {
                             if (line.StartsWith(StartTagRule, StringComparison.InvariantCultureIgnoreCase))
@@ -146,7 +140,6 @@ namespace FendaVia.Influx.Swmm.Project
                             }
                         }
                         index++;
-                        line = lines[index];
                     }
 
                     // Flushes the last rule, since no further tag or RULE line arrives to close

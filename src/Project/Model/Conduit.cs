@@ -33,10 +33,10 @@ namespace FendaVia.Influx.Swmm.Project.Model
                     this.OutletOffset = SwmmParser.ParseDouble(line.Properties[5], ProjectResources.FormatErrorOnDoubleParse);
                 }
 
-                // A null initial or maximum flow becomes 0, so a missing max flow is written back
+                // An absent initial or maximum flow becomes 0, so a missing max flow is written back
                 // as 0.
-                this.InitFlow = line.Properties[6] != null ? SwmmParser.ParseDouble(line.Properties[6], ProjectResources.FormatErrorOnDoubleParse) : 0;
-                this.MaxFlow = line.Properties[7] != null ? SwmmParser.ParseDouble(line.Properties[7], ProjectResources.FormatErrorOnDoubleParse) : 0;
+                this.InitFlow = SwmmParser.ParseOptionalDouble(line.Properties, 6, 0, ProjectResources.FormatErrorOnDoubleParse);
+                this.MaxFlow = SwmmParser.ParseOptionalDouble(line.Properties, 7, 0, ProjectResources.FormatErrorOnDoubleParse);
             }
             catch(Exception)
             {
