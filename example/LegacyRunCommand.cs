@@ -22,8 +22,9 @@ namespace FendaVia.Influx.Swmm.Example;
 /// Hydraulic: depth results on every node, flow on every link, an inflow at the first junction, a level at the first
 /// outfall, a dry weather flow at the second junction, the head of every storage forced at hot start and an opening
 /// rule on every weir. Hydrologic: a catchment of the imported sub-catchments with their rainfall, a temperature and
-/// the pollution production of every pollutant; its results are read from the binary <c>output.out</c>. Prints the run folders, sections of their <c>Model.inp</c> and the
-/// samples saved per series.
+/// the pollution production of every pollutant; its results are read from the binary <c>output.out</c>, and a
+/// production sample changed before the second cycle makes its hindcast start at the change. Prints the run folders,
+/// sections of their <c>Model.inp</c> and the samples saved per series.
 /// </summary>
 public static class LegacyRunCommand
 {
@@ -54,10 +55,16 @@ public static class LegacyRunCommand
             (runtime, model, execute, series) = (hydrologicRuntime, hydrologicModel, hydrologicModel.Execute, hydrologicSeries);
         }
 
-        foreach (var cycle in new[] { time, time.AddMinutes(5) })
+        execute(runtime.CreateTaskExecutionContext(time));
+        if (model is SwmmHydrologicModel hydrologic)
         {
-            execute(runtime.CreateTaskExecutionContext(cycle));
+            var catchment = hydrologic.Catchment.GetSubCatchments(runtime.EntityStore.Entities).First();
+            var pollutant = runtime.EntityStore.GetEntities<Entities.Pollutant>().First(p => p.Parent?.Id == model.Id);
+            PollutionConnector.GetProductionSerie(catchment, pollutant).SaveDataSamplesAsync([InfluxDataSampleHelper.CreateRaw(time.AddMinutes(-40), 30)]).GetAwaiter().GetResult();
+            Console.WriteLine($"Before the second cycle: pollution production of {catchment.Name} / {pollutant.Name} changed at {time.AddMinutes(-40):HH:mm}");
         }
+
+        execute(runtime.CreateTaskExecutionContext(time.AddMinutes(5)));
 
         var runs = runtime.ModelExecutionRepository.GetModelExecution<ModelExecution>(new ModelExecutionCriteria(model, DateTime.MinValue, DateTime.MaxValue, false)).ToArray();
         foreach (var run in runs)
@@ -168,7 +175,9 @@ public static class LegacyRunCommand
             series.Add((catchment.Name, model.GetSnowDepthSerie(catchment)));
         }
 
-        return (runtime, model, series);
+        // The scheduler's runtime loads the configured store; the module registers the pollution series with the
+        // tracker when it starts.
+        return (ModuleRuntime.Start(new SwmmModule(), Configuration(), [.. runtime.EntityStore.Entities]), model, series);
     }
 
     /// <summary>

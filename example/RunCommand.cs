@@ -20,12 +20,12 @@ using Microsoft.Extensions.Configuration;
 namespace FendaVia.Influx.Swmm.Example;
 
 /// <summary>
-/// <c>run &lt;package.zip&gt; &lt;time of forecast&gt;</c>: synchronises a SwmmModel from a zipped SWMM package, gives
-/// its hourly run configuration one boundary of each kind fed by generated series (rain on every catchment, inflow and
-/// the first pollutant at the first junction, a level at the first outfall, a named series <c>TS_BASE</c>), a position
-/// rule on the first weir and an initial level for the first storage node, then runs the scheduled task at the time of
-/// forecast and one hour later. Prints the run folders, the sections written into each <c>Model.inp</c> and the
-/// results saved per element.
+/// <c>run &lt;package.zip&gt; &lt;time of forecast&gt;</c>: synchronises a SwmmModel from a zipped SWMM package, saves
+/// it with its flow, depth, volume and speed results enabled, gives its hourly run configuration one boundary of each
+/// kind fed by generated series (rain on every catchment, inflow and the first pollutant at the first junction, a level
+/// at the first outfall, a named series <c>TS_BASE</c>), a position rule on the first weir and an initial level for the
+/// first storage node, then runs the scheduled task at the time of forecast and one hour later. Prints the run folders, the sections written into each <c>Model.inp</c> and the
+/// results saved per element in the series the save created.
 /// </summary>
 public static class RunCommand
 {
@@ -53,13 +53,14 @@ public static class RunCommand
             ExecutableProfileName = "Swmm5",
             Projection = new ProjectionSystem { Name = "WGS 84 / UTM 31N", EpsgCode = 32631 },
             WriteTimeSeriesInExternalFiles = false,
-            FlowTimeSeries = new KeyValueTableTimeSeries(),
-            LevelTimeSeries = new KeyValueTableTimeSeries(),
-            VolumeTimeSeries = new KeyValueTableTimeSeries(),
-            SpeedTimeSeries = new KeyValueTableTimeSeries(),
+            IsFlowEnabled = true,
+            IsWaterDepthEnabled = true,
+            IsVolumeEnabled = true,
+            IsSpeedEnabled = true,
         };
         var runtime = ModuleRuntime.Start(new SwmmModule(), configuration, model, model.Projection);
         runtime.ApplySynchronizationResult(model.SynchronizeAsync(new AssetConnectorContext { AssetConnectorFileContent = File.ReadAllBytes(args[1]) }).GetAwaiter().GetResult());
+        runtime.SaveEntities(model);
 
         var runConfiguration = new SwmmModelRunConfiguration
         {
@@ -91,10 +92,10 @@ public static class RunCommand
         }
 
         Console.WriteLine("Results:");
-        PrintResults("flow", model.FlowTimeSeries);
-        PrintResults("level", model.LevelTimeSeries);
-        PrintResults("volume", model.VolumeTimeSeries);
-        PrintResults("speed", model.SpeedTimeSeries);
+        PrintResults(model.FlowTimeSeries);
+        PrintResults(model.LevelTimeSeries);
+        PrintResults(model.VolumeTimeSeries);
+        PrintResults(model.SpeedTimeSeries);
         return 0;
     }
 
@@ -194,12 +195,12 @@ public static class RunCommand
         }
     }
 
-    private static void PrintResults(string name, KeyValueTableTimeSeries series)
+    private static void PrintResults(KeyValueTableTimeSeries series)
     {
         foreach (var key in series.Keys)
         {
             var samples = series.GetKeyTimeSeries(key).GetBestDataSamples(DateTime.MinValue, DateTime.MaxValue);
-            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  {0} {1}: {2} values {3:HH:mm} to {4:HH:mm}, {5}", key, name, samples.Length, samples.First().Time, samples.Last().Time, string.Join(" ", samples.Select(s => s.Value.ToString("0.###", CultureInfo.InvariantCulture)))));
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  {0} in {1}: {2} values {3:HH:mm} to {4:HH:mm}, {5}", key, series.Name, samples.Length, samples.First().Time, samples.Last().Time, string.Join(" ", samples.Select(s => s.Value.ToString("0.###", CultureInfo.InvariantCulture)))));
         }
     }
 }

@@ -306,8 +306,9 @@ public class SwmmModelRunTests
     }
 
     /// <summary>
-    /// A SwmmModel synchronised from a package (the input file and a side file) in a started runtime, with its result
-    /// series and a run configuration scheduled every hour (6 h hindcast, 1 h initialization, 2 h forecast).
+    /// A SwmmModel synchronised from a package (the input file and a side file) in a started runtime, with its flow,
+    /// depth, volume and speed results enabled and a run configuration scheduled every hour (6 h hindcast, 1 h
+    /// initialization, 2 h forecast).
     /// </summary>
     private sealed class Network
     {
@@ -325,10 +326,10 @@ public class SwmmModelRunTests
                 ExecutableProfileName = "Swmm5",
                 WriteTimeSeriesInExternalFiles = false,
                 Projection = new ProjectionSystem { Name = "Local" },
-                FlowTimeSeries = new KeyValueTableTimeSeries(),
-                LevelTimeSeries = new KeyValueTableTimeSeries(),
-                VolumeTimeSeries = new KeyValueTableTimeSeries(),
-                SpeedTimeSeries = new KeyValueTableTimeSeries(),
+                IsFlowEnabled = true,
+                IsWaterDepthEnabled = true,
+                IsVolumeEnabled = true,
+                IsSpeedEnabled = true,
             };
             RunConfiguration = new SwmmModelRunConfiguration
             {
@@ -356,7 +357,7 @@ public class SwmmModelRunTests
         public ModuleRuntime Runtime { get; }
 
         /// <summary>
-        /// Synchronises the model from the package, as the asset connector does.
+        /// Synchronises the model from the package, as the asset connector does, then saves it as the configurator does.
         /// </summary>
         public async Task<Network> SynchronizeAsync()
         {
@@ -375,6 +376,7 @@ public class SwmmModelRunTests
             }
 
             await Model.SynchronizeAsync(new AssetConnectorContext { AssetConnectorFileContent = package.ToArray() });
+            Runtime.SaveEntities(Model);
             return this;
         }
 
