@@ -182,6 +182,20 @@ public class SwmmLegacyImportTests
     }
 
     [Fact]
+    public async Task RecordsWithValuesThatSwmmDoesNotKnowAreRefused()
+    {
+        foreach (var (line, unknown) in new[] { ("O1 8 FREE NO", "O1 8 SOMETIMES NO"), ("W1 ST2 O2 TRANSVERSE", "W1 ST2 O2 ROUND"), ("J1 10 3 0.5 0 0", "J1 10 3 0.5 0 0 11") })
+        {
+            var (runtime, model) = StartHydraulic();
+
+            var refused = await Assert.ThrowsAsync<NotSupportedException>(() => Synchronize(runtime, model, Package(("network.inp", Network.Replace(line, unknown)))));
+
+            Assert.StartsWith(string.Format(SwmmResources.NoUpdated, string.Empty), refused.Message);
+            Assert.Empty(runtime.EntityStore.GetEntities<NodeSwmm>());
+        }
+    }
+
+    [Fact]
     public async Task NodeAndLinkFiltersLimitTheImportAndAreThenRequired()
     {
         var (runtime, model) = StartHydraulic();

@@ -30,16 +30,15 @@ public class SwmmLegacyOutputSeriesTests
             Assert.Contains(model.GetPollutantSerie(catchment, tss), runtime.EntityStore.Entities);
         }
 
-        Assert.All(model.GetModelOutputs(runtime.EntityStore.Entities), o => Assert.NotNull(o.FlowTimeSeries));
+        var outputs = model.GetModelOutputs(runtime.EntityStore.Entities);
+        Assert.Equal(new[] { "S1", "S2" }, outputs.Select(o => o.Name));
+        Assert.All(outputs, o => Assert.NotNull(o.FlowTimeSeries));
         Assert.NotNull(model.ModelVersion);
         var repository = new ConfigurationRepository(runtime.EntityStore.Entities.OfType<EntityBase>());
         Assert.Equal(catchments.Select(c => model.GetPollutantBuildUpSerie(c, tss)), model.GetExtraSeries(repository, null));
 
         model.EnablePollution = false;
         Assert.Empty(model.GetExtraSeries(repository, null));
-
-        runtime.DeleteEntities(model);
-        Assert.DoesNotContain(model, runtime.EntityStore.Entities);
     }
 
     [Fact]

@@ -121,15 +121,7 @@ public class SwmmModelRunTests
         var manual = network.Runtime.CreateTaskExecutionContext(DateTime.UtcNow);
         manual.Parameters = parameters;
         network.RunConfiguration.CreateAssociatedTask().Execute(manual);
-        var offline = network.Runtime.CreateTaskExecutionContext(Noon);
-        network.RunConfiguration.CreateAssociatedOfflineTask().ExecuteOffline(new OfflineSimulationExecutionContext
-        {
-            CurrentTime = offline.CurrentTime,
-            EntityStore = offline.EntityStore,
-            ModelExecutionRepository = offline.ModelExecutionRepository,
-            ServiceProvider = offline.ServiceProvider,
-            ComputeDispatcherFactory = offline.ComputeDispatcherFactory,
-        });
+        network.RunConfiguration.CreateAssociatedOfflineTask().ExecuteOffline(network.Runtime.CreateOfflineExecutionContext(Noon, Noon.AddHours(2), true));
 
         // A manual observation covers the whole hindcast; the forecast continues from it.
         Assert.Equal(TimeSpan.FromHours(6), parameters.HindcastPeriod);

@@ -116,14 +116,6 @@ public class ProjectRoundTripTests
         Assert.Equal(new[] { "C1", "C2", "W1", "P1", "OR1", "OL1" }, project.ProjectLinks.Select(l => l.NameId));
     }
 
-    [Fact]
-    public void RecordsRefuseValuesTheyDoNotKnow()
-    {
-        Assert.Throws<NotSupportedException>(() => new Outfall(new ProjectLine("O1 8 SOMETIMES NO")));
-        Assert.Throws<NotSupportedException>(() => new Weir(new ProjectLine("W1 A B ROUND 1 3.33 NO 0 0")));
-        Assert.Throws<NotSupportedException>(() => new Junction(new ProjectLine("J1 10 3 0.5 0 0 11")));
-    }
-
     private static string[] SectionLines(IEnumerable<string> lines, string section)
     {
         return lines.Select(l => l.Trim())
