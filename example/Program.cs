@@ -1,6 +1,7 @@
 // The platform's part: loads SwmmModule into the platform stand-in and calls the module's jobs.
 using FendaVia.Em2s;
 using FendaVia.Em2s.Hierarchies;
+using FendaVia.Em2s.TimeSeries;
 using FendaVia.Influx.Em2sExtensions.Hierarchies;
 using FendaVia.Influx.Entities;
 using FendaVia.Influx.Hosting;
@@ -45,13 +46,21 @@ public static class Program
     {
         var hydraulicModel = new SwmmHydraulicModel { Name = "Network" };
         var hydrologicModel = new SwmmHydrologicModel { Name = "Catchments" };
+        var start = new DateTime(2024, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+        var pump1 = new Pump { Name = "P1", Parent = hydraulicModel, AvailabilityTimeSeries = Availability(start, (0, 1), (5, 1), (10, 0)) };
+        var pump2 = new Pump { Name = "P2", Parent = hydraulicModel, AvailabilityTimeSeries = Availability(start, (0, 1), (10, 1)) };
+        var group = new PumpGroup { Name = "G1", Parent = hydraulicModel };
+        group.PumpsDependency.Add(pump1);
+        group.PumpsDependency.Add(pump2);
         var runtime = ModuleRuntime.Start(new SwmmModule(), configuration,
             hydraulicModel,
             hydrologicModel,
             new Junction { Name = "J1", Parent = hydraulicModel, SaveDepthResults = true },
             new Junction { Name = "J2", Parent = hydraulicModel },
             new Conduit { Name = "C1", Parent = hydraulicModel, SaveFlowResults = true },
-            new Pump { Name = "P1", Parent = hydraulicModel },
+            pump1,
+            pump2,
+            group,
             new HydrologyModelOutput { Name = "S1", Parent = hydrologicModel });
 
         Console.WriteLine("Services:");
@@ -96,6 +105,17 @@ public static class Program
 
         Console.WriteLine("System hierarchy:");
         PrintNode(runtime.Hierarchies.BuildHierarchy(StandardHierarchies.System), "  ");
+
+        var availability = group.AvailabilityTimeSeries.GetBestDataSamples(start, start.AddHours(1));
+        Console.WriteLine($"Pump group {group.Name} availability: " + string.Join(" ", availability.Select(s =>
+            $"{s.Time:HH:mm}={s.Value}{(s.Quality.HasFlag(DataSampleQuality.Estimated) ? "(estimated)" : string.Empty)}")));
+    }
+
+    private static ScalarTimeSeries Availability(DateTime start, params (int Minutes, double Value)[] samples)
+    {
+        var series = new ScalarTimeSeries { Name = "Availability" };
+        series.SaveDataSamplesAsync(samples.Select(s => DataSampleHelper.CreateRaw(start.AddMinutes(s.Minutes), s.Value)).ToArray()).GetAwaiter().GetResult();
+        return series;
     }
 
     private static void PrintGroup(FendaVia.Influx.Entities.Models.FormGroupMetadata group, string indent)

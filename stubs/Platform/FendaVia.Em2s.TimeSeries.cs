@@ -414,6 +414,30 @@ public class ScalarTimeSeries : FendaVia.Influx.TimeSeries.TimeSeriesBase<double
     public Guid? OwnerEntityReference => OwnerEntity?.Id;
 
     /// <summary>
+    /// Gets or sets the inputs of a computed series registered when the platform loaded the entities; null when none
+    /// were or the series is disabled (an input was null).
+    /// </summary>
+    internal ScalarTimeSeries[] ComputeInputs { get; set; }
+
+    /// <summary>
+    /// Returns the observed samples from <paramref name="start"/> to <paramref name="end"/> (inclusive); a computed
+    /// series gives its compute method's values at the times of its inputs' observed samples in the window.
+    /// </summary>
+    public override DataSample<double>[] GetDataSamples(DateTime start, DateTime end, bool includePreviousSample = false)
+    {
+        return computeMethod == null ? base.GetDataSamples(start, end, includePreviousSample) : ComputeSamples(s => s.GetDataSamples(start, end));
+    }
+
+    /// <summary>
+    /// Returns the best samples from <paramref name="start"/> to <paramref name="end"/> (inclusive); a computed series
+    /// gives its compute method's values at the times of its inputs' best samples in the window.
+    /// </summary>
+    public override DataSample<double>[] GetBestDataSamples(DateTime start, DateTime end, bool includePreviousSample = false)
+    {
+        return computeMethod == null ? base.GetBestDataSamples(start, end, includePreviousSample) : ComputeSamples(s => s.GetBestDataSamples(start, end));
+    }
+
+    /// <summary>
     /// Whether the series has neither a source nor a compute method.
     /// </summary>
     public bool HasNoSourceAndIsNotComputed()
@@ -467,6 +491,12 @@ public class ScalarTimeSeries : FendaVia.Influx.TimeSeries.TimeSeriesBase<double
         }
 
         return this;
+    }
+
+    private DataSample<double>[] ComputeSamples(Func<ScalarTimeSeries, DataSample<double>[]> read)
+    {
+        var inputs = new TimeSeriesInputsDataSamples((ComputeInputs ?? Array.Empty<ScalarTimeSeries>()).Distinct().ToDictionary(s => s, read));
+        return inputs.Times.Select(time => Compute(inputs, time, null)).ToArray();
     }
 }
 

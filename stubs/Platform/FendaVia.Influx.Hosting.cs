@@ -100,7 +100,8 @@ public class ModuleRuntime
     }
 
     /// <summary>
-    /// Calls the module's lifecycle: initialize, both setups, runtime initialization, starting and started.
+    /// Calls the module's lifecycle: initialize, both setups, runtime initialization, starting and started; the store's
+    /// entities register the inputs of their computed series before the module starts.
     /// </summary>
     public void Load(InfluxModule module)
     {
@@ -132,6 +133,8 @@ public class ModuleRuntime
         {
             model.ServiceProvider = Services;
         }
+
+        InitializeDependencies();
 
         var context = new ExecutionApplicationModuleContext(EntityStore, Services);
         module.Starting(context);
@@ -187,7 +190,8 @@ public class ModuleRuntime
 
     /// <summary>
     /// Saves entities as the configurator does: runs the save step of each (connectors' and entities') over a repository
-    /// of the store, then keeps in the store what the save steps added to the repository or deleted from it.
+    /// of the store, then keeps in the store what the save steps added to the repository or deleted from it, and
+    /// initializes the dependencies of the store's computed series again.
     /// </summary>
     public EntitySaveChangesContext SaveEntities(params InfluxEntity[] entities)
     {
@@ -201,6 +205,7 @@ public class ModuleRuntime
 
         EntityStore.Entities.RemoveAll(e => e is EntityBase entity && !repository.Entities.Contains(entity));
         EntityStore.Entities.AddRange(repository.Entities.Where(e => !EntityStore.Entities.Contains(e)));
+        InitializeDependencies();
         return context;
     }
 
@@ -276,6 +281,20 @@ public class ModuleRuntime
         return registration == null
             ? children
             : ((IHierarchyEntityChildrenGrouper)ActivatorUtilities.CreateInstance(Services, registration.GrouperType)).Group(children);
+    }
+
+    /// <summary>
+    /// Lets each entity of the store register the inputs of its computed series, as the platform does when it loads
+    /// entities.
+    /// </summary>
+    private void InitializeDependencies()
+    {
+        var entities = EntityStore.Entities.OfType<EntityBase>().ToArray();
+        var dependencies = new TimeSeriesDependencies();
+        foreach (var entity in entities.OfType<InfluxEntity>())
+        {
+            entity.InitializeDependencies(entities, dependencies);
+        }
     }
 
     private ConfiguratorFeatureOptions Configurator => RuntimeContext.Features.Get<ConfiguratorFeatureOptions>() ?? new ConfiguratorFeatureOptions();

@@ -224,7 +224,7 @@ public class TimeSeriesBase<T> : InfluxEntity, ITimeSeriesBase
     /// <param name="start">The start of the window.</param>
     /// <param name="end">The end of the window.</param>
     /// <param name="includePreviousSample">Whether the last sample before <paramref name="start"/> is returned too.</param>
-    public DataSample<T>[] GetDataSamples(DateTime start, DateTime end, bool includePreviousSample = false)
+    public virtual DataSample<T>[] GetDataSamples(DateTime start, DateTime end, bool includePreviousSample = false)
     {
         return GetWindow(observedSamples, start, end, includePreviousSample);
     }
@@ -236,7 +236,7 @@ public class TimeSeriesBase<T> : InfluxEntity, ITimeSeriesBase
     /// <param name="start">The start of the window.</param>
     /// <param name="end">The end of the window.</param>
     /// <param name="includePreviousSample">Whether the last sample before <paramref name="start"/> is returned too.</param>
-    public DataSample<T>[] GetBestDataSamples(DateTime start, DateTime end, bool includePreviousSample = false)
+    public virtual DataSample<T>[] GetBestDataSamples(DateTime start, DateTime end, bool includePreviousSample = false)
     {
         return GetWindow(GetBestSamples(), start, end, includePreviousSample);
     }
@@ -352,17 +352,45 @@ public class TimeSeriesDataSamples<T>
 }
 
 /// <summary>
-/// Gives a computed series the values of its input series.
+/// Gives a computed series the samples of its input series read in the window computed.
 /// </summary>
 public class TimeSeriesInputsDataSamples
 {
+    private readonly IReadOnlyDictionary<ScalarTimeSeries, DataSample<double>[]> samples;
+
     /// <summary>
-    /// Returns the value of <paramref name="timeSeries"/> in force at <paramref name="time"/>, or null when it is missing.
+    /// Initializes a new instance of the <see cref="TimeSeriesInputsDataSamples"/> class over the samples read per input.
+    /// </summary>
+    public TimeSeriesInputsDataSamples(IReadOnlyDictionary<ScalarTimeSeries, DataSample<double>[]> samples)
+    {
+        this.samples = ValidationHelper.IsNotNull(samples);
+    }
+
+    /// <summary>
+    /// Gets the times of the inputs' samples, in order.
+    /// </summary>
+    public DateTime[] Times => samples.Values.SelectMany(s => s).Select(s => s.Time).Distinct().Order().ToArray();
+
+    /// <summary>
+    /// Returns the sample of <paramref name="timeSeries"/> at <paramref name="time"/>, or null when it has none there or
+    /// it is missing.
     /// </summary>
     public DataSample<double> GetNonMissingOrNull(ScalarTimeSeries timeSeries, DateTime time)
     {
-        var sample = timeSeries?.GetDataSample(time);
+        var sample = timeSeries != null && samples.TryGetValue(timeSeries, out var values) ? values.FirstOrDefault(s => s.Time == time) : null;
         return sample.IsNotMissing() ? sample : null;
+    }
+}
+
+/// <summary>
+/// Records the inputs of the computed series, as the platform does when it loads entities.
+/// </summary>
+public class TimeSeriesDependencies : ITimeSeriesDependencies
+{
+    /// <inheritdoc />
+    public void RegisterNonNullTimeSeriesOrDisable(ScalarTimeSeries timeSeries, params ScalarTimeSeries[] inputs)
+    {
+        ValidationHelper.IsNotNull(timeSeries).ComputeInputs = inputs == null || inputs.Contains(null) ? null : inputs;
     }
 }
 
