@@ -32,12 +32,6 @@ public interface IReadableSourcesFilterable
 /// </summary>
 public enum Severity
 {
-    /// <summary>Information only.</summary>
-    Information,
-
-    /// <summary>A warning.</summary>
-    Warning,
-
     /// <summary>An error.</summary>
     Error,
 }

@@ -228,11 +228,6 @@ public class InfluxEntity : EntityBase, IInfluxEntity
     internal void ValidateEntity(IObjectValidationContext context) => OnValidate(context);
 
     /// <summary>
-    /// Runs the delete step of the entity.
-    /// </summary>
-    internal void DeleteEntity(IConfigurationRepository repository) => OnDeleteEntity(repository);
-
-    /// <summary>
     /// Registers the series the entity's series depend on.
     /// </summary>
     protected virtual void OnInitializeDependencies(IReadOnlyCollection<EntityBase> entities, ITimeSeriesDependencies dependencies)

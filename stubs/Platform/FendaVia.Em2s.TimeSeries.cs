@@ -42,15 +42,6 @@ public class AttachedScalarTimeSeriesMapping : InfluxEntity
 }
 
 /// <summary>
-/// Kind of a boundary condition value.
-/// </summary>
-public enum BoundaryConditionTypeEnumeration
-{
-    /// <summary>Concentration.</summary>
-    Concentration,
-}
-
-/// <summary>
 /// Acquisition status of a connector or of one of its sources.
 /// </summary>
 public enum ConnectorStatus

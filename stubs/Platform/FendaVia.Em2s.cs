@@ -158,13 +158,6 @@ public class HierarchyNode
     private readonly List<HierarchyNode> children = new List<HierarchyNode>();
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="HierarchyNode"/> class without a name.
-    /// </summary>
-    protected HierarchyNode()
-    {
-    }
-
-    /// <summary>
     /// Initializes a new instance of the <see cref="HierarchyNode"/> class.
     /// </summary>
     public HierarchyNode(LocalizableString name)

@@ -95,11 +95,6 @@ public class FormMetadataService : IFormMetadataService
         declarations.Add(metadata);
         return new FormTypeMetadataBuilder<T>(metadata);
     }
-
-    /// <summary>
-    /// Gets the declarations of type <paramref name="type"/>, in call order.
-    /// </summary>
-    public IReadOnlyList<FormTypeMetadata> GetDeclarations(Type type) => declarations.Where(d => d.Type == type).ToArray();
 }
 
 /// <summary>

@@ -62,9 +62,6 @@ public class HydraulicModelTask : ITaskWithRunConfiguration, IOfflineSimulationT
         this.runConfiguration = runConfiguration;
     }
 
-    /// <inheritdoc />
-    public RunConfiguration RunConfiguration => runConfiguration;
-
     /// <summary>
     /// Executes one run of the model at the time of the context.
     /// </summary>

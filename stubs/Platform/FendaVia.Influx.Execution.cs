@@ -222,7 +222,6 @@ public class ModelExecutionRepository : IModelExecutionRepository
             Model = model,
             ModelVersion = model.ModelVersion,
             ForecastTime = forecastTime,
-            ExecutionStartTime = DateTime.UtcNow,
         };
 
         if (execution.RunDirectory == null)
@@ -438,11 +437,6 @@ public class ModelExecution
     public string Errors { get; set; }
 
     /// <summary>
-    /// Gets or sets the time the execution started.
-    /// </summary>
-    public DateTime ExecutionStartTime { get; set; }
-
-    /// <summary>
     /// Gets or sets the time the execution ended, or null while it runs.
     /// </summary>
     public DateTime? ExecutionEndTime { get; set; }
@@ -614,14 +608,6 @@ public static class TaskExecutionHelper
 /// </summary>
 public class TaskProgress
 {
-    /// <summary>
-    /// Initializes a new instance of the <see cref="TaskProgress"/> class, without a name.
-    /// </summary>
-    public TaskProgress()
-        : this(string.Empty)
-    {
-    }
-
     /// <summary>
     /// Initializes a new instance of the <see cref="TaskProgress"/> class.
     /// </summary>

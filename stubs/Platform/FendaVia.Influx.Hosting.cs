@@ -210,22 +210,6 @@ public class ModuleRuntime
     }
 
     /// <summary>
-    /// Deletes entities as the configurator does: runs the delete step of each over a repository of the store and removes
-    /// it, then drops from the store what is no longer in the repository.
-    /// </summary>
-    public void DeleteEntities(params InfluxEntity[] entities)
-    {
-        var repository = new FendaVia.Influx.Configuration.Service.ConfigurationRepository(EntityStore.Entities.OfType<EntityBase>());
-        foreach (var entity in entities)
-        {
-            entity.DeleteEntity(repository);
-            repository.Delete(entity);
-        }
-
-        EntityStore.Entities.RemoveAll(e => e is EntityBase entity && !repository.Entities.Contains(entity));
-    }
-
-    /// <summary>
     /// Validates an entity as the configurator does: on its own, then against the configuration version of the store.
     /// </summary>
     public ObjectValidationContext Validate(InfluxEntity entity)

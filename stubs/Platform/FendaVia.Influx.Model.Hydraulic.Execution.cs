@@ -80,11 +80,6 @@ public class HydraulicModelExecution<T> : ModelExecution<T>
     /// </summary>
     public int RunNumber => Id;
 
-    /// <summary>
-    /// Gets the log of the engine, once saved.
-    /// </summary>
-    public string ModelLog { get; private set; }
-
     /// <inheritdoc />
     public override string RunDirectory
     {
@@ -97,7 +92,6 @@ public class HydraulicModelExecution<T> : ModelExecution<T>
     /// </summary>
     public void SaveModelLog(string log)
     {
-        ModelLog = log;
         Directory.CreateDirectory(RunDirectory);
         File.WriteAllText(Path.Combine(RunDirectory, ModelLogFileName), log ?? string.Empty);
     }

@@ -57,11 +57,6 @@ public interface IOfflineSimulationTask
 public interface ITaskWithRunConfiguration
 {
     /// <summary>
-    /// Gets the run configuration of the task.
-    /// </summary>
-    RunConfiguration RunConfiguration { get; }
-
-    /// <summary>
     /// Executes the task.
     /// </summary>
     void Execute(IInfluxTaskExecutionContext context);

@@ -8,19 +8,14 @@ using ProjNet.CoordinateSystems.Transformations;
 namespace FendaVia.Influx.Spatial;
 
 /// <summary>
-/// The projected coordinate system of a model, defined by its well-known text (<see cref="Wkt"/>) or its EPSG code
-/// (<see cref="EpsgCode"/>). A system with neither takes its coordinates as WGS 84 longitude (x) and latitude (y) already.
+/// The projected coordinate system of a model, defined by its EPSG code (<see cref="EpsgCode"/>). A system without one
+/// takes its coordinates as WGS 84 longitude (x) and latitude (y) already.
 /// </summary>
 public class ProjectionSystem : InfluxEntity
 {
     /// <summary>
-    /// Gets or sets the well-known text (WKT) of the coordinate system; it takes precedence over <see cref="EpsgCode"/>.
-    /// </summary>
-    public string Wkt { get; set; }
-
-    /// <summary>
     /// Gets or sets the EPSG code of the coordinate system: 4326 (WGS 84), 3857 (Web Mercator) or a WGS 84 UTM zone
-    /// (32601 to 32660 north, 32701 to 32760 south); other systems are given by <see cref="Wkt"/>.
+    /// (32601 to 32660 north, 32701 to 32760 south).
     /// </summary>
     public int? EpsgCode { get; set; }
 
@@ -44,11 +39,6 @@ public class ProjectionSystem : InfluxEntity
 
     private CoordinateSystem GetCoordinateSystem()
     {
-        if (!string.IsNullOrWhiteSpace(Wkt))
-        {
-            return (CoordinateSystem)new CoordinateSystemFactory().CreateFromWkt(Wkt);
-        }
-
         return EpsgCode switch
         {
             null => null,
@@ -56,7 +46,7 @@ public class ProjectionSystem : InfluxEntity
             3857 => ProjectedCoordinateSystem.WebMercator,
             >= 32601 and <= 32660 => ProjectedCoordinateSystem.WGS84_UTM(EpsgCode.Value - 32600, true),
             >= 32701 and <= 32760 => ProjectedCoordinateSystem.WGS84_UTM(EpsgCode.Value - 32700, false),
-            _ => throw new NotSupportedException(StringHelper.FormatInvariantCulture("The coordinate system EPSG:{0} must be given by its WKT.", EpsgCode)),
+            _ => throw new NotSupportedException(StringHelper.FormatInvariantCulture("The coordinate system EPSG:{0} is not supported.", EpsgCode)),
         };
     }
 }

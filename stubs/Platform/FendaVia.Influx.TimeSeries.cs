@@ -104,13 +104,6 @@ public static class InfluxDataSampleHelper
 }
 
 /// <summary>
-/// Interpolation kinds of a series.
-/// </summary>
-public enum InterpolationType
-{
-}
-
-/// <summary>
 /// How a model input value evolves between two samples.
 /// </summary>
 public enum ModelInputTimeSeriesStepType

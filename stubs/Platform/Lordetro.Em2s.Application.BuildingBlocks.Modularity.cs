@@ -103,11 +103,6 @@ public static class ModuleRegistrationMediator
     private static readonly ConcurrentDictionary<string, byte> clientModuleNames = new ConcurrentDictionary<string, byte>(StringComparer.Ordinal);
 
     /// <summary>
-    /// Gets the registered client module names.
-    /// </summary>
-    public static IReadOnlyCollection<string> ClientModuleNames => clientModuleNames.Keys.ToArray();
-
-    /// <summary>
     /// Registers the name of a module that has a client part.
     /// </summary>
     public static void RegisterClientModuleName(string moduleName)

@@ -33,8 +33,7 @@ public class CatchmentCollection : InfluxEntity
 /// </summary>
 /// <param name="TimeSeries">The series the samples were saved into.</param>
 /// <param name="ForecastTime">The forecast time the samples were saved with.</param>
-/// <param name="SampleTimes">The times of the saved samples.</param>
-public record DispatchedCompute(ITimeSeriesBase TimeSeries, DateTime ForecastTime, DateTime[] SampleTimes);
+public record DispatchedCompute(ITimeSeriesBase TimeSeries, DateTime ForecastTime);
 
 /// <summary>
 /// Queues the computes that follow saved samples (the series depending on them); here it records them.
@@ -75,7 +74,7 @@ public class ComputeDispatcher : IDisposable
     /// </summary>
     public void AppendObservedAndForecastCompute<T>(IEnumerable<DataSample<T>> dataSamples, DateTime forecastTime, ITimeSeriesBase timeSeries)
     {
-        Computes.Add(new DispatchedCompute(timeSeries, forecastTime, dataSamples.Select(s => s.Time).ToArray()));
+        Computes.Add(new DispatchedCompute(timeSeries, forecastTime));
     }
 
     /// <inheritdoc />

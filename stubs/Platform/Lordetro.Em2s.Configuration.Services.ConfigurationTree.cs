@@ -216,11 +216,6 @@ public class ConfigurationTreeService : IConfigurationTreeService
     }
 
     /// <summary>
-    /// Gets the root nodes.
-    /// </summary>
-    public IReadOnlyList<ConfigurationTreeNode> RootNodes => new[] { modelsNode };
-
-    /// <summary>
     /// Gets the type hierarchies, by parent entity type.
     /// </summary>
     public IReadOnlyDictionary<Type, ConfigurationTypeHierarchy> TypeHierarchies => typeHierarchies;
@@ -258,9 +253,4 @@ public class ConfigurationTreeService : IConfigurationTreeService
 
         return hierarchy;
     }
-
-    /// <summary>
-    /// Finds a node by identifier; null when there is none.
-    /// </summary>
-    public ConfigurationTreeNode FindNode(string nodeId) => nodes.TryGetValue(nodeId, out var node) ? node : null;
 }
