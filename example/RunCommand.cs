@@ -24,8 +24,8 @@ namespace FendaVia.Influx.Swmm.Example;
 /// it with its flow, depth, volume and speed results enabled, gives its hourly run configuration one boundary of each
 /// kind fed by generated series (rain on every catchment, inflow and the first pollutant at the first junction, a level
 /// at the first outfall, a named series <c>TS_BASE</c>), a position rule on the first weir and an initial level for the
-/// first storage node, then runs the scheduled task at the time of forecast and one hour later. Prints the run folders, the sections written into each <c>Model.inp</c> and the
-/// results saved per element in the series the save created.
+/// first storage node, then runs the scheduled task at the time of forecast and one hour later. Prints the run folders,
+/// the sections written into each <c>Model.inp</c> and the results saved per element in the series the save created.
 /// </summary>
 public static class RunCommand
 {
