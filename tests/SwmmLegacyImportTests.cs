@@ -125,12 +125,13 @@ public class SwmmLegacyImportTests
 
         var changed = Network.Replace("J1 10 3", "J1 10.5 3").Replace("C1 J1 J2 100", "C1 J1 J2 120")
             .Replace("OL1 ST1 O1 0.5 TABULAR/DEPTH RC1 NO", string.Empty).Replace("PAT1 DAILY 1 1 1 1 1 1 1", string.Empty)
-            .Replace("RULE R2\nIF NODE J2 DEPTH > 1\nTHEN ORIFICE OR1 SETTING = 0.5\n", string.Empty);
+            .Replace("RULE R2\nIF NODE J2 DEPTH > 1\nTHEN ORIFICE OR1 SETTING = 0.5\n", string.Empty).Replace("GR 2 0 0 2 2 4", "GR 2 0 0 3 2 4");
         var second = await Synchronize(runtime, model, Package(("network.inp", changed)));
 
         Assert.Empty(second.AddedEntities);
         Assert.Contains(second.UpdatedEntities, e => e is Junction { Name: "J1", InvertElevation: 10.5 });
         Assert.Contains(second.UpdatedEntities, e => e is Conduit { Name: "C1", Length: 120 });
+        Assert.Contains(second.UpdatedEntities, e => e is Transect { Name: "T1" } t && t.Values.Contains("GR 2 0 0 3 2 4"));
         Assert.DoesNotContain(j2, second.UpdatedEntities);
         Assert.Equal(new[] { "PAT1", "R2", "OL1" }, second.DeletedEntities.Select(e => e.Name));
         Assert.DoesNotContain(runtime.EntityStore.Entities, e => second.DeletedEntities.Contains(e));

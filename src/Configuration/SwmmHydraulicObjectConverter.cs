@@ -274,10 +274,12 @@ namespace FendaVia.Influx.Swmm.Configuration
                         {
                             var collection = (IEnumerable)swmmValue;
 
-                            // Copying collections never sets isChanged, so a change that touches
-                            // only collections is neither reported nor triggers an update.
+                            // A collection whose items differ from the entity's sets isChanged, so a
+                            // change that touches only collections is reported and updated too.
                             if (!swmmValue.Equals(influxValue))
                             {
+                                isChanged |= influxValue == null || !collection.Cast<object>().SequenceEqual(((IEnumerable)influxValue).Cast<object>());
+
                                 // An array target has no Clear and Add, so it is replaced as a whole.
                                 if (pair.Value.PropertyType.IsArray)
                                 {

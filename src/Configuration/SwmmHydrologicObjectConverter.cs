@@ -277,6 +277,8 @@ internal class SwmmHydrologicObjectConverter<TSwmm, TInflux>
                         // list is normally cleared and refilled on every run.
                         if (!valueSwmm.Equals(valueInflux))
                         {
+                            changed |= valueInflux == null || !list.Cast<object>().SequenceEqual(((IEnumerable)valueInflux).Cast<object>());
+
                             var listValueInflux = mapping.Value.GetValue(entity);
 
                             mapping.Value.PropertyType.GetMethod("Clear").Invoke(listValueInflux, new object[] { });

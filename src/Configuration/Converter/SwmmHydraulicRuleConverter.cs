@@ -224,9 +224,9 @@ internal class SwmmHydraulicRuleConverter<TInfluxRule> where TInfluxRule : Contr
     }
 
     /// <summary>
-    /// Copies mapped values from the SWMM rule onto the entity and returns true if any
-    /// non-collection value changed. A null SWMM value is skipped, so the entity keeps its current
-    /// value.
+    /// Copies mapped values from the SWMM rule onto the entity and returns true if any value
+    /// changed, a collection counting as changed when its items differ. A null SWMM value is
+    /// skipped, so the entity keeps its current value.
     /// </summary>
     private bool ProcessProperties(SWMM.ControlRule swmm, TInfluxRule entity)
     {
@@ -246,6 +246,7 @@ internal class SwmmHydraulicRuleConverter<TInfluxRule> where TInfluxRule : Contr
                     System.Collections.IEnumerable enumerable = (System.Collections.IEnumerable)swmmValue;
                     if (!swmmValue.Equals(influxValue))
                     {
+                        changed |= influxValue == null || !enumerable.Cast<object>().SequenceEqual(((System.Collections.IEnumerable)influxValue).Cast<object>());
                         object properyValue = property.Value.GetValue(entity);
                         property.Value.PropertyType.GetMethod("Clear")!.Invoke(properyValue, new object[0]);
                         foreach (object value in enumerable)
