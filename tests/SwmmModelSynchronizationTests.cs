@@ -113,6 +113,13 @@ public class SwmmModelSynchronizationTests
         Assert.Equal(("Side", model), (side.ExternalId, side.Parent));
         Assert.Equal(new[] { "W1" }, side.LinksConfiguration);
         Assert.Contains(side, runtime.EntityStore.Entities);
+
+        var aligned = Inp.Replace("S1 RG1 J1", "S1\tRG1\tJ1").Replace("Lead UG/L", "Lead\tUG/L").ReplaceLineEndings("\r\n");
+        runtime.ApplySynchronizationResult(await model.SynchronizeAsync(Package(("network.inp", aligned))));
+
+        Assert.Equal(new[] { ("TSS", false), ("Lead", true) }, model.Pollutants.Select(p => (p.Name, p.IsEnabled)));
+        Assert.Equal("S1", Assert.Single(model.ModelStructure.GetAllCatchments()).Id);
+        Assert.Equal(new[] { "W1" }, side.LinksConfiguration);
     }
 
     [Fact]

@@ -10,12 +10,12 @@ public class InpFileService : IInpFileService
 
     public void Load (byte[] fileBytes)
     {
-        FileContent = Encoding.UTF8.GetString(fileBytes);
+        FileContent = Encoding.UTF8.GetString(fileBytes).ReplaceLineEndings();
     }
 
     public void SetContent(string content)
     {
-        FileContent = content;
+        FileContent = content.ReplaceLineEndings();
     }
 
     public string GetContent()
@@ -40,11 +40,11 @@ public class InpFileService : IInpFileService
         }
         if (columnDetails.HasMultipleColumns == false )
         {
-            return section.SelectNonNull( line => string.Join(" ", line.Split(" ")[columnDetails.Index])).ToArray();
+            return section.SelectNonNull( line => string.Join(" ", line.Replace("\t", " ").Split(" ", StringSplitOptions.RemoveEmptyEntries)[columnDetails.Index])).ToArray();
         }
         else
         {
-            return section.SelectNonNull(line => string.Join(" ", line.Split(" ").Skip(columnDetails.Index))).ToArray();
+            return section.SelectNonNull(line => string.Join(" ", line.Replace("\t", " ").Split(" ", StringSplitOptions.RemoveEmptyEntries).Skip(columnDetails.Index))).ToArray();
         }
     }
 
@@ -158,7 +158,7 @@ public class InpFileService : IInpFileService
 
     public void WriteContentToFile(string filePath)
     {
-        using var fileStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
+        using var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
         using var sw = new StreamWriter(fileStream);
 
         sw.Write(FileContent);

@@ -17,7 +17,7 @@ internal record InpSection
 
     public override string ToString()
     {
-        return Header + Environment.NewLine + string.Join(Environment.NewLine, Content.ToString());
+        return Header + Environment.NewLine + string.Join(Environment.NewLine, Content);
     }
 
     /// <summary>
