@@ -88,9 +88,6 @@ namespace FendaVia.Influx.Swmm.Configuration
 
             var fileList = this.ExtractZippedFiles(fileContent);
 
-            // First throws when the archive has no .inp file. Because this line is outside the try
-            // block, that exception is not wrapped either.
-            var mainInpFile = fileList.First(f => f.Extension.Equals(".inp", StringComparison.InvariantCultureIgnoreCase));
             // File names are matched without regard to case, so Node.CSV is taken as the node
             // filter.
             var nodeFilter = fileList.FirstOrDefault(f => f.Name.Equals("node.csv", StringComparison.OrdinalIgnoreCase));
@@ -98,9 +95,11 @@ namespace FendaVia.Influx.Swmm.Configuration
 
             // A model that was imported with filters must be updated with at least one node or
             // link list; an archive with neither is refused. This check runs before the try block,
-            // so its exception reaches the caller without the NoUpdated wrapping.
+            // so its exception reaches the caller without the NoUpdated wrapping, and it deletes
+            // the extracted files itself.
             if (this.SwmmHydraulicModel.FilterApplied && linkFilter is null && nodeFilter is null)
             {
+                Array.ForEach(fileList, file => file.Delete());
                 throw new NotSupportedException(SwmmResources.FiltersNotFound);
             }
 
@@ -110,6 +109,10 @@ namespace FendaVia.Influx.Swmm.Configuration
 
             try
             {
+                // First throws when the archive has no .inp file; the update is then refused like
+                // any other failure below.
+                var mainInpFile = fileList.First(f => f.Extension.Equals(".inp", StringComparison.InvariantCultureIgnoreCase));
+
                 // Node converters below need a projection to place coordinates, so an update
                 // without one is refused before any file is read.
                 if (this.SwmmHydraulicModel.Projection is null)
@@ -118,9 +121,6 @@ namespace FendaVia.Influx.Swmm.Configuration
                 }
 
                 this.Context.ReportMessage(SwmmResources.LoadingModel);
-                // The raw bytes of the input file are kept on the model as well as being parsed
-                // into Project.
-                this.SwmmHydraulicModel.FileContent = File.ReadAllBytes(mainInpFile.FullName);
                 this.Project = ProjectReader.Read(mainInpFile.FullName);
 
                 var nodeJunctionFiltered = new List<string>();
@@ -160,6 +160,12 @@ namespace FendaVia.Influx.Swmm.Configuration
                 this.UpdateOthers(linksFiltered.ToArray());
                 this.UpdateNodes(nodeJunctionFiltered.ToArray());
                 this.UpdateLinks(linksFiltered.ToArray());
+                this.UpdateOptions();
+
+                // The raw bytes of the input file are kept on the model as well as being parsed
+                // into Project, once the update went through, so a refused file leaves them as
+                // they were.
+                this.SwmmHydraulicModel.FileContent = File.ReadAllBytes(mainInpFile.FullName);
 
                 // The version is the UTC time formatted with the current culture, so its text form
                 // depends on the culture of the running process.

@@ -71,19 +71,16 @@ namespace FendaVia.Influx.Swmm.Configuration
             // Extraction des fichiers du zip fourni
             this.ExtractedFiles = this.ExtractZippedFiles(fileContent);
 
-            // Recherche du fichier .inp
-            var inpFileName = this.ExtractedFiles.First(f => f.EndsWith(".inp", StringComparison.OrdinalIgnoreCase));
-
-            // Lecture du contenu
-            byte[] fileContentInp = File.ReadAllBytes(inpFileName);
             try
             {
+                // Recherche du fichier .inp
+                var inpFileName = this.ExtractedFiles.First(f => f.EndsWith(".inp", StringComparison.OrdinalIgnoreCase));
+
+                // Lecture du contenu
+                byte[] fileContentInp = File.ReadAllBytes(inpFileName);
+
                 // Lecture du projet
                 this.Context.ReportMessage(SwmmResources.LoadingModel);
-
-                // FileContent is assigned before the project is parsed, so the model in memory
-                // already holds the new bytes even if parsing later fails.
-                this.SwmmHydrologicModel.FileContent = fileContentInp;
 
                 // Chargement du projet SWMM .
                 this.Project = ProjectReader.Read(inpFileName);
@@ -93,6 +90,10 @@ namespace FendaVia.Influx.Swmm.Configuration
 
                 // Mise à jour des options de calculs de debit
                 this.UpdateOptions();
+
+                // FileContent is assigned only once the project is parsed and applied, so a
+                // refused file leaves the model in memory with its previous bytes.
+                this.SwmmHydrologicModel.FileContent = fileContentInp;
 
                 // Sauvegarde du model
                 this.Context.UpdateEntity(this.SwmmHydrologicModel);
@@ -107,10 +108,13 @@ namespace FendaVia.Influx.Swmm.Configuration
             }
             finally
             {
-                // Nettoyage du fichier temporaire
-                if (File.Exists(inpFileName))
+                // Nettoyage des fichiers extraits
+                foreach (var extractedFile in this.ExtractedFiles)
                 {
-                    File.Delete(inpFileName);
+                    if (File.Exists(extractedFile))
+                    {
+                        File.Delete(extractedFile);
+                    }
                 }
             }
         }
