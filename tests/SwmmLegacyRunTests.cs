@@ -35,13 +35,25 @@ public class SwmmLegacyRunTests
         model.SpatialOutputs = [new SwmmSpatialHydraulicOuput { SpatialTimeSeries = grid }];
         runtime.EntityStore.Entities.Add(new WeirRule { Name = "W1 opening", Parent = model, Link = Entity<SwmmWeir>(runtime, "W1"), HindcastInput = opening, ForecastInput = opening });
 
-        model.Execute(runtime.CreateTaskExecutionContext(Time));
-        model.Execute(runtime.CreateTaskExecutionContext(Time.AddMinutes(5)));
+        // The input file keeps its month/day/year dates under a culture with other separators.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            model.Execute(runtime.CreateTaskExecutionContext(Time));
+            model.Execute(runtime.CreateTaskExecutionContext(Time.AddMinutes(5)));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
 
         var runs = Runs(runtime, model);
         Assert.Equal(new[] { "Hindcast 11:50 True", "Forecast 12:00 True", "Hindcast 11:55 True", "Forecast 12:05 True" }, runs.Select(r => $"{r.Name} {r.ForecastTime:HH:mm} {r.Success}"));
         var inp = File.ReadAllLines(Path.Combine(runs[2].RunDirectory, "Model.inp"));
+        Assert.Contains("START_DATE\t01/01/2024", inp);
         Assert.Contains("START_TIME\t11:50:00", inp);
+        Assert.Contains(inp, l => l.StartsWith("TS_J1\t01/01/2024 11:50:00\t", StringComparison.Ordinal));
         Assert.Contains("USE\tHOTSTART\t\"HOTSTART_UP_1.HSF\"", inp);
         Assert.Contains("J1\tFLOW\tTS_J1\tFLOW\t1\t1\t\t", inp);
         Assert.Contains("O1\t8\tTIMESERIES\tTS_LEVEL_O1\tNO", inp);

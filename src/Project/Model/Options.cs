@@ -31,8 +31,8 @@ namespace FendaVia.Influx.Swmm.Project.Model
         public FlowUnitType FlowUnit { get; set; }
 
         /// <summary>
-        /// These are custom format strings, so the "/" and ":" separators still follow the current
-        /// culture unless it is invariant.
+        /// These are custom format strings, so they are applied with the invariant culture to keep
+        /// the "/" and ":" separators.
         /// </summary>
         private const string dateFormat = "MM/dd/yyyy";
 
@@ -49,12 +49,12 @@ namespace FendaVia.Influx.Swmm.Project.Model
         /// </summary>
         public void SetSimulationDates(DateTime startTime, DateTime endTime)
         {
-            this.SetProperty("START_DATE", startTime.ToString(dateFormat));
-            this.SetProperty("START_TIME", startTime.ToString(timeFormat));
-            this.SetProperty("REPORT_START_DATE", startTime.ToString(dateFormat));
-            this.SetProperty("REPORT_START_TIME", startTime.ToString(timeFormat));
-            this.SetProperty("END_DATE", endTime.ToString(dateFormat));
-            this.SetProperty("END_TIME", endTime.ToString(timeFormat));
+            this.SetProperty("START_DATE", startTime.ToString(dateFormat, CultureInfo.InvariantCulture));
+            this.SetProperty("START_TIME", startTime.ToString(timeFormat, CultureInfo.InvariantCulture));
+            this.SetProperty("REPORT_START_DATE", startTime.ToString(dateFormat, CultureInfo.InvariantCulture));
+            this.SetProperty("REPORT_START_TIME", startTime.ToString(timeFormat, CultureInfo.InvariantCulture));
+            this.SetProperty("END_DATE", endTime.ToString(dateFormat, CultureInfo.InvariantCulture));
+            this.SetProperty("END_TIME", endTime.ToString(timeFormat, CultureInfo.InvariantCulture));
         }
 
         public void SetReportStep(TimeSpan step)

@@ -48,12 +48,12 @@ public class TimeSerie : BaseSerie
     #region Export Datas
     public string[] GetDatasForFileExport()
     {
-        // Dates use a fixed month/day/year pattern, while values use the invariant culture.
-        return this.DTValues.Select(p => SwmmParser.FormatParameters(p.DateHeure.ToString("MM/dd/yyyy HH:mm:ss"), p.Valeur.ToString(CultureInfo.InvariantCulture))).ToArray();
+        // Dates use a fixed month/day/year pattern; dates and values use the invariant culture.
+        return this.DTValues.Select(p => SwmmParser.FormatParameters(p.DateHeure.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), p.Valeur.ToString(CultureInfo.InvariantCulture))).ToArray();
     }
     public string[] GetDatasForFileIntegration()
     {
-        return this.DTValues.Select(p => SwmmParser.FormatParameters(this.Name, p.DateHeure.ToString("MM/dd/yyyy HH:mm:ss"), p.Valeur.ToString(CultureInfo.InvariantCulture))).ToArray();
+        return this.DTValues.Select(p => SwmmParser.FormatParameters(this.Name, p.DateHeure.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), p.Valeur.ToString(CultureInfo.InvariantCulture))).ToArray();
     }
     #endregion
 
