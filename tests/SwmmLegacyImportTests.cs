@@ -87,6 +87,11 @@ public class SwmmLegacyImportTests
 
         [PATTERNS]
         PAT1 DAILY 1 1 1 1 1 1 1
+        PAT2 WEEKEND 1 1 1 1
+        PAT2 1 1 1 1 1
+        PAT2 1 1 1 1 1
+        PAT2 1 1 1 1 1
+        PAT2 1 1 1 1 2
 
         [COORDINATES]
         J1 100 200
@@ -108,7 +113,7 @@ public class SwmmLegacyImportTests
         var first = await Synchronize(runtime, model, Package(("network.inp", Network)));
 
         Assert.Equal(
-            new[] { "PAT1", "SC1", "T1", "R1", "R2", "C1", "C2", "S1", "TSS", "J1", "J2", "O1", "O2", "ST1", "ST2", "D1", "C1", "C2", "OR1", "P1", "W1", "OL1" },
+            new[] { "PAT1", "PAT2", "SC1", "T1", "R1", "R2", "C1", "C2", "S1", "TSS", "J1", "J2", "O1", "O2", "ST1", "ST2", "D1", "C1", "C2", "OR1", "P1", "W1", "OL1" },
             first.AddedEntities.Select(e => e.Name));
         Assert.Equal(
             new[] { typeof(Pattern), typeof(Curve), typeof(Transect), typeof(RulePumpGroup), typeof(RuleLocal), typeof(XSection), typeof(Subcatchment), typeof(Entities.Pollutant), typeof(Junction), typeof(Outfall), typeof(StorageUnit), typeof(Divider), typeof(Conduit), typeof(Orifice), typeof(Pump), typeof(SwmmWeir), typeof(Outlet) },
@@ -119,6 +124,7 @@ public class SwmmLegacyImportTests
         Assert.Equal(("J1", "J2", "C1"), (c1.UpstreamNode.Name, c1.DownstreamNode.Name, c1.Section.Name));
         Assert.Equal(new[] { 0.2 }, Entity<Divider>(runtime, "D1").DividerParams);
         Assert.Equal(3, Entity<Transect>(runtime, "T1").Values.Count);
+        Assert.Equal(Enumerable.Repeat(1.0, 23).Append(2), Entity<Pattern>(runtime, "PAT2").Values);
         var j2 = Entity<Junction>(runtime, "J2");
         var expected = model.Projection.ConvertToWgs(150, 200);
         Assert.Equal((expected.Latitude, expected.Longitude), (j2.Location.Latitude, j2.Location.Longitude));

@@ -34,10 +34,8 @@ public class Pattern : BaseSerie
         foreach (var patternprop in lines)
         {
             var i = 0;
-            // Skips the first property when it is a type keyword or the line has more than six
-            // values. A WEEKEND first line is caught only by the count rule, since ParseIsPattern
-            // does not list WEEKEND.
-            if (ParseIsPattern(patternprop.Properties[0].ToString()) || patternprop.Properties.Count > 6)
+            // Skips the first property when it is a type keyword.
+            if (ParseIsPattern(patternprop.Properties[0].ToString()))
             {
                 i = 1;
             }
@@ -134,6 +132,7 @@ MONTHLY - adjustment factors for each month starting in January.*/
             case "HOURLY":
             case "DAILY":
             case "MONTHLY":
+            case "WEEKEND":
                 return true;
             default:
                 return false;
