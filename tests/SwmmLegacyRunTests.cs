@@ -20,6 +20,7 @@ public class SwmmLegacyRunTests
     public async Task HydraulicModelRunsTwoCyclesFromItsInputsAndSavesObservedAndForecastSamples()
     {
         var (runtime, model) = await ImportHydraulic();
+        model.FileContent = System.Text.Encoding.UTF8.GetBytes(Network + "[RAINGAGES]\nG1 INTENSITY 1.5 1.0 FILE rain.dat G1 MM\n\n");
         var j1 = Entity<Junction>(runtime, "J1");
         var st1 = Entity<StorageUnit>(runtime, "ST1");
         var c1 = Entity<Conduit>(runtime, "C1");
@@ -60,6 +61,7 @@ public class SwmmLegacyRunTests
         Assert.Contains(inp, l => l.StartsWith("J2\tFLOW\t0.05", StringComparison.Ordinal));
         Assert.Contains(inp, l => l.StartsWith("THEN WEIR W1 SETTING = TIMESERIES TS_HINDCAST_W1", StringComparison.Ordinal));
         Assert.Contains("IF NODE ST1 DEPTH > 2", inp);
+        Assert.Contains("G1\tINTENSITY\t1:30\t1\tFILE\train.dat\tG1\tMM", inp);
 
         // Samples up to each run's forecast time are observed, later ones belong to the run's forecast.
         var observed = j1.SimulationDepthTimeSeries.GetDataSamples(DateTime.MinValue, DateTime.MaxValue);

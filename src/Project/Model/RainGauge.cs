@@ -33,9 +33,13 @@ namespace FendaVia.Influx.Swmm.Project.Model
         {
             this.NameId = line.Name;
             this.Form = ParseRainfallForm(line.Properties[0]);
-            var time = new TimeSpan();
-            // The result of TryParse is ignored, so an unreadable interval silently becomes zero.
-            TimeSpan.TryParse(line.Properties[1], out time);
+            // Hours and minutes, with hours past 23 as ToString writes them, or decimal hours.
+            var interval = line.Properties[1].Split(':');
+            var time = TimeSpan.FromHours(SwmmParser.ParseDouble(interval[0], ProjectResources.FormatErrorOnDoubleParse));
+            if (interval.Length > 1)
+                time += TimeSpan.FromMinutes(SwmmParser.ParseDouble(interval[1], ProjectResources.FormatErrorOnDoubleParse));
+            if (interval.Length > 2)
+                time += TimeSpan.FromSeconds(SwmmParser.ParseDouble(interval[2], ProjectResources.FormatErrorOnDoubleParse));
             this.Interval = time;
             this.SCF = SwmmParser.ParseDouble(line.Properties[2], ProjectResources.FormatErrorOnDoubleParse);
             this.RainfallType = ParseRainfallDataType(line.Properties[3]);
@@ -47,7 +51,7 @@ namespace FendaVia.Influx.Swmm.Project.Model
             {
                 this.FileName = line.Properties[4];
                 this.StationName = line.Properties[5];
-                this.Units = SwmmParser.ParseDouble(line.Properties[6], ProjectResources.FormatErrorOnDoubleParse);
+                this.Units = line.Properties[6];
             }
         }
 
@@ -65,7 +69,7 @@ namespace FendaVia.Influx.Swmm.Project.Model
 
         public string StationName { get; set; }
 
-        public double Units { get; set; }
+        public string Units { get; set; }
 
         public override string ToString()
         {
@@ -86,7 +90,7 @@ namespace FendaVia.Influx.Swmm.Project.Model
             {
                 output.Add(this.FileName);
                 output.Add(this.StationName);
-                output.Add(this.Units.ToString(CultureInfo.InvariantCulture));
+                output.Add(this.Units);
             }
 
             return SwmmParser.FormatParameters(output.ToArray());
