@@ -115,12 +115,12 @@ namespace FendaVia.Influx.Swmm.Project
                     // to .dat files.
                     if (!string.IsNullOrWhiteSpace(serieFolder))
                     {
-                        // Each reference is read before WriteTimeSerieToFiles gives a missing one
-                        // its default name, so new references are not in this listing.
-                        WriteSection(sw, "TIMESERIES", project.TimeSeries.Select(u => u.FileReference), false, true);
                         // FILE-type series are left out because their data already lives in an
                         // outside file.
                         WriteTimeSerieToFiles(project.TimeSeries.Where(u => u.Type != TimeSerie.TSType.FILE), serieFolder);
+                        // The references are listed after WriteTimeSerieToFiles gives a missing one
+                        // its default name, so new references are in this listing.
+                        WriteSection(sw, "TIMESERIES", project.TimeSeries.Select(u => u.FileReference), false, true);
                     }
                     else
                     {
