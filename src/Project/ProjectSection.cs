@@ -170,16 +170,15 @@ namespace FendaVia.Influx.Swmm.Project
             {
                 var index = lines.IndexOf(lineName);
                 index++;
-                var line = lines[index];
-                while (!line.StartsWith("[") && index + 1 != lines.Count)
+                while (index < lines.Count && !lines[index].StartsWith("["))
                 {
+                    var line = lines[index];
                     if (!line.StartsWith(";", StringComparison.InvariantCultureIgnoreCase) && !string.IsNullOrWhiteSpace(line))
                     {
                         var projectLine = new ProjectLine(line, false);
                         content.Add(projectLine);
                     }
                     index++;
-                    line = lines[index];
                 }
             }
             return content;
