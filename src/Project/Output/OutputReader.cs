@@ -42,7 +42,7 @@ namespace FendaVia.Influx.Swmm.Project.Output
 
         public IResult[] Read(string filename, DateTime start, DateTime end)
         {
-            using (var fs = File.Open(filename, FileMode.Open))
+            using (var fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (var reader = new BinaryReader(fs))
                 {
