@@ -49,7 +49,7 @@ namespace FendaVia.Influx.Swmm.Project.Model
             this.NameId = line.Name;
             this.LinkName = line.Name;
             this.Shape = Parse(line.Properties[0]);
-            var errorMessage = ProjectResources.ValueIsNotDouble + line.Properties.ToString();
+            var errorMessage = StringHelper.FormatInvariantCulture(ProjectResources.ValueIsNotDouble, string.Join(" ", line.Properties));
             // For CUSTOM, the second geometry field is the curve name, so GeoParameters[1] stays
             // 0.
             if (this.Shape == SectionShape.CUSTOM)
