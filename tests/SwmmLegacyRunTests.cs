@@ -20,6 +20,7 @@ public class SwmmLegacyRunTests
     public async Task HydraulicModelRunsTwoCyclesFromItsInputsAndSavesObservedAndForecastSamples()
     {
         var (runtime, model) = await ImportHydraulic();
+        model.FileContent = System.Text.Encoding.UTF8.GetBytes(Network + "[RAINGAGES]\nG1 INTENSITY 1.5 1.0 FILE rain.dat G1 MM\n\n");
         var j1 = Entity<Junction>(runtime, "J1");
         var st1 = Entity<StorageUnit>(runtime, "ST1");
         var c1 = Entity<Conduit>(runtime, "C1");
@@ -35,19 +36,32 @@ public class SwmmLegacyRunTests
         model.SpatialOutputs = [new SwmmSpatialHydraulicOuput { SpatialTimeSeries = grid }];
         runtime.EntityStore.Entities.Add(new WeirRule { Name = "W1 opening", Parent = model, Link = Entity<SwmmWeir>(runtime, "W1"), HindcastInput = opening, ForecastInput = opening });
 
-        model.Execute(runtime.CreateTaskExecutionContext(Time));
-        model.Execute(runtime.CreateTaskExecutionContext(Time.AddMinutes(5)));
+        // The input file keeps its month/day/year dates under a culture with other separators.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            model.Execute(runtime.CreateTaskExecutionContext(Time));
+            model.Execute(runtime.CreateTaskExecutionContext(Time.AddMinutes(5)));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
 
         var runs = Runs(runtime, model);
         Assert.Equal(new[] { "Hindcast 11:50 True", "Forecast 12:00 True", "Hindcast 11:55 True", "Forecast 12:05 True" }, runs.Select(r => $"{r.Name} {r.ForecastTime:HH:mm} {r.Success}"));
         var inp = File.ReadAllLines(Path.Combine(runs[2].RunDirectory, "Model.inp"));
+        Assert.Contains("START_DATE\t01/01/2024", inp);
         Assert.Contains("START_TIME\t11:50:00", inp);
+        Assert.Contains(inp, l => l.StartsWith("TS_J1\t01/01/2024 11:50:00\t", StringComparison.Ordinal));
         Assert.Contains("USE\tHOTSTART\t\"HOTSTART_UP_1.HSF\"", inp);
         Assert.Contains("J1\tFLOW\tTS_J1\tFLOW\t1\t1\t\t", inp);
         Assert.Contains("O1\t8\tTIMESERIES\tTS_LEVEL_O1\tNO", inp);
         Assert.Contains(inp, l => l.StartsWith("J2\tFLOW\t0.05", StringComparison.Ordinal));
         Assert.Contains(inp, l => l.StartsWith("THEN WEIR W1 SETTING = TIMESERIES TS_HINDCAST_W1", StringComparison.Ordinal));
         Assert.Contains("IF NODE ST1 DEPTH > 2", inp);
+        Assert.Contains("G1\tINTENSITY\t1:30\t1\tFILE\train.dat\tG1\tMM", inp);
 
         // Samples up to each run's forecast time are observed, later ones belong to the run's forecast.
         var observed = j1.SimulationDepthTimeSeries.GetDataSamples(DateTime.MinValue, DateTime.MaxValue);
