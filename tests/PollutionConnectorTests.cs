@@ -26,6 +26,7 @@ public class PollutionConnectorTests
         C1;2024-05-01T13:00:00Z;4
         C1;2024-05-01T15:00:00Z;5
         c2;2024-05-01T10:00:00Z;7;1
+        c2;2024-05-01T12:02:00Z;6
         OUTLET;2024-05-01T11:00:00Z;0.5
         outlet;2024-05-01T11:30:00Z;99
         UNKNOWN;2024-05-01T11:00:00Z;8
@@ -51,7 +52,7 @@ public class PollutionConnectorTests
         var invalid = Assert.Single(c2.GetDataSamples(DateTime.MinValue, DateTime.MaxValue));
         Assert.Equal((At(10), 7d, false), (invalid.Time, invalid.Value, invalid.IsValid));
         Assert.Equal(new[] { 0.5 }, store.Outlet.GetDataSamples(DateTime.MinValue, DateTime.MaxValue).Select(s => s.Value));
-        Assert.Equal(FirstRun, store.Connector.LastAcquisitionEndTime);
+        Assert.Equal(At(12), store.Connector.LastAcquisitionEndTime);
         Assert.Equal(ConnectorStatus.Ended, store.Connector.Status);
         Assert.Equal(ConnectorStatus.Ended, ((IInfluxConnectorSource)c1.Source).Status);
         var dispatcher = Assert.Single(runtime.ComputeDispatcherFactory.Dispatchers);
@@ -60,8 +61,9 @@ public class PollutionConnectorTests
 
         store.Connector.Execute(runtime.CreateTaskExecutionContext(At(20)));
 
-        // The second window starts at the end of the first one (12:05), not 6 hours before 20:00.
+        // The second window starts at the end of the first one (12:00), not 6 hours before 20:00.
         Assert.Equal(new[] { At(6), At(9), At(12), At(13), At(15) }, c1.GetDataSamples(DateTime.MinValue, DateTime.MaxValue).Select(s => s.Time));
+        Assert.Equal(new[] { At(10), At(12).AddMinutes(2) }, c2.GetDataSamples(DateTime.MinValue, DateTime.MaxValue).Select(s => s.Time));
         Assert.Equal(At(20), store.Connector.LastAcquisitionEndTime);
     }
 

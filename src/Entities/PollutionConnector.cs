@@ -180,9 +180,9 @@ namespace FendaVia.Influx.Swmm.Entities
             PollutionSample[] pollutions = this.Provider.GetData(context, startTime, currentTime);
             this.SaveResult(pollutions, context);
 
-            // The unrounded current time is stored as the end, not the rounded one, so the next
-            // window may start slightly off the period grid.
-            this.SetLastAcquisitionEndTime(context.CurrentTime);
+            // The rounded end of the window is stored, so the next window starts where this one
+            // stopped.
+            this.SetLastAcquisitionEndTime(currentTime);
         }
 
         internal void SaveResult(PollutionSample[] pollutions, IInfluxTaskExecutionContext context)
