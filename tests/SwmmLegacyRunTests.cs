@@ -62,6 +62,17 @@ public class SwmmLegacyRunTests
     }
 
     [Fact]
+    public async Task HydraulicModelValidationAcceptsAPollutantInjectedAtANodeWithInflowAndDryWeatherFlow()
+    {
+        var (runtime, model) = await ImportHydraulic();
+        var j2 = Entity<Junction>(runtime, "J2");
+        model.InjectionNodes.Add(new SwmmInjectionNode { Node = j2, TimeSeries = Series(runtime, "Inflow", i => 0.1) });
+        model.SwmmDryWeatherFlows.Add(new SwmmPollutantDryWeatherFlow { Node = j2, Pollutant = new Entities.Pollutant { Name = "TSS", Parent = model }, Value = 5 });
+
+        Assert.Empty(runtime.Validate(model).Errors);
+    }
+
+    [Fact]
     public async Task HydrologicModelRunsTwoCyclesFromRainTemperatureAndPollutionAndSavesTheCatchmentSeries()
     {
         var (runtime, model) = await ImportHydrologic();

@@ -50,6 +50,15 @@ public class SwmmSewerProfileTests
         Assert.True(empty.UpstreamLevel.IsEmpty && empty.DownstreamLevel.IsEmpty);
         Assert.Equal(Time.AddHours(-3), empty.UpstreamLevel.Time);
 
+        model.UseElevationOffset = true;
+        var j2 = Entity<Junction>(runtime, "J2");
+        j2.SaveHeadResults = true;
+        runtime.SaveEntities(j2);
+        await j2.SimulationHeadTimeSeries.SaveDataSamplesAsync([InfluxDataSampleHelper.CreateRaw(Time, 9.4)]);
+        var headless = Assert.IsType<SewerConduit>(Assert.Single(model.ConvertToSewerItems(Links(runtime, "C1"), Time, converter)));
+        Assert.True(headless.UpstreamLevel.IsEmpty && headless.DownstreamLevel.IsEmpty);
+        model.UseElevationOffset = false;
+
         var j3 = Entity<Junction>(runtime, "J3");
         j3.SaveDepthResults = false;
         runtime.SaveEntities(j3);

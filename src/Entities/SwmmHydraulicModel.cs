@@ -498,7 +498,7 @@ namespace FendaVia.Influx.Swmm.Entities {
           dataSampleUpstreamDepth = upstreamNode.SimulationDepthTimeSeries.GetDataSample(time);
         }
       } else {
-        if (downstreamNode.SimulationHeadTimeSeries != null) {
+        if (downstreamNode.SimulationHeadTimeSeries != null && upstreamNode.SimulationHeadTimeSeries != null) {
           dataSampleDownstreamDepth = downstreamNode.SimulationHeadTimeSeries.GetDataSample(time);
           dataSampleUpstreamDepth = upstreamNode.SimulationHeadTimeSeries.GetDataSample(time);
         }
@@ -508,11 +508,11 @@ namespace FendaVia.Influx.Swmm.Entities {
       // left empty.
       if (dataSampleDownstreamDepth.IsValidAndNotMissing()
         && dataSampleUpstreamDepth.IsValidAndNotMissing()) {
-        // Both samples are formatted against the downstream node's depth series.
+        // Each sample is formatted against its own node's depth series.
         var downstreamLevelPercent = dataSampleConverter.GetFormattedDataSample(
           downstreamNode.SimulationDepthTimeSeries, dataSampleDownstreamDepth);
         var upstreamLevelPercent = dataSampleConverter.GetFormattedDataSample(
-          downstreamNode.SimulationDepthTimeSeries, dataSampleUpstreamDepth);
+          upstreamNode.SimulationDepthTimeSeries, dataSampleUpstreamDepth);
 
         sewerConduit.DownstreamLevel = new ClientInstantValue(downstreamLevelPercent);
         sewerConduit.UpstreamLevel = new ClientInstantValue(upstreamLevelPercent);
@@ -633,7 +633,7 @@ namespace FendaVia.Influx.Swmm.Entities {
                                   select e.Node.Name);
           foreach (var pollutantInjection in pollutantInjectionEntries) {
             if (pollutantInjection.Node != null && pollutantInjection.Pollutant != null
-              && inputFlowNames.SingleOrDefault(e => e == pollutantInjection.Node.Name) == null) {
+              && inputFlowNames.FirstOrDefault(e => e == pollutantInjection.Node.Name) == null) {
               context.AddError(new ObjectValidationError(
                 ObjectValidationErrorType.Warning,
                 StringHelper.FormatInvariantCulture(SwmmResources.FlowMustBeDefinedWithPollutant, pollutantInjection.Pollutant.Name, pollutantInjection.Node.Name)));
