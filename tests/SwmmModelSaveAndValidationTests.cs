@@ -97,6 +97,9 @@ public class SwmmModelSaveAndValidationTests
 
         Assert.Equal((ObjectValidationErrorType.Error, SwmmResources.LevelBoundaryConditionWithWrongNodeTypeError.Replace("{0}", "J1")), (error.Type, error.Message));
         Assert.Equal(SwmmResources.LevelBoundaryConditionWithoutModel, Assert.Single(runtime.Validate(new SwmmLevelBoundaryConfiguration { Name = "Alone" }).Errors).Message);
+        var river = new SwmmLevelBoundaryConfiguration { Name = "River", Parent = runConfiguration };
+        river.LevelBoundaryConditionalTimeSeries.TimeSeriesCollection.Add(new LevelBoundaryConfigurationTimeSeries { NodeId = "X1" });
+        Assert.Equal(SwmmResources.NotFoundNode.Replace("{0}", "X1"), Assert.Single(runtime.Validate(river).Errors).Message);
     }
 
     private static SwmmModel NetworkModel()

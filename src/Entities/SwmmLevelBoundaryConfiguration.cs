@@ -40,6 +40,10 @@ namespace FendaVia.Influx.Swmm.Entities
             var nodeIds = LevelBoundaryConditionalTimeSeries.TimeSeriesCollection.SelectNonNull((timeSeries) => timeSeries.NodeId)
                 .Where((nodeId) => swmmModel.ModelStructure.ContainsNode(nodeId));
 
+            //Check that the NodeIds exist in the model
+            foreach (var nodeId in LevelBoundaryConditionalTimeSeries.TimeSeriesCollection.SelectNonNull((timeSeries) => timeSeries.NodeId).Except(nodeIds))
+                context.AddError(new ObjectValidationError(ObjectValidationErrorType.Error, string.Format(SwmmResources.NotFoundNode, nodeId)));
+
             //Check the NodeIds for duplicate
             var duplicateNodeIds = nodeIds.GroupBy((n) => n)
                                           .Where((d) => d.Count() > 1)
