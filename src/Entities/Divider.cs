@@ -22,10 +22,9 @@ namespace FendaVia.Influx.Swmm.Entities
         /// <summary>
         /// Gets or sets the name of the diversion curve.
         /// </summary>        
+        [ConfigurationPersistable]
         public string CurveName
         {
-            // Curve name and diverted link have no persistence attribute, so they are not stored
-            // with the divider.
             get;
             set;
         }
@@ -33,6 +32,7 @@ namespace FendaVia.Influx.Swmm.Entities
         /// <summary>
         /// Gets or sets the ID of the diverted link.
         /// </summary>        
+        [ConfigurationPersistable]
         public string DivertedLink
         {
             get;
