@@ -184,9 +184,9 @@ namespace FendaVia.Influx.Swmm.Entities
         /// The depth simulation time series.
         /// </value>
         [ConfigurationPersistable]
-        [DataMember(Name = "SimulationInflowTimeSeries")]
+        [DataMember(Name = "SimulationDepthTimeSeries")]
         [LocalizableDisplayName(typeof(SwmmResources), "SimulationDepthTimeSeriesReference")]
-        [StandardInfluxQuantity(StandardQuantities.NodeInflow)]
+        [StandardInfluxQuantity(StandardQuantities.NodeDepth)]
         private ScalarTimeSeriesReference SimulationDepthTimeSeriesReference { get; set; }
 
         /// <summary>
@@ -196,9 +196,9 @@ namespace FendaVia.Influx.Swmm.Entities
         /// The inflow simulation time series.
         /// </value>
         [ConfigurationPersistable]
-        [DataMember(Name = "SimulationDepthTimeSeries")]
+        [DataMember(Name = "SimulationInflowTimeSeries")]
         [LocalizableDisplayName(typeof(SwmmResources), "SimulationInflowTimeSeriesReference")]
-        [StandardInfluxQuantity(StandardQuantities.NodeDepth)]
+        [StandardInfluxQuantity(StandardQuantities.NodeInflow)]
         private ScalarTimeSeriesReference SimulationInflowTimeSeriesReference { get; set; }
 
         /// <summary>
