@@ -405,8 +405,9 @@ public class SwmmHydrologicModel : HydrologyModel, ISwmmModel
         // Existing attached series are loaded once and crossed off as each wanted series is
         // confirmed. Whatever is left at the end gets deleted, so turning off EnablePollution,
         // removing a pollutant or dropping a catchment also removes its stale wash-off and
-        // build-up series.
-        var outputs = context.Repository.Get(catchmentFilters).OfType<AttachedScalarTimeSeriesMapping>().ToList();
+        // build-up series. Only pollutant mappings are loaded, so the snow-depth series handled in
+        // CompleteSnowOutput are never deleted here.
+        var outputs = context.Repository.Get(catchmentFilters).OfType<AttachedScalarTimeSeriesMapping>().Where(e => e.Tag.StartsWith("SWMM_POLLUTANT_", StringComparison.Ordinal)).ToList();
 
         // pollutant
         if (EnablePollution)
