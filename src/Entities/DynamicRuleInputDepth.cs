@@ -48,8 +48,7 @@ namespace FendaVia.Influx.Swmm.Entities
             // check is skipped.
             if (this.NodeReference == null)
             {
-                // The message names the link PID resource even though this reference is to a node.
-                var message = SwmmResources.EntityReferenceIsRequired.FormatCurrentCulture(SwmmResources.LinkPID);
+                var message = SwmmResources.EntityReferenceIsRequired.FormatCurrentCulture(SwmmResources.NodePID);
                 context.AddError(new ObjectValidationError(ObjectValidationErrorType.Configuration, message));
                 return;
             }
