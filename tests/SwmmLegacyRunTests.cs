@@ -1,3 +1,4 @@
+using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Influx.Entities;
 using FendaVia.Influx.Execution;
@@ -62,14 +63,17 @@ public class SwmmLegacyRunTests
     }
 
     [Fact]
-    public async Task HydraulicModelValidationAcceptsAPollutantInjectedAtANodeWithInflowAndDryWeatherFlow()
+    public async Task HydraulicModelValidationWarnsOfAPollutantInjectedOnlyAtANodeWithoutInflow()
     {
         var (runtime, model) = await ImportHydraulic();
         var j2 = Entity<Junction>(runtime, "J2");
+        var tss = new Entities.Pollutant { Name = "TSS", Parent = model };
         model.InjectionNodes.Add(new SwmmInjectionNode { Node = j2, TimeSeries = Series(runtime, "Inflow", i => 0.1) });
-        model.SwmmDryWeatherFlows.Add(new SwmmPollutantDryWeatherFlow { Node = j2, Pollutant = new Entities.Pollutant { Name = "TSS", Parent = model }, Value = 5 });
+        model.SwmmDryWeatherFlows.Add(new SwmmPollutantDryWeatherFlow { Node = j2, Pollutant = tss, Value = 5 });
+        model.InjectionNodes.Add(new SwmmPollutantInjectionNodeInflow { Node = Entity<Junction>(runtime, "J1"), Pollutant = tss, TimeSeries = Series(runtime, "TSS", i => 5) });
 
-        Assert.Empty(runtime.Validate(model).Errors);
+        var warning = Assert.Single(runtime.Validate(model).Errors);
+        Assert.Equal((ObjectValidationErrorType.Warning, SwmmResources.FlowMustBeDefinedWithPollutant.Replace("{0}", "TSS").Replace("{1}", "J1")), (warning.Type, warning.Message));
     }
 
     [Fact]

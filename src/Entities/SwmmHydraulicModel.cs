@@ -626,10 +626,10 @@ namespace FendaVia.Influx.Swmm.Entities {
           // Retrieving input definition
           List<string> inputFlowNames = this.CatchmentMappings.Select(e => e.NodeId).ToList();
           inputFlowNames.AddRange(from e in this.InjectionNodes
-                                  where e.Node != null
+                                  where e.Node != null && !(e is IPollutantInjection)
                                   select e.Node.Name);
           inputFlowNames.AddRange(from e in this.SwmmDryWeatherFlows
-                                  where e.Node != null
+                                  where e.Node != null && !(e is IPollutantInjection)
                                   select e.Node.Name);
           foreach (var pollutantInjection in pollutantInjectionEntries) {
             if (pollutantInjection.Node != null && pollutantInjection.Pollutant != null
