@@ -31,7 +31,7 @@ internal class LevelBoundariesConditionsTask
             // Values use the invariant culture so decimals are written with a dot, whatever the
             // machine locale.
             return LineDataSource.GetSamples(queryOptions, cancellationToken)
-               .Select(sample => $"{TimeSeriesName} {sample.Time.ToString("MM/dd/yyyy HH:mm:ss")} {sample.Value.ToString(CultureInfo.InvariantCulture)}")
+               .Select(sample => $"{TimeSeriesName} {sample.Time.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)} {sample.Value.ToString(CultureInfo.InvariantCulture)}")
                .ToList();
         }
     }
@@ -79,8 +79,8 @@ internal class LevelBoundariesConditionsTask
     private void UpdateOutfallSection(IInpFileService inpFileService, string nodeId, string timeSeriesName)
     {
         InpLine[] inpLines = inpFileService.GetLines("OUTFALL");
-        // Only an empty array counts as a missing section; a null result passes this check.
-        if (inpLines != null && inpLines.Length == 0)
+        // A null or empty result counts as a missing section.
+        if (inpLines == null || inpLines.Length == 0)
         {
             throw new NotFoundException("Outfalls section not found in the .INP file");
         }

@@ -72,7 +72,7 @@ internal class RainBoundariesConditionsTask
         public List<string> ToTimeSeriesContent(SwmmTimeQueryOptions queryOptions, CancellationToken cancellationToken)
         {
             return LineDataSource.GetSamples(queryOptions, cancellationToken)
-                .Select(sample => $"{TimeSeriesName} {sample.Time.ToString("MM/dd/yyyy HH:mm:ss")} {sample.Value.ToString(CultureInfo.InvariantCulture)}")
+                .Select(sample => $"{TimeSeriesName} {sample.Time.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)} {sample.Value.ToString(CultureInfo.InvariantCulture)}")
                 .ToList();
         }
     }
@@ -209,7 +209,7 @@ internal class RainBoundariesConditionsTask
         foreach (RainBoundaryConfigurationTimeSeries configurationTimeSeries in configuration.Timeseries)
         {
             // A comma-separated list creates one association, and so one gauge, per catchment id.
-            foreach (string inpCatchmentId in configurationTimeSeries.CatchmentId.Split(",")) // Legacy, should not be necessary anymore
+            foreach (string inpCatchmentId in configurationTimeSeries.CatchmentId.Split(",", StringSplitOptions.TrimEntries)) // Legacy, should not be necessary anymore
             {
                 catchmentModelAssociations.Add(new()
                 {

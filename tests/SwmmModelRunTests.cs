@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
@@ -76,6 +77,9 @@ public class SwmmModelRunTests
         [POLLUTANTS]
         TSS MG/L 0 0 0 0 NO 0 0 0
 
+        [INFLOWS]
+        J1 TSS "" CONCEN 1.0 1.0 5
+
         [TIMESERIES]
         TS_RAIN 01/01/2024 00:00 0
         """;
@@ -135,17 +139,34 @@ public class SwmmModelRunTests
     [Fact]
     public async Task BoundaryConditionsAreWrittenIntoTheRunInput()
     {
-        var network = await new Network("RunBoundaries", n => n.AddBoundaries()).SynchronizeAsync();
+        // The inflow goes to a list of nodes written with a space after the comma; the package already has a TSS
+        // inflow at J1. The run takes place under a culture whose date separator is not a slash.
+        var network = await new Network("RunBoundaries", n =>
+        {
+            n.AddBoundaries();
+            n.RunConfiguration.FlowBoundaryConfigurations[0].FlowBoundaryConditionalTimeSeries.TimeSeriesCollection[0].NodeId = "J1, ST1";
+        }).SynchronizeAsync();
 
-        network.RunConfiguration.CreateAssociatedTask().Execute(network.Runtime.CreateTaskExecutionContext(Noon));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            network.RunConfiguration.CreateAssociatedTask().Execute(network.Runtime.CreateTaskExecutionContext(Noon));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         var input = network.InputFile(1);
+        Assert.Contains("START_DATE 01/01/2024", Section(input, "OPTIONS"));
         Assert.Equal(new[] { "Rainfall_TimeSeries_S1_01 INTENSITY 00:15:00 1.0 TIMESERIES ts_Rainfall_TimeSeries_S1_01" }, Section(input, "RAINGAGES"));
         Assert.Equal(new[] { "S1 Rainfall_TimeSeries_S1_01 J1 2 50 100 0.5 0" }, Section(input, "SUBCATCHMENTS"));
-        Assert.Equal(new[] { "J1 FLOW ts_inflow_J1 FLOW 1.0 1.0", "J1 TSS ts_TSS_CONCEN_J1 CONCEN 1 1.0" }, Section(input, "INFLOW"));
+        Assert.Equal(new[] { "J1 FLOW ts_inflow_J1 FLOW 1.0 1.0", "ST1 FLOW ts_inflow_ST1 FLOW 1.0 1.0", "J1 TSS ts_TSS_CONCEN_J1 CONCEN 1 1.0" }, Section(input, "INFLOWS"));
         Assert.Equal(new[] { "OUT1 8 TIMESERIES ts_level_OUT1 NO" }, Section(input, "OUTFALLS"));
         var series = Section(input, "TIMESERIES");
         Assert.Equal(new[] { "0", "4", "8", "12", "0" }, series.Where(l => l.StartsWith("ts_Rainfall")).Select(l => l.Split(' ')[3]));
+        Assert.Contains("ts_Rainfall_TimeSeries_S1_01 01/01/2024 11:15:00 4", series);
         Assert.Contains("ts_inflow_J1 01/01/2024 11:30:00 1.5", series);
         Assert.Contains("TS_BASE 01/01/2024 11:00:00 1", series);
         Assert.Contains("ts_level_OUT1 01/01/2024 12:00:00 8.5", series);
@@ -179,6 +200,7 @@ public class SwmmModelRunTests
             n.AddRule(new SwmmWeirControlRule { Name = "W1 gate", LinkToRegulate = "W1", ForcingRule = new AbsolutePositionForcingRule { TimeSeries = Series("W1", i => 11 + (0.5 * (i % 3))) } });
             n.AddRule(new SwmmValveControlRule { Name = "OR1 valve", LinkToRegulate = "OR1", ForcingRule = new OpeningPercentageForcingRule { TimeSeries = Series("OR1", _ => 50) } });
             n.AddRule(new SwmmPumpControlRule { Name = "P1 pump", LinkToRegulate = "P1", ForcingRule = new OpeningPercentageForcingRule { TimeSeries = Series("P1", i => i % 2) } });
+            n.AddRule(new SwmmValveControlRule { Name = "OR1 flow", LinkToRegulate = "OR1", ForcingRule = new FlowRegulationForcingRule { TimeSeries = Series("OR1 flow", _ => 0.3), Pid = new PidParameters { Proportional = 1, Integral = 2, Derivate = 3 } } });
         }).SynchronizeAsync();
 
         network.RunConfiguration.CreateAssociatedTask().Execute(network.Runtime.CreateTaskExecutionContext(Noon));
@@ -187,11 +209,28 @@ public class SwmmModelRunTests
         var controls = Section(input, "CONTROLS");
         Assert.Equal(new[] { "RULE Hindcast_W1_gate_POSITION_0", "IF SIMULATION TIME >= 00:00:00", "THEN WEIR W1 SETTING = TIMESERIES TS_Hindcast_W1_gate_POSITION_0", "PRIORITY 4" }, controls.Take(4));
         Assert.Contains("THEN ORIFICE OR1 SETTING = TIMESERIES TS_Hindcast_OR1_valve_OPENING_PERCENTAGE_0", controls);
+        Assert.Contains("THEN ORIFICE OR1 SETTING = PID 1 2 3", controls);
         Assert.Equal(new[] { "RULE Hindcast_P1_pump_PUMPSTATE_1", "IF SIMULATION TIME > 00:15:00", "AND SIMULATION TIME <= 00:30:00", "THEN PUMP P1 SETTING = TIMESERIES TS_Hindcast_P1_pump_PUMPSTATE_1" }, controls.SkipWhile(l => !l.EndsWith("PUMPSTATE_1")).Take(4));
         var series = Section(input, "TIMESERIES");
         Assert.Equal(new[] { "0.5", "0", "1", "0.5" }, series.Where(l => l.StartsWith("TS_Hindcast_W1_gate")).Select(l => l.Split(' ')[3]));
         Assert.Contains("TS_Hindcast_OR1_valve_OPENING_PERCENTAGE_0 01/01/2024 11:45:00 0.5", series);
         Assert.Contains("TS_Hindcast_P1_pump_PUMPSTATE_1 01/01/2024 11:15:00 1", series);
+    }
+
+    [Fact]
+    public async Task RuleTimesMoreThanADayIntoTheRunAreWrittenInHours()
+    {
+        var network = await new Network("RunLongRules", n =>
+        {
+            n.RunConfiguration.Hindcast = TimeSpan.FromHours(30);
+            n.RunConfiguration.Initialization = TimeSpan.FromHours(26);
+            n.AddRule(new SwmmPumpControlRule { Name = "P1 pump", LinkToRegulate = "P1", ForcingRule = new OpeningPercentageForcingRule { TimeSeries = Series("P1", i => i % 2) } });
+        }).SynchronizeAsync();
+
+        network.RunConfiguration.CreateAssociatedTask().Execute(network.Runtime.CreateTaskExecutionContext(Noon));
+
+        var controls = Section(network.InputFile(1), "CONTROLS");
+        Assert.Equal(new[] { "IF SIMULATION TIME > 24:15:00", "AND SIMULATION TIME <= 24:30:00" }, controls.SkipWhile(l => !l.EndsWith("PUMPSTATE_1")).Skip(1).Take(2));
     }
 
     [Fact]

@@ -13,6 +13,7 @@ using FendaVia.Influx.TimeSeries;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -417,12 +418,12 @@ namespace FendaVia.Influx.Swmm.Execution
             inpFileService.ReplaceOption("THREADS", runConfiguration.NumberOfThreads.ToString());
             // Dates use month/day/year and times use a 24-hour clock, formatted from StartTime and
             // EndTime as they are.
-            inpFileService.ReplaceOption("START_DATE", startInfo.StartTime.ToString("MM/dd/yyyy"));
-            inpFileService.ReplaceOption("START_TIME", startInfo.StartTime.ToString("HH:mm:ss"));
-            inpFileService.ReplaceOption("REPORT_START_DATE", startInfo.StartTime.ToString("MM/dd/yyyy"));
-            inpFileService.ReplaceOption("REPORT_START_TIME", startInfo.StartTime.ToString("HH:mm:ss"));
-            inpFileService.ReplaceOption("END_DATE", startInfo.EndTime.ToString("MM/dd/yyyy"));
-            inpFileService.ReplaceOption("END_TIME", startInfo.EndTime.ToString("HH:mm:ss"));
+            inpFileService.ReplaceOption("START_DATE", startInfo.StartTime.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
+            inpFileService.ReplaceOption("START_TIME", startInfo.StartTime.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+            inpFileService.ReplaceOption("REPORT_START_DATE", startInfo.StartTime.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
+            inpFileService.ReplaceOption("REPORT_START_TIME", startInfo.StartTime.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+            inpFileService.ReplaceOption("END_DATE", startInfo.EndTime.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
+            inpFileService.ReplaceOption("END_TIME", startInfo.EndTime.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
 
             this.HandleFilesSectionHotStart(inputHotstart, inpFileService);
         }

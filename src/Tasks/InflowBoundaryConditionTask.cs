@@ -59,15 +59,16 @@ namespace FendaVia.Influx.Swmm.Tasks
             };
             InpColumnKey[] columnKeys3 = new[]
             {
-                new InpColumnKey("INFLOW", "Node")
+                new InpColumnKey("INFLOW", "Node"),
+                new InpColumnKey("INFLOW", "Consistuent")
             };
             InpColumnKey[] columnKeys4 = new[]
             {
                 new InpColumnKey("INFLOW", "Time Series"), new InpColumnKey("INFLOW", "SFactor")
             };
-            // Rows are matched on Node alone. A second FLOW row for the same node updates the
-            // first one, so only Time Series and SFactor change and the pollutant rows on that
-            // node stay untouched.
+            // Rows are matched on Node together with the constituent. A second FLOW row for the
+            // same node updates the first one, so only Time Series and SFactor change and the
+            // pollutant rows on that node stay untouched.
             boundaryConditionContext.LoadedInpFileService.AddOrUpdateColumnsToSection(
                 "INFLOW",
                 inflowLines.Select(l => l.ToInpLine()),
@@ -87,8 +88,8 @@ namespace FendaVia.Influx.Swmm.Tasks
 
         /// <summary>
         /// Catchment mappings come first and configured series after, so one node can appear twice
-        /// in the result. Because rows are matched on Node, the later entry overwrites the earlier
-        /// one.
+        /// in the result. Because FLOW rows are matched on Node, the later entry overwrites the
+        /// earlier one.
         /// </summary>
         private List<ModelAssociation> CreateCatchmentModelAssociationsFromConfiguration(
             FlowBoundaryConfiguration configuration,
@@ -131,9 +132,9 @@ namespace FendaVia.Influx.Swmm.Tasks
                              .TimeSeriesCollection)
                 {
                     // NodeId may list several nodes, for example "N1,N2", and each gets its own
-                    // row backed by the same series. Spaces around the commas are not trimmed, so
-                    // " N2" becomes "_N2" once the name is secured.
-                    string[] nodes = flowBoundaryConfigurationTimeSeries.NodeId.Split(",");
+                    // row backed by the same series. Spaces around the commas are trimmed, so
+                    // "N1, N2" gives the nodes N1 and N2.
+                    string[] nodes = flowBoundaryConfigurationTimeSeries.NodeId.Split(",", StringSplitOptions.TrimEntries);
                     foreach (string node in nodes)
                     {
                         catchmentModelAssociations.Add(new ModelAssociation()

@@ -43,7 +43,7 @@ namespace FendaVia.Influx.Swmm.Tasks
             public List<string> ToTimeSeriesContent(SwmmTimeQueryOptions queryOptions, CancellationToken cancellationToken)
             {
                 return LineDataSource.GetSamples(queryOptions, cancellationToken)
-                    .Select(sample => $"{Name}{' '}{sample.Time.ToString("MM/dd/yyyy HH:mm:ss")}{' '}{sample.Value.ToString(CultureInfo.InvariantCulture)}").ToList();
+                    .Select(sample => $"{Name}{' '}{sample.Time.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)}{' '}{sample.Value.ToString(CultureInfo.InvariantCulture)}").ToList();
             }
 
             /// <summary>
