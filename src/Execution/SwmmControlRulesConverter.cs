@@ -246,11 +246,13 @@ namespace FendaVia.Influx.Swmm.Execution
             }
 
             // Time conditions are added only when the rule covers part of the run. They are
-            // offsets from the run start, giving the window (start, end].
+            // offsets from the run start in hours:minutes:seconds, giving the window (start, end].
             if (firstRule.StartTime != runStartTime || firstRule.EndTime != runEndTime)
             {
-                conditions.Add($"{(conditions.Count == 0 ? "IF" : "AND")} SIMULATION TIME > {firstRule.StartTime - runStartTime}");
-                conditions.Add($"AND SIMULATION TIME <= {firstRule.EndTime - runStartTime}");
+                var startOffset = firstRule.StartTime - runStartTime;
+                var endOffset = firstRule.EndTime - runStartTime;
+                conditions.Add($"{(conditions.Count == 0 ? "IF" : "AND")} SIMULATION TIME > {(int)startOffset.TotalHours:00}:{startOffset:mm\\:ss}");
+                conditions.Add($"AND SIMULATION TIME <= {(int)endOffset.TotalHours:00}:{endOffset:mm\\:ss}");
             }
 
             return conditions;
@@ -325,13 +327,13 @@ namespace FendaVia.Influx.Swmm.Execution
             }
             else if (firstRule is Model.Hydraulic.FlowControlRule flowControlRule)
             {
-                // The PID terms are written in the order derivative, integral, proportional.
+                // The PID terms are written in the order proportional, integral, derivative.
                 result.ControlRules.Add(StringHelper.FormatInvariantCulture(
                     "THEN {0} {1} SETTING = PID {2} {3} {4}",
                     new object[]
                     {
-                        entityName, flowControlRule.LinkId, flowControlRule.Pid.Derivate,
-                        flowControlRule.Pid.Integral, flowControlRule.Pid.Proportional
+                        entityName, flowControlRule.LinkId, flowControlRule.Pid.Proportional,
+                        flowControlRule.Pid.Integral, flowControlRule.Pid.Derivate
                     }));
             }
             else if (firstRule is Model.Hydraulic.WaterLevelControlRule waterLevelControlRule)
@@ -340,8 +342,8 @@ namespace FendaVia.Influx.Swmm.Execution
                     "THEN {0} {1} SETTING = PID {2} {3} {4}",
                     new object[]
                     {
-                        entityName, waterLevelControlRule.LinkId, waterLevelControlRule.Pid.Derivate,
-                        waterLevelControlRule.Pid.Integral, waterLevelControlRule.Pid.Proportional
+                        entityName, waterLevelControlRule.LinkId, waterLevelControlRule.Pid.Proportional,
+                        waterLevelControlRule.Pid.Integral, waterLevelControlRule.Pid.Derivate
                     }));
             }
 
