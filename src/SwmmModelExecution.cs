@@ -86,7 +86,7 @@ namespace FendaVia.Influx.Swmm
                 {
                     if (context.CancellationToken.IsCancellationRequested == false)
                     {
-                        Run(context, forecastTask, context.StartTime, context.EndTime, context.EndTime, SwmmResources.Forecast, hindCastRun);
+                        Run(context, forecastTask, context.StartTime, context.EndTime, context.StartTime, SwmmResources.Forecast, hindCastRun);
                     }
                 }
             }
@@ -159,12 +159,12 @@ namespace FendaVia.Influx.Swmm
                         traceSource.TraceInformation(msg);
                     }
                 }
-            }
-            else
-            {
-                var msg = string.Format(CultureInfo.CurrentCulture, SwmmResources.SwmmTaskNoPreviousRunFound, model.Name);
-                traceSource.TraceInformation(msg);
-                hindCastTask.ReportOperation(msg);
+                else
+                {
+                    var msg = string.Format(CultureInfo.CurrentCulture, SwmmResources.SwmmTaskNoPreviousRunFound, model.Name);
+                    traceSource.TraceInformation(msg);
+                    hindCastTask.ReportOperation(msg);
+                }
             }
 
             // Hindcast ends at the shifted forecast time; that time is stored as its forecast

@@ -67,6 +67,8 @@ public class SwmmLegacyRunTests
         var (runtime, model) = await ImportHydrologic();
         var s1 = Entity<FendaVia.Influx.Entities.Catchment>(runtime, "S1");
         var tss = Entity<Entities.Pollutant>(runtime, "TSS");
+        // The 12:10 rain sample of S1 is invalid: the 12:05 value (1) lasts two steps, at half the intensity.
+        await Entity<HydrologyModelOutput>(runtime, "Rain S1").FlowTimeSeries.SaveDataSamplesAsync([InfluxDataSampleHelper.CreateRaw(Time.AddMinutes(10), 2, false)]);
 
         model.Execute(runtime.CreateTaskExecutionContext(Time));
         model.Execute(runtime.CreateTaskExecutionContext(Time.AddMinutes(5)));
@@ -81,6 +83,8 @@ public class SwmmLegacyRunTests
         Assert.Contains("TIMESERIES    TEMPERATURE", inp);
         Assert.Contains(inp, l => l.StartsWith("LANDUSE_S1\tTSS\tEXT\t", StringComparison.Ordinal) && l.Contains("TS_S1_TSS", StringComparison.Ordinal));
         Assert.Contains(inp, l => l.StartsWith("TS_S1\t", StringComparison.Ordinal));
+        var rain = File.ReadAllLines(Path.Combine(runs[1].RunDirectory, "Model.inp")).Where(l => l.StartsWith("TS_S1\t", StringComparison.Ordinal));
+        Assert.Equal(new[] { "24", "36", "0", "6", "6", "36" }, rain.Take(6).Select(l => l.Split('\t')[^1]));
 
         foreach (var series in new[] { Entity<HydrologyModelOutput>(runtime, "S1").FlowTimeSeries, model.GetPollutantSerie(s1, tss), model.GetSnowDepthSerie(s1) })
         {
@@ -121,10 +125,11 @@ public class SwmmLegacyRunTests
         model.ExecuteOffline(runtime.CreateOfflineExecutionContext(Time, Time.AddMinutes(30), true));
         InfluxAsyncQueryOptions.SimulationId = null;
         runs = Runs(runtime, model);
-        Assert.Equal(new[] { (Time, TimeSpan.FromHours(1), TimeSpan.Zero), (Time.AddMinutes(30), TimeSpan.FromMinutes(30), TimeSpan.Zero) }, runs.Skip(2).Select(r => (r.ForecastTime, r.Hindcast, r.Forecast)));
+        Assert.Equal(new[] { (Time, TimeSpan.FromHours(1), TimeSpan.Zero), (Time, TimeSpan.Zero, TimeSpan.FromMinutes(30)) }, runs.Skip(2).Select(r => (r.ForecastTime, r.Hindcast, r.Forecast)));
         // The 11:02 sample is cleared by the hindcast; the forecast's window (12:00 to 12:30) also clears the hindcast's
-        // last sample, at 12:00, and the engine reports from one step after the start.
-        Assert.Equal(Enumerable.Range(-11, 18).Where(i => i != 0).Select(i => (Time.AddMinutes(5 * i), 0.5)), j1.SimulationDepthTimeSeries.GetDataSamples(Time.AddHours(-1), Time.AddHours(1)).Select(s => (s.Time, s.Value)));
+        // last sample, at 12:00, and the engine reports from one step after the start, as the forecast of 12:00.
+        Assert.Equal(Enumerable.Range(-11, 11).Select(i => (Time.AddMinutes(5 * i), 0.5)), j1.SimulationDepthTimeSeries.GetDataSamples(Time.AddHours(-1), Time.AddHours(1)).Select(s => (s.Time, s.Value)));
+        Assert.Equal(Enumerable.Range(1, 6).Select(i => Time.AddMinutes(5 * i)), j1.SimulationDepthTimeSeries.GetForecastDataSamples(Time).Select(s => s.Time));
 
         // The engine refuses the input file: the run is saved as failed, the model's fault series flags it.
         model.FileContent = System.Text.Encoding.UTF8.GetBytes(Network.Replace("C2 J3 O1", "C2 J3 O9", StringComparison.Ordinal));

@@ -143,11 +143,11 @@ public static class HydrologicProjectHelper
                             {
                                 previousTime = futureComplete.Time;
 
-                                // When the next sample is more than one interval beyond this
+                                // When the next sample is one interval or more beyond this
                                 // step's end, the sum is spread over the whole gap instead. E.g. a
                                 // 5 minute interval with the next sample 15 minutes after step
                                 // gives 3600 / 900 = 4.
-                                if (futureComplete.Time > stepEnd.Add(gauge.Interval))
+                                if (futureComplete.Time >= stepEnd.Add(gauge.Interval))
                                 {
                                     resting = TimeSpan.FromHours(1).TotalSeconds / (futureComplete.Time - step).TotalSeconds;
                                 }
