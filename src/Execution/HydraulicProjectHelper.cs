@@ -304,12 +304,12 @@ namespace FendaVia.Influx.Swmm.Execution
 
 					//process timeserie factors
 					var defineTimeSerie = item.Value.FirstOrDefault( e => e.BaseLinePattern != null );
-					// The baseline pattern and value go on the node's flow inflow. Only the first
+					// The baseline pattern and value go on the pollutant's inflow. Only the first
 					// injection that has a pattern counts.
 					if( defineTimeSerie != null )
 					{
-						inflow.BaselinePattern = defineTimeSerie.BaseLinePattern.Name;
-						inflow.BaselineValue = defineTimeSerie.BaseLine;
+						pollutionInflow.BaselinePattern = defineTimeSerie.BaseLinePattern.Name;
+						pollutionInflow.BaselineValue = defineTimeSerie.BaseLine;
 					}
 
 					inflows.Add( pollutionInflow );
@@ -539,7 +539,7 @@ namespace FendaVia.Influx.Swmm.Execution
 					if( firstValue.Key < end )
 					{
 						//add last value if last sample is lover than end sample
-						foreach( var time in valueBySampleTime.Keys )
+						foreach( var time in valueBySampleTime.Keys.ToList() )
 						{
 							// The end bound is exclusive, so nothing is held onto a sample that
 							// falls exactly at the end time.

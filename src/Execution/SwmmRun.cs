@@ -284,9 +284,8 @@ namespace FendaVia.Influx.Swmm.Execution
             /// </returns>
             public bool Execute(ProcessStartInfo startInfo, CancellationToken cancellationToken, out int exitcode, out string ouputMessage, string modelName, IInfluxTaskExecutionContext context, TaskProgress runTask)
             {
-                // isRunning becomes true only after the process exits with code 0, so while the
-                // process runs both handlers discard every line and the returned text holds
-                // nothing.
+                // isRunning is true from the process start, so both handlers keep the lines while
+                // the process runs; after the exit it tells whether the exit code is 0.
                 var isRunning = false;
                 using (var p = new Process())
                 {
@@ -325,6 +324,7 @@ namespace FendaVia.Influx.Swmm.Execution
                     };
 
                     p.Start();
+                    isRunning = true;
                     p.BeginOutputReadLine();
                     p.BeginErrorReadLine();
 
@@ -349,8 +349,7 @@ namespace FendaVia.Influx.Swmm.Execution
                     p.CancelOutputRead();
                     p.CancelErrorRead();
                     exitcode = p.ExitCode;
-                    if (exitcode == 0)
-                        isRunning = true;
+                    isRunning = exitcode == 0;
                     ouputMessage = output.ToString();
                 }
 
