@@ -29,7 +29,7 @@ namespace FendaVia.Influx.Swmm.Output
       var outputPath = FindOutputFile(query.RunDirectory);
       var results = new SwmmRunResultElements();
 
-      using (var inputStream = File.Open(outputPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+      using (var inputStream = File.Open(outputPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
       using (var reader = new BinaryReader(inputStream))
       {
         // Headers
