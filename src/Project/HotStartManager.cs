@@ -224,8 +224,7 @@ namespace FendaVia.Influx.Swmm.Project
           ValidateHeader(Project.Subcatchments.Length, subcatchments, "Subcatchments");
 
           //Read still not implemented
-          int landUses = 0;
-          landUses = reader.ReadInt32();
+          int landUses = reader.ReadInt32();
           // Land-use data is not read, so only files with zero land uses are accepted.
           ValidateHeader(0, landUses, "LANDUSE");
 
@@ -379,12 +378,12 @@ namespace FendaVia.Influx.Swmm.Project
 
     private int GetLinkIndex(string linkId)
     {
-      var foundNode = Project.ProjectLinks.SingleOrDefault(e => e.NameId == linkId);
+      var foundLink = Project.ProjectLinks.SingleOrDefault(e => e.NameId == linkId);
 
-      if (foundNode == null)
+      if (foundLink == null)
         throw new ArgumentException(string.Format("The link {0} cannot be found in the project links", linkId));
 
-      return Project.ProjectLinks.IndexOf(foundNode);
+      return Project.ProjectLinks.IndexOf(foundLink);
     }
 
     /// <summary>
@@ -424,10 +423,10 @@ namespace FendaVia.Influx.Swmm.Project
         depth = depth * FeetConversion;
         flow = flow * FlowConversion;
 
-        List<double> pollus = new List<double>();
+        List<double> pollutantValues = new List<double>();
         for (int a = 0; a < polluts; a++)
         {
-          pollus.Add(Convert.ToDouble(reader.ReadSingle()));
+          pollutantValues.Add(Convert.ToDouble(reader.ReadSingle()));
         }
 
         HotStartNode node;
@@ -441,33 +440,30 @@ namespace FendaVia.Influx.Swmm.Project
           node = new HotStartNode(depth, flow);
         }
 
-        node.Polluts.AddRange(pollus);
+        node.Polluts.AddRange(pollutantValues);
 
         Nodes.Add(node);
       }
 
       for (int i = 0; i < links; i++)
       {
-        double
-          flow = reader.ReadSingle();
-        double
-          depth = reader.ReadSingle();
-        double
-          fillFraction = reader.ReadSingle();
+        double flow = reader.ReadSingle();
+        double depth = reader.ReadSingle();
+        double fillFraction = reader.ReadSingle();
 
         depth = depth * FeetConversion;
         flow = flow * FlowConversion;
 
-        List<double> pollus = new List<double>();
+        List<double> pollutantValues = new List<double>();
         for (int a = 0; a < polluts; a++)
         {
-          pollus.Add(Convert.ToDouble(reader.ReadSingle()));
+          pollutantValues.Add(Convert.ToDouble(reader.ReadSingle()));
         }
 
-        HotStartLink node = new HotStartLink(depth, flow, fillFraction);
-        node.Polluts.AddRange(pollus);
+        HotStartLink link = new HotStartLink(depth, flow, fillFraction);
+        link.Polluts.AddRange(pollutantValues);
 
-        Links.Add(node);
+        Links.Add(link);
 
       }
     }
