@@ -153,8 +153,8 @@ namespace FendaVia.Influx.Swmm.Project
             var t = Activator.CreateInstance<T>();
             foreach (var l in ProjectSection.Process(content, t.TagName))
             {
-                var node = (T)Activator.CreateInstance(typeof(T), l);
-                links.Add(node);
+                var link = (T)Activator.CreateInstance(typeof(T), l);
+                links.Add(link);
             }
             return links;
         }
@@ -169,8 +169,8 @@ namespace FendaVia.Influx.Swmm.Project
             var serieLines = ProjectSection.Process(content, t.TagName).GroupBy(e => e.Name).ToDictionary(s => s.Key, s => s.ToList());
             foreach (var s in serieLines)
             {
-                var node = (T)Activator.CreateInstance(typeof(T), s.Value);
-                items.Add(node);
+                var serie = (T)Activator.CreateInstance(typeof(T), s.Value);
+                items.Add(serie);
             }
             return items;
         }
@@ -190,8 +190,8 @@ namespace FendaVia.Influx.Swmm.Project
             {
                 // Each type T must have a constructor taking one parsed line, otherwise Activator
                 // throws.
-                var node = (T)Activator.CreateInstance(typeof(T), l);
-                items.Add(node);
+                var item = (T)Activator.CreateInstance(typeof(T), l);
+                items.Add(item);
             }
             return items.ToArray();
         }
@@ -209,8 +209,8 @@ namespace FendaVia.Influx.Swmm.Project
             var items = new List<Infiltration>();
             foreach (var l in ProjectSection.Process(content, "INFILTRATION"))
             {
-                var node = new Infiltration(l, mode);
-                items.Add(node);
+                var infiltration = new Infiltration(l, mode);
+                items.Add(infiltration);
             }
             return items.ToArray();
         }
@@ -264,13 +264,13 @@ namespace FendaVia.Influx.Swmm.Project
             var coords = new List<Coordinates>();
             foreach (var vertice in projectCoords)
             {
-                var node = links.FirstOrDefault(n => n.NameId == vertice.Name);
-                if (node != null)
+                var link = links.FirstOrDefault(n => n.NameId == vertice.Name);
+                if (link != null)
                 {
                     var lc = new Coordinates(vertice);
                     // Vertices are appended in file order, so a link's polyline follows the order
                     // of its lines in the section.
-                    node.Vertices.Add(lc);
+                    link.Vertices.Add(lc);
                     coords.Add(lc);
                 }
             }
