@@ -13,18 +13,18 @@ public class ProjectLine
     {
         OriginalContent = line;
         // Runs of spaces and tabs collapse, so a blank line leaves Name null and Properties empty.
-        var lines = line.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+        var tokens = line.Split(separators, StringSplitOptions.RemoveEmptyEntries);
         Properties = [];
-        if (lines.Length > 0)
+        if (tokens.Length > 0)
         {
             // With useName, the first token becomes Name and is left out of Properties.
             var startProp = useName ? 1 : 0;
             if (useName)
             {
-                Name = lines[0];
+                Name = tokens[0];
             }
 
-            foreach(var p in lines.Skip(startProp))
+            foreach(var p in tokens.Skip(startProp))
             {
                 Properties.Add(p);
             }

@@ -11,15 +11,15 @@ namespace FendaVia.Influx.Swmm.Project.Model
 
         }
 
-        internal Title(ProjectLine file)
+        internal Title(ProjectLine line)
         {
-            if (file != null)
+            if (line != null)
             {
-                this.OriginalLine = file.OriginalContent;
+                this.OriginalLine = line.OriginalContent;
                 // The second property is read only when the first is exactly "PROJECTION".
-                if (file.Properties[0] == "PROJECTION")
+                if (line.Properties[0] == "PROJECTION")
                 {
-                    this.Projection = file.Properties[1];
+                    this.Projection = line.Properties[1];
                 }
             }
         }

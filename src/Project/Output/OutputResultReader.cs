@@ -65,7 +65,7 @@ namespace FendaVia.Influx.Swmm.Project.Output
         /// </summary>
         public void ReadStepResult(BinaryReader reader, DateTime date)
         {
-            foreach (var subcatchmentResult in this.Results)
+            foreach (var elementResult in this.Results)
             {
                 var results = new float[this.ResultsNumber];
                 for (var i = 0; i < this.ResultsNumber; i++)
@@ -73,7 +73,7 @@ namespace FendaVia.Influx.Swmm.Project.Output
                     results[i] = reader.ReadSingle();
                 }
 
-                this.AssignStepResult(date, results, subcatchmentResult);
+                this.AssignStepResult(date, results, elementResult);
             }
         }
     }

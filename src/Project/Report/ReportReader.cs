@@ -83,23 +83,23 @@ namespace FendaVia.Influx.Swmm.Project.Report
 
                 for (var lineToParseIndex = start; lineToParseIndex != lines.Count; lineToParseIndex++)
                 {
-                    var line2parse = lines[lineToParseIndex];
-                    if (string.IsNullOrWhiteSpace(line2parse))
+                    var lineToParse = lines[lineToParseIndex];
+                    if (string.IsNullOrWhiteSpace(lineToParse))
                     {
                         break; // without any data
                     }
 
                     if (element is SubcatchmentResult)
                     {
-                        ReportLineReader.ProcessSubCatchmentLine(line2parse, element as SubcatchmentResult, pollutants);
+                        ReportLineReader.ProcessSubCatchmentLine(lineToParse, element as SubcatchmentResult, pollutants);
                     }
                     else if (element is LinkResult)
                     {
-                        ReportLineReader.ProcessLinkLine(line2parse, element as LinkResult, pollutants);
+                        ReportLineReader.ProcessLinkLine(lineToParse, element as LinkResult, pollutants);
                     }
                     else if (element is NodeResult)
                     {
-                        ReportLineReader.ProcessNodeLine(line2parse, element as NodeResult, pollutants);
+                        ReportLineReader.ProcessNodeLine(lineToParse, element as NodeResult, pollutants);
                     }
                 }
 
