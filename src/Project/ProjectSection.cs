@@ -186,12 +186,11 @@ namespace FendaVia.Influx.Swmm.Project
 
         private static ControlRule CreateRule(List<string> conditions, int ruleIndex, ControlRule.ControlRuleType ruleType)
         {
-            var controlRul = new ControlRule(conditions)
+            return new ControlRule(conditions)
             {
                 RuleType = ruleType,
                 OrderPosition = ruleIndex
             };
-            return controlRul;
         }
     }
 }

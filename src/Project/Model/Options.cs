@@ -11,7 +11,7 @@ namespace FendaVia.Influx.Swmm.Project.Model
     /// </summary>
     public class Options
     {
-        private readonly System.Collections.Generic.Dictionary<string, object> properties;
+        private readonly Dictionary<string, object> properties;
 
         public Options()
         {

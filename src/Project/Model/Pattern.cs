@@ -35,7 +35,7 @@ public class Pattern : BaseSerie
         {
             var i = 0;
             // Skips the first property when it is a type keyword.
-            if (ParseIsPattern(patternprop.Properties[0].ToString()))
+            if (ParseIsPattern(patternprop.Properties[0]))
             {
                 i = 1;
             }
