@@ -295,12 +295,12 @@ namespace FendaVia.Influx.Swmm.Execution
             if (firstRule is Model.Hydraulic.GatePositionControlRule gatePositionRule)
             {
                 var fileName = "TS_" + sanitizedRuleName;
-                ControlRulesLineDatasource ruleEditDatasource;
+                ControlRulesLineDataSource ruleEditDatasource;
                 // Standard rules are written to the file as they are. Other origins are first
                 // converted to opening fractions, which needs the links.
                 if (gatePositionRule.OriginType == Model.Hydraulic.PositionForcingRuleType.Standard)
                 {
-                    ruleEditDatasource = new ControlRulesLineDatasource(controlRules);
+                    ruleEditDatasource = new ControlRulesLineDataSource(controlRules);
                 }
                 else
                 {
@@ -308,7 +308,7 @@ namespace FendaVia.Influx.Swmm.Execution
                     // timeseries block, so every rule is converted by its own entity type.
                     var openingPercentageRules =
                         ConvertPositionRulesToOpeningPercentageRules(controlRules, links);
-                    ruleEditDatasource = new ControlRulesLineDatasource(openingPercentageRules);
+                    ruleEditDatasource = new ControlRulesLineDataSource(openingPercentageRules);
                 }
 
                 result.FilesToCreate.Add((fileName ?? "", ruleEditDatasource));
@@ -319,7 +319,7 @@ namespace FendaVia.Influx.Swmm.Execution
             else if (firstRule is Model.Hydraulic.PumpStateControlRule)
             {
                 var fileName = "TS_" + sanitizedRuleName;
-                var ruleEditDatasource = new ControlRulesLineDatasource(controlRules);
+                var ruleEditDatasource = new ControlRulesLineDataSource(controlRules);
                 result.FilesToCreate.Add((fileName, ruleEditDatasource));
                 result.ControlRules.Add(StringHelper.FormatInvariantCulture(
                     "THEN PUMP {0} SETTING = TIMESERIES {1}",

@@ -6,9 +6,9 @@ using FendaVia.Influx.Model.Hydraulic;
 
 namespace FendaVia.Influx.Swmm.Tasks
 {
-    public class ControlRulesLineDatasource : ILineDataSource
+    public class ControlRulesLineDataSource : ILineDataSource
     {
-        public ControlRulesLineDatasource(List<ControlRuleBase> rules)
+        public ControlRulesLineDataSource(List<ControlRuleBase> rules)
         {
             Rules = rules;
         }
