@@ -46,10 +46,10 @@ namespace FendaVia.Influx.Swmm.Output
         internal override void AssignStepResult(DateTime date, float[] results, ResultLink swmmResult)
         {
             // DepthIndex is read from the header but no depth sample is stored for links.
-            swmmResult.Flows.Add(new ResultSample(date, results[(int)FlowIndex]));
-            swmmResult.Speeds.Add(new ResultSample(date, results[(int)VelocityIndex]));
-            swmmResult.Volumes.Add(new ResultSample(date, results[(int)VolumeIndex]));
-            swmmResult.Capacities.Add(new ResultSample(date, results[(int)CapacityIndex]));
+            swmmResult.Flows.Add(new ResultSample(date, results[FlowIndex]));
+            swmmResult.Speeds.Add(new ResultSample(date, results[VelocityIndex]));
+            swmmResult.Volumes.Add(new ResultSample(date, results[VolumeIndex]));
+            swmmResult.Capacities.Add(new ResultSample(date, results[CapacityIndex]));
 
             for (int i = 0; i < QualityIndexes.Length; i++)
             {

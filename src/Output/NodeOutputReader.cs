@@ -46,8 +46,8 @@ namespace FendaVia.Influx.Swmm.Output
         {
             // Only depth and volume are kept; head, lateral flow, inflow and overflow indexes are
             // read but not sampled.
-            swmmResult.WaterDepth.Add(new ResultSample(date, results[(int)DepthIndex]));
-            swmmResult.StoredWaterVolume.Add(new ResultSample(date, results[(int)VolumeIndex]));
+            swmmResult.WaterDepth.Add(new ResultSample(date, results[DepthIndex]));
+            swmmResult.StoredWaterVolume.Add(new ResultSample(date, results[VolumeIndex]));
 
             for(int i = 0; i < QualityIndexes.Length; i++)
             {

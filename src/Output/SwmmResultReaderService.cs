@@ -210,7 +210,7 @@ namespace FendaVia.Influx.Swmm.Output
     {
       // Step times are stored as OLE Automation dates. They are marked UTC and rounded to seconds
       // so they compare cleanly with the query window.
-      var dateValue = DateTime.FromOADate((reader.ReadDouble()));
+      var dateValue = DateTime.FromOADate(reader.ReadDouble());
       dateValue = DateTime.SpecifyKind(dateValue, DateTimeKind.Utc);
       dateValue = dateValue.RoundToSeconds();
       subcatchmentReader.ReadStepResult(reader, dateValue);
