@@ -6,9 +6,9 @@ namespace FendaVia.Influx.Swmm.Output
     /// </summary>
     internal abstract class OutputResultReader<TResult> where TResult : IResultElement
     {
-        private protected OutputResultReader(int pollutant, int elements)
+        private protected OutputResultReader(int pollutants, int elements)
         {
-            this.QualityIndexes = new int[pollutant];
+            this.QualityIndexes = new int[pollutants];
             this.Results = new TResult[elements];
         }
 
@@ -40,7 +40,7 @@ namespace FendaVia.Influx.Swmm.Output
 
         public void ReadStepResult(BinaryReader reader, DateTime date)
         {
-            foreach (var subcatchment in this.Results)
+            foreach (var element in this.Results)
             {
                 // Values are read in file order: ResultsNumber floats for each element, in the
                 // same order as the IDs.
@@ -49,7 +49,7 @@ namespace FendaVia.Influx.Swmm.Output
                 {
                     results[i] = reader.ReadSingle();
                 }
-                AssignStepResult(date, results, subcatchment);
+                AssignStepResult(date, results, element);
             }
         }
     }

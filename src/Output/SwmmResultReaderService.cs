@@ -118,20 +118,20 @@ namespace FendaVia.Influx.Swmm.Output
       var subcatchmentNumber = reader.ReadInt32();
       var nodeNumber = reader.ReadInt32();
       var linkNumber = reader.ReadInt32();
-      var elementNumber = reader.ReadInt32();
+      var pollutantNumber = reader.ReadInt32();
 
       // Readers must be created and initialized in subcatchment, node, link order to match the
       // header layout.
-      subcatchmentReader = new SubcatchmentOutputReader(elementNumber, subcatchmentNumber);
-      nodeReader = new NodeOutputReader(elementNumber, nodeNumber);
-      linkReader = new LinkOutputReader(elementNumber, linkNumber);
+      subcatchmentReader = new SubcatchmentOutputReader(pollutantNumber, subcatchmentNumber);
+      nodeReader = new NodeOutputReader(pollutantNumber, nodeNumber);
+      linkReader = new LinkOutputReader(pollutantNumber, linkNumber);
       subcatchmentReader.InitializeResults(reader);
       nodeReader.InitializeResults(reader);
       linkReader.InitializeResults(reader);
 
       // Each result gets one pollutant entry per name, in file order, so pollutant indexes line up
       // with the per-step values.
-      var pollutNames = ReadSwmmIdentifiers(reader, elementNumber).ToArray();
+      var pollutNames = ReadSwmmIdentifiers(reader, pollutantNumber).ToArray();
       for (var pollut = 0; pollut < pollutNames.Length; pollut++)
       {
         var pollutantName = pollutNames[pollut];
@@ -140,7 +140,7 @@ namespace FendaVia.Influx.Swmm.Output
         linkReader.Results.ForEach(result => result.Pollutants.Add(new ResultPollutant(pollutantName)));
       }
 
-      for (var i = 0; i < elementNumber; i++)
+      for (var i = 0; i < pollutantNumber; i++)
       {
         reader.ReadInt32(); // Pollutant unit index
       }
