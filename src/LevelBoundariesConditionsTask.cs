@@ -49,12 +49,11 @@ internal class LevelBoundariesConditionsTask
         // data, so a fresh data source is built each time.
         IEnumerable<LevelLine> levelLines = configuration.LevelBoundaryConditionalTimeSeries.TimeSeriesCollection.Select(ts =>
         {
-            LevelLine levelLine = new()
+            return new LevelLine()
             {
                 NodeId = ts.NodeId,
 				LineDataSource = new ModelMixedInputLineDataSource(ts)
 			};
-            return levelLine;
         });
 
         // Outfalls are rewritten before the data is written, so the section already names each

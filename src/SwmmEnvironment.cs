@@ -65,9 +65,7 @@ internal static class SwmmEnvironment
         string workspaceFolder = UseSharedDataDirectory ? InfluxEnvironment.NetShareDataDirectory : InfluxEnvironment.DataDirectory;
         // The model name is made file-name-safe before use, so names with invalid characters still
         // map to a folder below "<data>/Swmm".
-        var result = Path.Combine(workspaceFolder, "Swmm", PathHelper.GetValidStringForFileName(modelName));
-
-        return result;
+        return Path.Combine(workspaceFolder, "Swmm", PathHelper.GetValidStringForFileName(modelName));
     }
 
     /// <summary>

@@ -327,12 +327,10 @@ namespace FendaVia.Influx.Swmm
         {
             // look for a previous hindcast
             var criteria = new ModelExecutionCriteria(model, start.Add(-model.HindCastOffset), start,true);
-            var previousRun =
-                context.ModelExecutionRepository.GetModelExecution<SwmmModelExecution<TModel>>(criteria)
+            return context.ModelExecutionRepository.GetModelExecution<SwmmModelExecution<TModel>>(criteria)
                 .Where(m => m is not null && m.Forecast <= TimeSpan.Zero && m.ModelVersion == model.ModelVersion)
                 .OrderBy(m => m.Id)
                 .LastOrDefault();
-            return previousRun;
         }
 
         private void CleanupHistory(IInfluxTaskExecutionContext context)
