@@ -50,19 +50,19 @@ namespace FendaVia.Influx.Swmm.Tasks
 
         private void UpdateInpFileInMemory(BoundaryConditionContext boundaryConditionContext, List<InflowLine> inflowLines)
         {
-            // columnKeys2 is built but never passed on; only columnKeys3 and columnKeys4 reach the
-            // section update.
-            InpColumnKey[] columnKeys2 = new[]
+            // indexedColumnsToReplace is built but never passed on; only idColumnKeys and
+            // columnsToReplace reach the section update.
+            InpColumnKey[] indexedColumnsToReplace = new[]
             {
                 new InpColumnKey("Time Series", InpFileMapper.GetColumnDetails("INFLOW", "Time Series").Index),
                 new InpColumnKey("SFactor", InpFileMapper.GetColumnDetails("INFLOW", "SFactor").Index)
             };
-            InpColumnKey[] columnKeys3 = new[]
+            InpColumnKey[] idColumnKeys = new[]
             {
                 new InpColumnKey("INFLOW", "Node"),
                 new InpColumnKey("INFLOW", "Consistuent")
             };
-            InpColumnKey[] columnKeys4 = new[]
+            InpColumnKey[] columnsToReplace = new[]
             {
                 new InpColumnKey("INFLOW", "Time Series"), new InpColumnKey("INFLOW", "SFactor")
             };
@@ -72,8 +72,8 @@ namespace FendaVia.Influx.Swmm.Tasks
             boundaryConditionContext.LoadedInpFileService.AddOrUpdateColumnsToSection(
                 "INFLOW",
                 inflowLines.Select(l => l.ToInpLine()),
-                columnKeys3,
-                columnKeys4);
+                idColumnKeys,
+                columnsToReplace);
         }
 
         private InflowLine InflowLineFromName(string? inflowName, ILineDataSource lineDataSource)

@@ -60,12 +60,12 @@ namespace FendaVia.Influx.Swmm.Tasks
         {
             // Rows are matched on Node together with the constituent, so each pollutant on a node
             // has its own row and the node's FLOW row stays separate.
-            InpColumnKey[] columnKeys3 = new[]
+            InpColumnKey[] idColumnKeys = new[]
             {
                 new InpColumnKey("INFLOW", "Node"),
                 new InpColumnKey("INFLOW", "Consistuent")
             };
-            InpColumnKey[] columnKeys4 = new[]
+            InpColumnKey[] columnsToReplace = new[]
             {
                 new InpColumnKey("INFLOW", "Time Series"), 
                 new InpColumnKey("INFLOW", "MFactor"), 
@@ -77,8 +77,8 @@ namespace FendaVia.Influx.Swmm.Tasks
             boundaryConditionContext.LoadedInpFileService.AddOrUpdateColumnsToSection(
                 "INFLOW",
                 pollutantLines.Select(l => l.ToInpLine()),
-                columnKeys3,
-                columnKeys4);
+                idColumnKeys,
+                columnsToReplace);
         }
 
         private sealed record PollutantLine : IFileWritableTimeSeriesData
