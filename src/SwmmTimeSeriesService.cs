@@ -69,16 +69,16 @@ namespace FendaVia.Influx.Swmm
 
         private async Task CreateDataFilesAsync(IEnumerable<IFileWritableTimeSeriesData> fileWritableTimeSeriesData, string runDirectory, SwmmTimeQueryOptions queryOptions, CancellationToken cancellationToken)
         {
-            foreach (var optionWithFileName in fileWritableTimeSeriesData)
+            foreach (var timeSeriesData in fileWritableTimeSeriesData)
             {
                 // Cancellation is checked once per file, so a file already being written is
                 // finished before the request is honoured.
                 cancellationToken.ThrowIfCancellationRequested();
                 // Quotes are stripped only for the path on disk; the quoted name is kept for the
                 // header line, so names with spaces still resolve inside the run folder.
-                var filePath = Path.Combine(runDirectory, optionWithFileName.FileName.Replace("\"", string.Empty));
-                var samples = optionWithFileName.LineDataSource.GetSamples(queryOptions, cancellationToken);
-                await CreateTimeSeriesFileAsync(samples, filePath, optionWithFileName.FileName);
+                var filePath = Path.Combine(runDirectory, timeSeriesData.FileName.Replace("\"", string.Empty));
+                var samples = timeSeriesData.LineDataSource.GetSamples(queryOptions, cancellationToken);
+                await CreateTimeSeriesFileAsync(samples, filePath, timeSeriesData.FileName);
             }
         }
 

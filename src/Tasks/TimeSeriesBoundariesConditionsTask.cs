@@ -18,12 +18,12 @@ namespace FendaVia.Influx.Swmm.Tasks
                 return;
             }
 
-            var renderMainTs = new List<TimeSeriesBoundaryLine>{new()
+            var timeSeriesBoundaryLines = new List<TimeSeriesBoundaryLine>{new()
             {
                 Name = configuration.Name,
                 LineDataSource = new ModelMixedInputLineDataSource(configuration.ModelMixedInput),
             }};
-            await context.SwmmTimeSeriesService.WriteTimeSeriesDataAsync(context.LoadedInpFileService, renderMainTs, context.RunDirectory, context.TimeQueryOptions, context.WriteTimeSeriesInExternalFile, context.CancellationToken).ConfigureAwait(false);
+            await context.SwmmTimeSeriesService.WriteTimeSeriesDataAsync(context.LoadedInpFileService, timeSeriesBoundaryLines, context.RunDirectory, context.TimeQueryOptions, context.WriteTimeSeriesInExternalFile, context.CancellationToken).ConfigureAwait(false);
         }
 
         private sealed record TimeSeriesBoundaryLine : IFileWritableTimeSeriesData
