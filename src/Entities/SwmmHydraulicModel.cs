@@ -265,9 +265,8 @@ namespace FendaVia.Influx.Swmm.Entities {
     /// <returns></returns>
     public override NetworkLink[] GetLinks(IEnumerable<IEntityBase> entities) {
       // Only links whose parent is this model are returned; links with no parent are left out.
-      NetworkLink[] links = entities.OfType<LinkSwmm>()
+      return entities.OfType<LinkSwmm>()
         .Where(o => o.Parent != null && o.Parent.Id == this.Id).ToArray();
-      return links;
     }
 
     /// <summary>
@@ -276,9 +275,8 @@ namespace FendaVia.Influx.Swmm.Entities {
     /// <param name="entities">List of model entities.</param>
     /// <returns></returns>
     public override NetworkNode[] GetNodes(IEnumerable<IEntityBase> entities) {
-      NetworkNode[] nodes = entities.OfType<NodeSwmm>()
+      return entities.OfType<NodeSwmm>()
         .Where(o => o.Parent != null && o.Parent.Id == this.Id).ToArray();
-      return nodes;
     }
 
     /// <summary>
@@ -296,8 +294,8 @@ namespace FendaVia.Influx.Swmm.Entities {
     /// </summary>
     /// <param name="context">The context.</param>
     public void Execute(IInfluxTaskExecutionContext context) {
-      SwmmTask<SwmmHydraulicModel> model = new SwmmTask<SwmmHydraulicModel>(this, context.ModelExecutionRepository);
-      model.Execute(context);
+      SwmmTask<SwmmHydraulicModel> task = new SwmmTask<SwmmHydraulicModel>(this, context.ModelExecutionRepository);
+      task.Execute(context);
     }
 
     /// <summary>
@@ -305,8 +303,8 @@ namespace FendaVia.Influx.Swmm.Entities {
     /// </summary>
     /// <param name="context">The context.</param>
     public void ExecuteOffline(IOfflineSimulationExecutionContext context) {
-      SwmmTask<SwmmHydraulicModel> model = new SwmmTask<SwmmHydraulicModel>(this, context.ModelExecutionRepository);
-      model.ExecuteOffline(context);
+      SwmmTask<SwmmHydraulicModel> task = new SwmmTask<SwmmHydraulicModel>(this, context.ModelExecutionRepository);
+      task.ExecuteOffline(context);
     }
 
     /// <summary>
@@ -564,24 +562,21 @@ namespace FendaVia.Influx.Swmm.Entities {
     public override async Task<AssetProviderSynchronizationResult> SynchronizeAsync(AssetConnectorContext context) {
       // The import service records added, updated and deleted entities in this context, and those
       // three lists make up the result.
-      var context2 = new ImportContext(ServiceProvider.GetService<IConfigurationApplication>());
+      var importContext = new ImportContext(ServiceProvider.GetService<IConfigurationApplication>());
 
       var swmmImportService = ServiceProvider.GetService<ISwmmImportService>();
-      swmmImportService.Update(context2, this.Id, context.AssetConnectorFileContent);
+      swmmImportService.Update(importContext, this.Id, context.AssetConnectorFileContent);
 
-      var added = context2.GetAddedEntities();
-      var updated = context2.GetUpdatedEntities();
-      var deleted = context2.GetDeletedEntities();
+      var added = importContext.GetAddedEntities();
+      var updated = importContext.GetUpdatedEntities();
+      var deleted = importContext.GetDeletedEntities();
 
-      var synchronizationResult =
-            AssetProviderSynchronizationResultBuilder
+      return AssetProviderSynchronizationResultBuilder
             .Create()
             .WithAddedEntities(added)
             .WithUpdatedEntities(updated)
             .WithDeletedEntities(deleted)
             .Build();
-
-      return synchronizationResult;
     }
 
     #endregion
