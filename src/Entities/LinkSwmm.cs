@@ -50,8 +50,8 @@ namespace FendaVia.Influx.Swmm.Entities
         /// </summary>
         public ScalarTimeSeries SimulationFlowTimeSeries
         {
-            get { return ((EntityReference<ScalarTimeSeries>)SimulationFlowTimeSeriesReference).Instance; }
-            set { ((EntityReference<ScalarTimeSeries>)SimulationFlowTimeSeriesReference).Instance = value; }
+            get { return SimulationFlowTimeSeriesReference.Instance; }
+            set { SimulationFlowTimeSeriesReference.Instance = value; }
         }
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace FendaVia.Influx.Swmm.Entities
         /// </summary>
         public ScalarTimeSeries SimulationDepthTimeSeries
         {
-            get { return ((EntityReference<ScalarTimeSeries>)SimulationDepthTimeSeriesReference).Instance; }
-            set { ((EntityReference<ScalarTimeSeries>)SimulationDepthTimeSeriesReference).Instance = value; }
+            get { return SimulationDepthTimeSeriesReference.Instance; }
+            set { SimulationDepthTimeSeriesReference.Instance = value; }
         }
 
         /// <summary>
@@ -69,8 +69,8 @@ namespace FendaVia.Influx.Swmm.Entities
         /// </summary>
         public ScalarTimeSeries SimulationCapacityTimeSeries
         {
-            get { return ((EntityReference<ScalarTimeSeries>)SimulationCapacityTimeSeriesReference).Instance; }
-            set { ((EntityReference<ScalarTimeSeries>)SimulationCapacityTimeSeriesReference).Instance = value; }
+            get { return SimulationCapacityTimeSeriesReference.Instance; }
+            set { SimulationCapacityTimeSeriesReference.Instance = value; }
         }
 
         /// <summary>

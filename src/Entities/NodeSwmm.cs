@@ -47,10 +47,9 @@ namespace FendaVia.Influx.Swmm.Entities
         /// </summary>
         public ScalarTimeSeries SimulationInflowTimeSeries
         {
-            // The cast to EntityReference of ScalarTimeSeries assumes ScalarTimeSeriesReference
-            // derives from it; Instance is null until a series exists.
-            get { return ((EntityReference<ScalarTimeSeries>)SimulationInflowTimeSeriesReference).Instance; }
-            set { ((EntityReference<ScalarTimeSeries>)SimulationInflowTimeSeriesReference).Instance = value; }
+            // Instance is null until a series exists.
+            get { return SimulationInflowTimeSeriesReference.Instance; }
+            set { SimulationInflowTimeSeriesReference.Instance = value; }
         }
 
         /// <summary>
@@ -58,8 +57,8 @@ namespace FendaVia.Influx.Swmm.Entities
         /// </summary>
         public ScalarTimeSeries SimulationDepthTimeSeries
         {
-            get { return ((EntityReference<ScalarTimeSeries>)SimulationDepthTimeSeriesReference).Instance; }
-            set { ((EntityReference<ScalarTimeSeries>)SimulationDepthTimeSeriesReference).Instance = value; }
+            get { return SimulationDepthTimeSeriesReference.Instance; }
+            set { SimulationDepthTimeSeriesReference.Instance = value; }
         }
 
         /// <summary>
@@ -67,8 +66,8 @@ namespace FendaVia.Influx.Swmm.Entities
         /// </summary>
         public ScalarTimeSeries SimulationHeadTimeSeries
         {
-            get { return ((EntityReference<ScalarTimeSeries>)SimulationHeadTimeSeriesReference).Instance; }
-            set { ((EntityReference<ScalarTimeSeries>)SimulationHeadTimeSeriesReference).Instance = value; }
+            get { return SimulationHeadTimeSeriesReference.Instance; }
+            set { SimulationHeadTimeSeriesReference.Instance = value; }
         }
 
         /// <summary>
