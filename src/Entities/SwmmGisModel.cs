@@ -58,7 +58,7 @@ public class SwmmGisModel : EntityBase
         using (var stream = new MemoryStream())
         using (var writer = new BinaryWriter(stream))
         {
-            writer.Write(Convert.ToInt32(this.Coordinates.Count));
+            writer.Write(this.Coordinates.Count);
 
             foreach (var coord in this.Coordinates)
             {
