@@ -10,14 +10,14 @@ namespace FendaVia.Influx.Swmm.Entities
         /// <summary>
         /// Method to convert an Influx curve type to a Swmm curve type.
         /// </summary>
-        /// <param name="influxPattern">The Influx curve type to convert.</param>
+        /// <param name="influxCurveType">The Influx curve type to convert.</param>
         /// <returns>A Swmm curve type.</returns>
         /// <exception cref="System.NotSupportedException">Thrown if the curve type is not supported.</exception>
-        public static FendaVia.Influx.Swmm.Project.Model.Curve.CurveType ConvertToSwmm(Entities.CurveType influxPattern)
+        public static FendaVia.Influx.Swmm.Project.Model.Curve.CurveType ConvertToSwmm(Entities.CurveType influxCurveType)
         {
             // This maps each member to the engine member of the same name. Any member without a
             // case, including one added to the enum later, throws NotSupportedException.
-            switch (influxPattern)
+            switch (influxCurveType)
             {
                 case Entities.CurveType.CONTROL:
                     return FendaVia.Influx.Swmm.Project.Model.Curve.CurveType.CONTROL;
