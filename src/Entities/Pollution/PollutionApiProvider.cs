@@ -127,22 +127,22 @@ namespace FendaVia.Influx.Swmm.Entities.Pollution
                 CatchmentPollution[] serialiseDatas = this.DeserializePollutionResponse(content);
 
                 //Pour chaque data données dans le résultats => on créé un objet PollutionSample et on alimente les samples
-                foreach (CatchmentPollution rain in serialiseDatas)
+                foreach (CatchmentPollution catchment in serialiseDatas)
                 {
                     // Vérifie que l'on n'a pas annulé l'action avant de continuer le traitement
                     context.CancellationToken.ThrowIfCancellationRequested();
 
                     //Sample utilisé pour stocker les données
-                    PollutionSample sample = new PollutionSample(rain.Name, forecastTime.RoundToSeconds());
+                    PollutionSample sample = new PollutionSample(catchment.Name, forecastTime.RoundToSeconds());
                     
                     //C'est du forecast
                     sample.IsForecast = true;
                     // Catchments without points are dropped. Unlike the observed path, the sample
                     // object is created before this check.
-                    if (rain.Data.Count > 0)
+                    if (catchment.Data.Count > 0)
                     {
                         //Pour chaque données, on ajoute un point
-                        foreach (PollutionData data in rain.Data)
+                        foreach (PollutionData data in catchment.Data)
                         {
                             // Vérifie que l'on n'a pas annulé l'action avant de continuer le traitement
                             context.CancellationToken.ThrowIfCancellationRequested();
@@ -152,8 +152,8 @@ namespace FendaVia.Influx.Swmm.Entities.Pollution
                             DateTime dataObsTime = data.Time.ToUniversalTime().RoundToSeconds();
                             // A validity of exactly 0 sets the flag passed to CreateRaw; any other
                             // code does not.
-                            bool databoost = data.Validity == 0;
-                            var datasample = InfluxDataSampleHelper.CreateRaw(dataObsTime, data.Value, databoost);
+                            bool isValid = data.Validity == 0;
+                            var datasample = InfluxDataSampleHelper.CreateRaw(dataObsTime, data.Value, isValid);
                             sample.Samples.Add(datasample);
                         }
                         // Each forecast sample is stamped with the request time as its
@@ -215,19 +215,19 @@ namespace FendaVia.Influx.Swmm.Entities.Pollution
                 CatchmentPollution[] serialiseDatas = this.DeserializePollutionResponse(content);
 
                 //Pour chaque data données dans le résultats => on créé un objet PollutionSample et on alimente les samples
-                foreach (CatchmentPollution rain in serialiseDatas)
+                foreach (CatchmentPollution catchment in serialiseDatas)
                 {
                     // Vérifie que l'on n'a pas annulé l'action avant de continuer le traitement
                     context.CancellationToken.ThrowIfCancellationRequested();
 
                     // Catchments with an empty series are skipped entirely.
-                    if (rain.Data.Count > 0)
+                    if (catchment.Data.Count > 0)
                     {
                         //Sample utilisé pour stocker les données
-                        PollutionSample sample = new PollutionSample(rain.Name,DateTimeHelper.UtcMaxValueInSeconds);
+                        PollutionSample sample = new PollutionSample(catchment.Name,DateTimeHelper.UtcMaxValueInSeconds);
 
                         //Pour chaque données, on ajoute un point
-                        foreach (PollutionData data in rain.Data)
+                        foreach (PollutionData data in catchment.Data)
                         {
                             // Vérifie que l'on n'a pas annulé l'action avant de continuer le traitement
                             context.CancellationToken.ThrowIfCancellationRequested();
@@ -235,9 +235,9 @@ namespace FendaVia.Influx.Swmm.Entities.Pollution
                             // UTC conversion and rounding to whole seconds match the forecast
                             // path.
                             DateTime dataObsTime = data.Time.ToUniversalTime().RoundToSeconds();
-                            bool obsdataboost = data.Validity == 0;
+                            bool isValid = data.Validity == 0;
 
-                            var datasample = InfluxDataSampleHelper.CreateRaw(dataObsTime, data.Value, obsdataboost);
+                            var datasample = InfluxDataSampleHelper.CreateRaw(dataObsTime, data.Value, isValid);
 
                             sample.Samples.Add(datasample);
                         }
