@@ -164,8 +164,8 @@ namespace FendaVia.Influx.Swmm.Entities
             // The scheduler period is the rounding step, so the acquisition end snaps to the
             // period grid; e.g. with a 15 minute period, 10:07 becomes 10:00 or 10:15, depending
             // on how the rounding goes.
-            var previousDelay = this.InfluxScheduler.Period.TimeSpan;
-            DateTime currentTime = context.CurrentTime.Round(previousDelay).RoundToSeconds();
+            var schedulerPeriod = this.InfluxScheduler.Period.TimeSpan;
+            DateTime currentTime = context.CurrentTime.Round(schedulerPeriod).RoundToSeconds();
 
             // On the first run the window reaches back MaxHistoryDepth; afterwards it resumes at
             // the previous end, so no gap is left between runs.
