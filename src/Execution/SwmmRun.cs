@@ -256,8 +256,8 @@ namespace FendaVia.Influx.Swmm.Execution
                 reportPath = System.IO.Path.Combine(runDirectory, ReportFileName);
             }
 
-            var swmmRunner = new SwmmRunReader(this, context, task);
-            swmmRunner.SaveReportData(reportPath, resultReader);
+            var runReader = new SwmmRunReader(this, context, task);
+            runReader.SaveReportData(reportPath, resultReader);
 
             // Success is reported only after results are saved; every failure leaves through an
             // exception instead of returning false.

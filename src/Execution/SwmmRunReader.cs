@@ -70,8 +70,8 @@ internal class SwmmRunReader
                 TraceSource.TraceInformation(SwmmResources.ProcessSpatialResult);
                 spatialTask.ReportOperation(SwmmResources.ProcessSpatialResult);
 
-                var nodesResult2 = results.OfType<NodeResult>().ToArray();
-                var spatialResultSample = ProcessSpatialResults(nodesResult2, hydraulicModel, spatialTask);
+                var nodeResults = results.OfType<NodeResult>().ToArray();
+                var spatialResultSample = ProcessSpatialResults(nodeResults, hydraulicModel, spatialTask);
                 spatialResult.AddRange(spatialResultSample);
                 spatialTask.ReportEnd();
             }
@@ -91,11 +91,11 @@ internal class SwmmRunReader
 
                     DeleteDataSamples(samplesDeleteCriteria);
 
-                    var outfallSamplesDeleteCriteria = new TimeSeriesDataSamplesDeletionCriteria();
-                    outfallSamplesDeleteCriteria.TimeSeries.AddRange(spatialResult.Select(t =>
+                    var spatialSamplesDeleteCriteria = new TimeSeriesDataSamplesDeletionCriteria();
+                    spatialSamplesDeleteCriteria.TimeSeries.AddRange(spatialResult.Select(t =>
                         new TimeSeriesDataSamplesDeletion(t.TimeSeries, new DataSamplesDeletionCriteria(run.StartTime, run.EndTime))));
 
-                    DeleteDataSamples(outfallSamplesDeleteCriteria);
+                    DeleteDataSamples(spatialSamplesDeleteCriteria);
                 }
 
                 // Each series is saved before its follow-up compute is queued, so the dispatcher
@@ -103,13 +103,13 @@ internal class SwmmRunReader
                 foreach (var outputDataSamples in samples)
                 {
                     SaveSamplesAsync(outputDataSamples).GetAwaiter().GetResult();
-                    dispatcher.AppendObservedAndForecastCompute(outputDataSamples.DataSamples, run.ForecastTime, outputDataSamples.TimeSeries as ITimeSeriesBase);
+                    dispatcher.AppendObservedAndForecastCompute(outputDataSamples.DataSamples, run.ForecastTime, outputDataSamples.TimeSeries);
                 }
 
                 foreach (var output in spatialResult)
                 {
                     SaveSamplesAsync(output).GetAwaiter().GetResult();
-                    dispatcher.AppendObservedAndForecastCompute(output.DataSamples, run.ForecastTime, output.TimeSeries as ITimeSeriesBase);
+                    dispatcher.AppendObservedAndForecastCompute(output.DataSamples, run.ForecastTime, output.TimeSeries);
                 }
             }
 
@@ -127,12 +127,12 @@ internal class SwmmRunReader
             var forecastDataSamples = sample.DataSamples.Where(ds => ds.Time > run.ForecastTime);
 
             if (observedSamples.Any())
-                await ((TimeSeriesBase<TSample>)sample.TimeSeries).SaveDataSamplesAsync(observedSamples.ToArray()).ConfigureAwait(false);
+                await sample.TimeSeries.SaveDataSamplesAsync(observedSamples.ToArray()).ConfigureAwait(false);
 
             if (forecastDataSamples.Any())
             {
                 var fDataSamples = new ForecastDataSamples<TSample>(new Forecast(run.ForecastTime), forecastDataSamples.ToArray());
-                await ((TimeSeriesBase<TSample>)sample.TimeSeries).SaveForecastDataSamplesAsync(fDataSamples)
+                await sample.TimeSeries.SaveForecastDataSamplesAsync(fDataSamples)
                     .ConfigureAwait(false);
             }
         }
@@ -144,8 +144,7 @@ internal class SwmmRunReader
             // Deletion runs one series at a time; the call blocks until it finishes.
             var deleteOptions = new TimeSeriesDataSamplesDeletionOptions { MaxDegreeOfParallelism = 1 };
 
-            var deletedDataSamplesResult = timeSeriesManager.DeleteDataSamplesAsync(criteria, deleteOptions, CancellationToken.None).GetAwaiter().GetResult();
-            return deletedDataSamplesResult;
+            return timeSeriesManager.DeleteDataSamplesAsync(criteria, deleteOptions, CancellationToken.None).GetAwaiter().GetResult();
         }
 
         #region Spatial Output
@@ -178,10 +177,10 @@ internal class SwmmRunReader
             }
 
             var items = coordinates
-                .Join(tags, c => c.NameId, t => t.Name, (coordinates, tag) => new
+                .Join(tags, c => c.NameId, t => t.Name, (coordinate, tag) => new
                 {
                     Tag = tag,
-                    Location = new Location(coordinates.Latitude, coordinates.Longitude)
+                    Location = new Location(coordinate.Latitude, coordinate.Longitude)
                 })
                 .ToList();
 
@@ -197,11 +196,11 @@ internal class SwmmRunReader
 
 
             // Only nodes that have both coordinates and a result survive this join.
-            var spatialNodesResultPoint = items.Join(nodeResults, coordinates => coordinates.Tag.Name, result => result.Name,
-                    (coordinates, result) => new SwmmLocalizableResult
+            var spatialNodesResultPoint = items.Join(nodeResults, item => item.Tag.Name, result => result.Name,
+                    (item, result) => new SwmmLocalizableResult
                     {
-                        Name = coordinates.Tag.Name,
-                        Location = coordinates.Location,
+                        Name = item.Tag.Name,
+                        Location = item.Location,
                         Samples = result.GetSamples(output.OutputType).ToList()
                     })
                 .ToList();
@@ -225,7 +224,7 @@ internal class SwmmRunReader
                 .Where(l => l.Parent != null && l.Parent.Id == run.Model.Id)
                 .OfType<LinkSwmm>();
 
-            var l = entities.Where(e => e.SaveCapacityResults || e.SaveDepthResults || e.SaveFlowResults || e.SavePollutantResults);
+            var savedLinks = entities.Where(e => e.SaveCapacityResults || e.SaveDepthResults || e.SaveFlowResults || e.SavePollutantResults);
 
             var pollutant = context.EntityStore
                 .Entities
@@ -234,28 +233,28 @@ internal class SwmmRunReader
 
             // Only links that save at least one kind of result are joined with the results by
             // name; other results are skipped.
-            var nameToNodeResult = results.Join(l, result => result.Name, link => link.Name,
+            var nameToLinkResult = results.Join(savedLinks, result => result.Name, link => link.Name,
                     (result, link) => new { Result = result, Link = link, Name = link.Name })
                 .ToArray();
 
-            for (int index = 0; index < nameToNodeResult.Length; index++)
+            for (int index = 0; index < nameToLinkResult.Length; index++)
             {
                 context.CancellationToken.ThrowIfCancellationRequested();
-                var result = nameToNodeResult[index];
-                var nodeResult = new LinkResult(result.Name);
+                var result = nameToLinkResult[index];
+                var linkResult = new LinkResult(result.Name);
 
-                nodeResult.Flow.AddRange(FilterResult(result.Name, result.Result.Flow));
-                nodeResult.Depth.AddRange(FilterResult(result.Name, result.Result.Depth));
-                nodeResult.Capacity.AddRange(FilterResult(result.Name, result.Result.Capacity, true));
+                linkResult.Flow.AddRange(FilterResult(result.Name, result.Result.Flow));
+                linkResult.Depth.AddRange(FilterResult(result.Name, result.Result.Depth));
+                linkResult.Capacity.AddRange(FilterResult(result.Name, result.Result.Capacity, true));
 
                 foreach (var p in result.Result.Pollutants)
                 {
                     var pol = new PollutantResult(p.Name);
                     pol.Samples.AddRange(FilterResult(result.Name, p.Samples));
-                    nodeResult.Pollutants.Add(pol);
+                    linkResult.Pollutants.Add(pol);
                 }
 
-                var computeResults = result.Link.ProcessLinkResult(context, nodeResult, pollutant.ToArray());
+                var computeResults = result.Link.ProcessLinkResult(context, linkResult, pollutant.ToArray());
                 samples.AddRange(computeResults);
 
                 // Progress runs from 90 to 100 and is divided by the count of all results, not
@@ -549,10 +548,10 @@ internal class SwmmRunReader
 
                 if (pollutantTimeSerie != null)
                 {
-                    IEnumerable<DataSample<double>> pollutangtDataSamples = FilterResult(catchment.Name, result.Samples).Select(e =>
+                    IEnumerable<DataSample<double>> pollutantDataSamples = FilterResult(catchment.Name, result.Samples).Select(e =>
                         InfluxDataSampleHelper.CreateRaw(e.Date, e.Value));
 
-                    samples.Add(new TimeSeriesDataSamples<double>(pollutantTimeSerie, pollutangtDataSamples));
+                    samples.Add(new TimeSeriesDataSamples<double>(pollutantTimeSerie, pollutantDataSamples));
                 }
 
                 var pollutantBuildUptimeSerie = swmmModel.GetPollutantBuildUpSerie(catchment, pollutant);
@@ -621,8 +620,8 @@ internal class SwmmRunReader
 
             // Node results are joined with the model's node entities by name; results with no
             // entity are not saved.
-            var nameToNodeResult = results.Join(entities, result => result.Name, link => link.Name,
-                    (result, link) => new { Result = result, Node = link, Name = link.Name })
+            var nameToNodeResult = results.Join(entities, result => result.Name, node => node.Name,
+                    (result, node) => new { Result = result, Node = node, Name = node.Name })
                 .ToArray();
 
             for (int index = 0; index < nameToNodeResult.Length; index++)
