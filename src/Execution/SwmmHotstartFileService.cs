@@ -109,7 +109,7 @@ namespace FendaVia.Influx.Swmm.Execution
 
             // The order junctions, outfalls, dividers, storages must match the node order in the
             // file, because nodes are matched by index and not by name.
-            var nodeLines = new List<(InpLine line, string type)>(); ;
+            var nodeLines = new List<(InpLine line, string type)>();
             nodeLines.AddRange(hotstartUpdateContext.JunctionNodes.Select(line => (line, "JUNC")));
             nodeLines.AddRange(hotstartUpdateContext.OutfallNodes.Select(line => (line, "OUTFALL")));
             nodeLines.AddRange(hotstartUpdateContext.DividerNodes.Select(line => (line, "DIVIDER")));
@@ -274,9 +274,9 @@ namespace FendaVia.Influx.Swmm.Execution
         /// </summary>
         private void ReadRunOffCatchment(BinaryReader reader, HotStartHeader header, HotstartUpdateContext hotstartUpdateContext, InpLine catchmentLine)
         {
-            const int WitdhtMaxHeigth = 3;
-            var simdepth = new double[WitdhtMaxHeigth];
-            for (var simdepthIndex = 0; simdepthIndex < WitdhtMaxHeigth; simdepthIndex++)
+            const int SurfaceDepthCount = 3;
+            var simdepth = new double[SurfaceDepthCount];
+            for (var simdepthIndex = 0; simdepthIndex < SurfaceDepthCount; simdepthIndex++)
             {
                 var value = reader.ReadDouble(); // Surface water depth
                 if(double.IsNaN(value))
@@ -375,12 +375,12 @@ namespace FendaVia.Influx.Swmm.Execution
                 node.Name = nodeLines[nodeIndex].line[0];
                 // The depth position stored here is the offset that WriteNodeDepth later
                 // overwrites.
-                node.Depth = new BinaryFilePositionedElement<double>(reader, n => StandardUnitsConverter.FeetToMeters(n.ReadSingle()), 4);
-                node.Flow = new BinaryFilePositionedElement<double>(reader, o => o.ReadSingle() * flowUnitConversion, 4);
+                node.Depth = new BinaryFilePositionedElement<double>(reader, reader => StandardUnitsConverter.FeetToMeters(reader.ReadSingle()), 4);
+                node.Flow = new BinaryFilePositionedElement<double>(reader, reader => reader.ReadSingle() * flowUnitConversion, 4);
 
                 if (node.IsStorage)
                 {
-                    node.Hrt = new BinaryFilePositionedElement<float>(reader, p => p.ReadSingle(), 4); // Hydraulic residence time
+                    node.Hrt = new BinaryFilePositionedElement<float>(reader, reader => reader.ReadSingle(), 4); // Hydraulic residence time
                 }
                 // Pollutants are named by index, so the project's pollutant order must match the
                 // file.
@@ -388,7 +388,7 @@ namespace FendaVia.Influx.Swmm.Execution
                 {
                     node.Pollutants.Add(new PollutantContent()
                     {
-                        Value = new BinaryFilePositionedElement<float>(reader, r => r.ReadSingle(), 4), // Nodes quality
+                        Value = new BinaryFilePositionedElement<float>(reader, reader => reader.ReadSingle(), 4), // Nodes quality
                         Name = pollutantsLines[pollutantIndex]["Name"]
                     }); 
                 }
@@ -418,11 +418,11 @@ namespace FendaVia.Influx.Swmm.Execution
             }
         }
 
-        private void ValidateHeader(int hoststartNumber, int projectNumber, string objectType)
+        private void ValidateHeader(int hotstartNumber, int projectNumber, string objectType)
         {
-            if (hoststartNumber != projectNumber)
+            if (hotstartNumber != projectNumber)
             {
-                throw new InvalidOperationException($"The hotstart has {hoststartNumber} {objectType} and the project has {projectNumber}");
+                throw new InvalidOperationException($"The hotstart has {hotstartNumber} {objectType} and the project has {projectNumber}");
             }
         }
 
