@@ -152,8 +152,8 @@ namespace FendaVia.Influx.Swmm.Execution
 					NodeName = myAerator.Node.Name,
 				};
 
-				var input = new ModelInputDataQuery( startTime, endTime, TimeSpan.FromMinutes( 1 ), true );
-				DataSample<double>[] samples = myAerator.GetDataSamples( input );
+				var query = new ModelInputDataQuery( startTime, endTime, TimeSpan.FromMinutes( 1 ), true );
+				DataSample<double>[] samples = myAerator.GetDataSamples( query );
 
 				// An aerator with no samples is left out entirely. Project.Aerators is replaced by
 				// only those found in this call.
@@ -192,8 +192,8 @@ namespace FendaVia.Influx.Swmm.Execution
 			{
 				token.ThrowIfCancellationRequested();
 
-				var input = new ModelInputDataQuery( startTime.AddSeconds( -1 ), startTime, TimeSpan.FromMinutes( 1 ), false );
-				var sample = node.HeadForceTimeSeries.GetDataSamples( input, node.Name ).LastOrDefault();
+				var query = new ModelInputDataQuery( startTime.AddSeconds( -1 ), startTime, TimeSpan.FromMinutes( 1 ), false );
+				var sample = node.HeadForceTimeSeries.GetDataSamples( query, node.Name ).LastOrDefault();
 				var isAvailable = sample != null && DataSampleHelper.IsValidAndNotMissing( sample );
 				if( isAvailable && node.HeadForceTimeSeries is SwmmHotStartForcingInput )
 				{
@@ -215,10 +215,10 @@ namespace FendaVia.Influx.Swmm.Execution
 			{
 				token.ThrowIfCancellationRequested();
 
-				var input = new ModelInputDataQuery( startTime.AddSeconds( -1 ), startTime, TimeSpan.FromMinutes( 1 ), false );
+				var query = new ModelInputDataQuery( startTime.AddSeconds( -1 ), startTime, TimeSpan.FromMinutes( 1 ), false );
 				foreach( var inputAsScalar in node.QualityForceTimeSeries )
 				{
-					var sample = inputAsScalar.GetDataSamples( input, node.Name ).LastOrDefault();
+					var sample = inputAsScalar.GetDataSamples( query, node.Name ).LastOrDefault();
 
 					// The same age rule applies here, with each pollutant input having its own
 					// MaxAgeing.
@@ -369,18 +369,17 @@ namespace FendaVia.Influx.Swmm.Execution
 			return samplesWithRatioAndFlow.ToArray();
 		}
 
-		private static Inflow CreateInflow( string nodeId, string serieName, string paramaterType, string parameter )
+		private static Inflow CreateInflow( string nodeId, string serieName, string parameterType, string parameter )
 		{
-			var inflow = new Inflow()
+			return new Inflow()
 			{
 				TimeserieName = serieName,
-				ParamType = paramaterType,
+				ParamType = parameterType,
 				Parameter = parameter,
 				UnitFactor = 1.0,
 				ScaleFactor = 1.0,
 				NodeName = nodeId
 			};
-			return inflow;
 		}
 
 		private static void CreateHydrologyInflow( IEnumerable<IEntityBase> entities, InflowInputs flowInputs, SwmmHydraulicModel model, List<Project.Model.Node> nodes, CancellationToken token )
@@ -391,10 +390,10 @@ namespace FendaVia.Influx.Swmm.Execution
 			var hydrologyModel = model.HydrologyModel;
 			if( hydrologyModel != null )
 			{
-				var isSwmmHydrologyModel = false;
+				var isPollutionEnabled = false;
 				if( hydrologyModel is SwmmHydrologicModel swmmHydrologicModel )
 				{
-					isSwmmHydrologyModel = swmmHydrologicModel.EnablePollution;
+					isPollutionEnabled = swmmHydrologicModel.EnablePollution;
 				}
 
 				var outputs = hydrologyModel.GetModelOutputs( entities );
@@ -428,7 +427,7 @@ namespace FendaVia.Influx.Swmm.Execution
 					// Pollutant series are only taken when the hydrology model is a
 					// SwmmHydrologicModel with pollution enabled. They are injected as
 					// concentrations at the mapped node.
-					if( isSwmmHydrologyModel )
+					if( isPollutionEnabled )
 					{
 						//get series for pollution
 						if( nodeMapping != null && output != null && output.SubCatchment != null )
@@ -446,7 +445,7 @@ namespace FendaVia.Influx.Swmm.Execution
 								{
 									var node = new NodeSwmm { UniqueIdentifier = nodeMapping.NameId };
 
-									flowInputs.AddInput( (SwmmInjectionNode)new SwmmPollutantInjectionNodeInflow()
+									flowInputs.AddInput( new SwmmPollutantInjectionNodeInflow()
 									{
 										Node = node,
 										Pollutant = pollutant,
