@@ -112,7 +112,7 @@ public static class HydrologicProjectHelper
 
                 // Scale from a per-step sum to an hourly intensity, e.g. a 5 minute interval gives
                 // 3600 / 300 = 12.
-                double resting = TimeSpan.FromHours(1).TotalSeconds / gauge.Interval.TotalSeconds;
+                double hourlyScale = TimeSpan.FromHours(1).TotalSeconds / gauge.Interval.TotalSeconds;
                 DateTime? previousTime = null;
                 double? previousValue = null;
 
@@ -149,11 +149,11 @@ public static class HydrologicProjectHelper
                                 // gives 3600 / 900 = 4.
                                 if (futureComplete.Time >= stepEnd.Add(gauge.Interval))
                                 {
-                                    resting = TimeSpan.FromHours(1).TotalSeconds / (futureComplete.Time - step).TotalSeconds;
+                                    hourlyScale = TimeSpan.FromHours(1).TotalSeconds / (futureComplete.Time - step).TotalSeconds;
                                 }
                                 else
                                 {
-                                    resting = TimeSpan.FromHours(1).TotalSeconds / gauge.Interval.TotalSeconds;
+                                    hourlyScale = TimeSpan.FromHours(1).TotalSeconds / gauge.Interval.TotalSeconds;
                                 }
                             }
                             else
@@ -179,7 +179,7 @@ public static class HydrologicProjectHelper
 
                             // The scaling factor persists across steps, so a step with no later
                             // sample reuses the last computed factor.
-                            var value = availables.Sum(e => e.Value) * resting;
+                            var value = availables.Sum(e => e.Value) * hourlyScale;
 
                             previousValue = value;
 
@@ -311,7 +311,7 @@ public static class HydrologicProjectHelper
                             {
                                 var sample = samples[i];
                                 // The last sample's interval runs to endTime.
-                                var timeStep = endTime;
+                                var intervalEnd = endTime;
 
                                 // Quantity per unit of subcatchment area, turned below into a
                                 // daily rate over the sample's interval. E.g. 10 over area 2
@@ -320,10 +320,10 @@ public static class HydrologicProjectHelper
 
                                 if (i + 1 < samples.Count)
                                 {
-                                    timeStep = samples[i + 1].Time;
+                                    intervalEnd = samples[i + 1].Time;
                                 }
 
-                                var timeDiff = (timeStep - sample.Time).TotalSeconds;
+                                var timeDiff = (intervalEnd - sample.Time).TotalSeconds;
 
                                 // Samples at or after their successor time (or endTime) carry zero
                                 // length and are dropped.
@@ -337,7 +337,7 @@ public static class HydrologicProjectHelper
                                     intervalSamples.Add(fromSample);
                                     // Two points per interval make a step: the rate holds until
                                     // one second before the next sample.
-                                    intervalSamples.Add(InfluxDataSampleHelper.CreateRaw(timeStep.AddSeconds(-1), quantityByArea));
+                                    intervalSamples.Add(InfluxDataSampleHelper.CreateRaw(intervalEnd.AddSeconds(-1), quantityByArea));
                                 }
                             }
 
@@ -379,15 +379,15 @@ public static class HydrologicProjectHelper
 
                             // At most one wash-off setting per pollutant is allowed; duplicates
                             // throw.
-                            var existWasOff = hydrologicModel.WashOffs.SingleOrDefault(e => e.Pollutant != null && e.Pollutant.Id == pollutant.Id);
+                            var existingWashOff = hydrologicModel.WashOffs.SingleOrDefault(e => e.Pollutant != null && e.Pollutant.Id == pollutant.Id);
 
-                            if (existWasOff != null)
+                            if (existingWashOff != null)
                             {
-                                washOff.Function = existWasOff.Function.ToString();
-                                washOff.BMPEfficiency = existWasOff.BMPEfficicency;
-                                washOff.CleaningEfficiency = existWasOff.CleaningEfficiency;
-                                washOff.Coefficient = existWasOff.Coefficient;
-                                washOff.Exponent = existWasOff.Exponent;
+                                washOff.Function = existingWashOff.Function.ToString();
+                                washOff.BMPEfficiency = existingWashOff.BMPEfficicency;
+                                washOff.CleaningEfficiency = existingWashOff.CleaningEfficiency;
+                                washOff.Coefficient = existingWashOff.Coefficient;
+                                washOff.Exponent = existingWashOff.Exponent;
                             }
 
                             project.WashOffs.Add(washOff);
