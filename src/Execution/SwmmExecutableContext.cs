@@ -26,13 +26,13 @@ namespace FendaVia.Influx.Swmm.Execution
 
             // Only a SwmmModel is accepted. Any other model type fails here, before any property
             // is set.
-            if (runConfiguration.Model is not Entities.SwmmModel casModelToRun)
+            if (runConfiguration.Model is not Entities.SwmmModel swmmModel)
             {
                 throw new InvalidOperationException("Cannot found a valid model in the run configuration.");
             }
 
-            ModelName = casModelToRun.Name;
-            ExecutableProfileName = casModelToRun.ExecutableProfileName;
+            ModelName = swmmModel.Name;
+            ExecutableProfileName = swmmModel.ExecutableProfileName;
             RunDirectory = runDirectory;
             ExecutionTimeout = runConfiguration.Timeout;
             Task = executeTask;
