@@ -477,6 +477,10 @@ namespace FendaVia.Influx.Swmm.Execution
 
 			//process samples
 			//	build baseline
+			// Each input is held as a step function: its value stays until its next sample and is
+			// added onto timestamps already collected from earlier inputs. For example, A has
+			// 0:00=2 and 0:10=4, and B has 0:05=1. After B, 0:05 holds 1, and 0:10 becomes 5
+			// because B's 1 is held past its last sample until the end.
 			foreach( var modelInput in input.Inputs.Where( e => !( e is SwmmPollutantInjectionNodeInflow ) ) )
 			{
 				token.ThrowIfCancellationRequested();
@@ -743,10 +747,6 @@ namespace FendaVia.Influx.Swmm.Execution
 				serieName = StringHelper.FormatInvariantCulture( "{0}_{1}", serieName, input.Inputs[0].TimeSeries.Name );
 			}
 
-			// Each input is held as a step function: its value stays until its next sample and is
-			// added onto timestamps already collected from earlier inputs. For example, A has
-			// 0:00=2 and 0:10=4, and B has 0:05=1. After B, 0:05 holds 1, and 0:10 becomes 5
-			// because B's 1 is held past its last sample until the end.
 			serieName = serieName.Replace( " ", "_" ); //espace robustness
 			return serieName;
 		}
