@@ -144,7 +144,7 @@ namespace FendaVia.Influx.Swmm
                 {
                     // Without the hot start file the run keeps its computed start but still passes
                     // the previous run, whose file path is then missing.
-                    if (File.Exists(previousRun.OutputHostStartupFile))
+                    if (File.Exists(previousRun.OutputHotStartFile))
                     {
                         //Start from previous hindcast Time if it can be located
                         startTime = previousRun.ForecastTime;
@@ -245,7 +245,7 @@ namespace FendaVia.Influx.Swmm
             var run = new SwmmRun(model, startTime, endTime, forecastTime);
             if (previousRun is not null)
             {
-                run.HotStartFile = previousRun.OutputHostStartupFile;
+                run.HotStartFile = previousRun.OutputHotStartFile;
                 run.PreviousRunId = previousRun.Id;
             }
 

@@ -32,5 +32,5 @@ public class SwmmModelExecution<TModel> : ModelExecution<TModel>
     /// <summary>
     /// Gets the output path for the hot startup file (hot start file).
     /// </summary>
-    public string OutputHostStartupFile => Path.Combine(RunDirectory, "HOTSTART.HSF");
+    public string OutputHotStartFile => Path.Combine(RunDirectory, "HOTSTART.HSF");
 }
