@@ -195,7 +195,7 @@ namespace FendaVia.Influx.Swmm.Configuration
                 downstreamNode.GroundElevation = downstreamRoof;
             }
 
-            var result = new Link
+            return new Link
             {
                 Id = line["Name"],
                 Type = linkType,
@@ -208,17 +208,16 @@ namespace FendaVia.Influx.Swmm.Configuration
                 UpstreamRoof = upstreamRoof,
                 DownstreamRoof = downstreamRoof
             };
-            return result;
         }
 
-        private double GetInvertElevationFromNode(Node upstreamNode)
+        private double GetInvertElevationFromNode(Node node)
         {
-            if (upstreamNode == null)
+            if (node == null)
             {
                 return 0;
             }
 
-            return upstreamNode.ExtendedProperties.GetDouble("InvertElevation") ?? 0;
+            return node.ExtendedProperties.GetDouble("InvertElevation") ?? 0;
         }
 
         private IEnumerable<Node> GetNodesFromSection(IInpFileService inpFileService, string sectionName, NodeType nodeType, ProjectionSystem projectionSystem)
