@@ -229,9 +229,7 @@ public class InpFileService : IInpFileService
         }
         
 
-        var result = FileContent.Substring(index, endIndex - index);
-
-        return result;
+        return FileContent.Substring(index, endIndex - index);
     }
 
     public void RemoveSection(string sectionPrefix)
@@ -338,16 +336,16 @@ public class InpFileService : IInpFileService
             }
             break;
         }
-        var header = headerRows[0].Replace("[", string.Empty).Replace("]", string.Empty);
-        var comments = string.Join(Environment.NewLine, headerRows);
+        var sectionName = headerRows[0].Replace("[", string.Empty).Replace("]", string.Empty);
+        var header = string.Join(Environment.NewLine, headerRows);
         var contentRows = RemoveEmptyLines(sectionRows.Skip(indexRow).ToArray());
         
         var parsedLines = GetLinesFromContent(contentRows, sectionPrefix).ToList();
 
         return new InpSection
         {
-            SectionPrefix = header,
-            Header = comments,
+            SectionPrefix = sectionName,
+            Header = header,
             Content = parsedLines  
         };
     }
@@ -375,8 +373,6 @@ public class InpFileService : IInpFileService
         {
             endIndex = section.Length;
         }
-        var result = section.Substring(index, endIndex - index);
-
-        return result;
+        return section.Substring(index, endIndex - index);
     }
 }
