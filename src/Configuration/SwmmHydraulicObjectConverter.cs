@@ -234,7 +234,7 @@ namespace FendaVia.Influx.Swmm.Configuration
                 // those excluded by the filter or the 2D tags.
                 if (!newEntities.Exists(c => c.Id == entity.Id))
                 {
-                    context.DeleteEntity(entity as EntityBase);
+                    context.DeleteEntity(entity);
                 }
             }
         }

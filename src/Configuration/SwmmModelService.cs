@@ -184,13 +184,12 @@ namespace FendaVia.Influx.Swmm.Configuration
         /// </summary>
         private KeyValueTableTimeSeries InitKeyValueTableTimeSeries(string seriesName, SwmmModel model)
         {
-            var swmmXyKeyTimeSeries = new KeyValueTableTimeSeries
+            return new KeyValueTableTimeSeries
             {
                 Name = seriesName,
                 Source = new ModelTableDataSource(),
                 Parent = model
             };
-            return swmmXyKeyTimeSeries;
         }
 
         /// <summary>

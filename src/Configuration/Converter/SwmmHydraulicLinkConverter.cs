@@ -66,15 +66,14 @@ namespace FendaVia.Influx.Swmm.Configuration.Converter
             // Mise à jour des nodes
             if (entity.DownstreamNode == null || entity.DownstreamNode.Id != outletNode.Id)
             {
-                // GetRelatedNode already returns a NetworkNode, so this cast cannot fail.
-                entity.DownstreamNode = (NetworkNode)outletNode;
+                entity.DownstreamNode = outletNode;
                 changed = true;
             }
 
             // Mise à jour des nodes
             if (entity.UpstreamNode == null || entity.UpstreamNode.Id != inletNode.Id)
             {
-                entity.UpstreamNode = (NetworkNode)inletNode;
+                entity.UpstreamNode = inletNode;
                 changed = true;
             }
 
