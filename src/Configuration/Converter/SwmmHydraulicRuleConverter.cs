@@ -137,7 +137,7 @@ internal class SwmmHydraulicRuleConverter<TInfluxRule> where TInfluxRule : Contr
                 swmmObjects.Length,
                 typeof(TInfluxRule).Name));
 
-        List<TInfluxRule> toDelete = new();
+        List<TInfluxRule> matchedEntities = new();
         foreach (SWMM.ControlRule swmmObject in swmmObjects)
         {
             string swmmUniqueName = this.GetUniqueName(swmmObject);
@@ -208,7 +208,7 @@ internal class SwmmHydraulicRuleConverter<TInfluxRule> where TInfluxRule : Contr
 
             // Holds every entity matched or created in this pass, new or existing. An entity in
             // this list is kept by the deletion loop below.
-            toDelete.Add(entity);
+            matchedEntities.Add(entity);
         }
 
         // Deletes rules of this model that were not matched in this pass. Orifice, weir, pump and
@@ -216,7 +216,7 @@ internal class SwmmHydraulicRuleConverter<TInfluxRule> where TInfluxRule : Contr
         // rule of this model is deleted.
         foreach (var unusedEntity in context.AllEntities.Where(e => e.Parent != null && e.Parent.Id == this.model.Id).OfType<TInfluxRule>().Where(e => e is not OrificeRule && e is not WeirRule && e is not PumpRule && e is not OutletRule)) // all rules, but not orifice/weir/pump/outlet
         {
-            if (!toDelete.Exists(c => c.Id == unusedEntity.Id))
+            if (!matchedEntities.Exists(c => c.Id == unusedEntity.Id))
             {
                 context.DeleteEntity(unusedEntity);
             }
