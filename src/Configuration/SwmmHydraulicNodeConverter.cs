@@ -33,7 +33,7 @@ namespace FendaVia.Influx.Swmm.Configuration
         /// <summary>
         ///     Inizializza una nuova istanza di <see cref="SwmmHydraulicConverter" />.
         /// </summary>
-        public new static SwmmHydraulicNodeConverter<TSwmmNode, TInfluxNode> Create(SwmmHydraulicModel model,
+        public static SwmmHydraulicNodeConverter<TSwmmNode, TInfluxNode> Create(SwmmHydraulicModel model,
             SwmmProject project, ProjectionSystem projection)
         {
             return new SwmmHydraulicNodeConverter<TSwmmNode, TInfluxNode>(model, project, projection);

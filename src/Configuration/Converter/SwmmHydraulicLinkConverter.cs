@@ -40,7 +40,7 @@ namespace FendaVia.Influx.Swmm.Configuration.Converter
         /// <param name="model">model influx</param>
         /// <param name="project">SWMM projet</param>
         /// <returns>Instance <see cref="SwmmHydraulicLinkConverter{TSwmmLink,TInfluxLink}" /></returns>
-        public static SwmmHydraulicLinkConverter<TSwmmLink, TInfluxLink> Create(SwmmHydraulicModel model, SwmmProject project)
+        public new static SwmmHydraulicLinkConverter<TSwmmLink, TInfluxLink> Create(SwmmHydraulicModel model, SwmmProject project)
         {
             return new SwmmHydraulicLinkConverter<TSwmmLink, TInfluxLink>(model, project);
         }
