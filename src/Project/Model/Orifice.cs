@@ -32,7 +32,7 @@ namespace FendaVia.Influx.Swmm.Project.Model
                 this.DischargeCoef = SwmmParser.ParseDouble(line.Properties[4], ProjectResources.FormatErrorOnDoubleParse);
                 // Only an exact, case-sensitive YES sets the flap gate; anything else, including
                 // null, is false.
-                this.FlapGate = line.Properties[5] != null && line.Properties[5].Equals("YES") ? true : false;
+                this.FlapGate = line.Properties[5] != null && line.Properties[5].Equals("YES");
                 this.OpenClosetime = line.Properties[6] != null ? SwmmParser.ParseDouble(line.Properties[6], ProjectResources.FormatErrorOnDoubleParse) : 0;
             }
             catch(Exception)
