@@ -15,11 +15,11 @@ namespace FendaVia.Influx.Swmm
         /// <param name="startInfo">The start info.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
         /// <param name="exitcode">The exitcode.</param>
-        /// <param name="ouputMessage">The ouput message.</param>
+        /// <param name="outputMessage">The output message.</param>
         /// <param name="modelName">Name of the model.</param>
         /// <param name="context">The context.</param>
         /// <param name="runTask">Object that holds task progress information</param>
         /// <returns>If the process was canceled or not</returns>
-        bool Execute(ProcessStartInfo startInfo, CancellationToken cancellationToken, out int exitcode, out string ouputMessage, string modelName, IInfluxTaskExecutionContext context, TaskProgress runTask);
+        bool Execute(ProcessStartInfo startInfo, CancellationToken cancellationToken, out int exitcode, out string outputMessage, string modelName, IInfluxTaskExecutionContext context, TaskProgress runTask);
     }
 }

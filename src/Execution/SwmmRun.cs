@@ -275,14 +275,14 @@ namespace FendaVia.Influx.Swmm.Execution
             /// <param name="startInfo">process start informations</param>
             /// <param name="cancellationToken">the cancellation token</param>
             /// <param name="exitcode">The executable exit code</param>
-            /// <param name="ouputMessage">The executable output captured</param>
+            /// <param name="outputMessage">The executable output captured</param>
             /// <param name="modelName">the name of the model</param>
             /// <param name="context">the influx execution context</param>
             /// <param name="runTask">the task in charge of reporting progress</param>
             /// <returns>
             /// True is execution is successful, false otherwise
             /// </returns>
-            public bool Execute(ProcessStartInfo startInfo, CancellationToken cancellationToken, out int exitcode, out string ouputMessage, string modelName, IInfluxTaskExecutionContext context, TaskProgress runTask)
+            public bool Execute(ProcessStartInfo startInfo, CancellationToken cancellationToken, out int exitcode, out string outputMessage, string modelName, IInfluxTaskExecutionContext context, TaskProgress runTask)
             {
                 // isRunning is true from the process start, so both handlers keep the lines while
                 // the process runs; after the exit it tells whether the exit code is 0.
@@ -350,7 +350,7 @@ namespace FendaVia.Influx.Swmm.Execution
                     p.CancelErrorRead();
                     exitcode = p.ExitCode;
                     isRunning = exitcode == 0;
-                    ouputMessage = output.ToString();
+                    outputMessage = output.ToString();
                 }
 
                 return isRunning;

@@ -38,8 +38,8 @@ namespace FendaVia.Influx.Swmm.Output
         // Output
         var resultByStepSize = subcatchmentReader.ResultSectionSize + linkReader.ResultSectionSize + nodeReader.ResultSectionSize;
         // Example: 3 system values take 12 bytes per step on top of the element sections.
-        var systemResulSize = systemResultNumber * 4; // system results are always on 4 bytes
-        var stepResultsBytes = resultByStepSize + systemResulSize;
+        var systemResultSize = systemResultNumber * 4; // system results are always on 4 bytes
+        var stepResultsBytes = resultByStepSize + systemResultSize;
         // Stops before the trailing footer block. A step is read only while a full step plus at
         // least one more byte remains, so the footer is never parsed as a step.
         while (reader.BaseStream.Position + stepResultsBytes < reader.BaseStream.Length)

@@ -22,7 +22,7 @@ namespace FendaVia.Influx.Swmm.Tasks
             
             // A condition is evaluated only at the simulation start, so a rule that becomes
             // applicable later in the run is never used.
-            var activePolluntantConditions = configuration.PollutantBoundaryConditions
+            var activePollutantConditions = configuration.PollutantBoundaryConditions
                 .Where(condition =>
                     condition.ConditionalTimeSeries == null ||
                     condition.ConditionalTimeSeries.IsApplicable(boundaryConditionContext.TimeQueryOptions.Start))
@@ -30,7 +30,7 @@ namespace FendaVia.Influx.Swmm.Tasks
             
             // Type maps to "CONCEN" for concentration, and every other value maps to "MASS".
             // MFactor uses the invariant culture, so 0.5 is written as "0.5" and never as "0,5".
-            var pollutantLines = activePolluntantConditions
+            var pollutantLines = activePollutantConditions
                 .Select(condition => new PollutantLine
                 {
                     LineDataSource = new ModelMixedInputLineDataSource(condition.ModelMixedInput),

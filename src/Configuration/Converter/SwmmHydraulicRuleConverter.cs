@@ -247,11 +247,11 @@ internal class SwmmHydraulicRuleConverter<TInfluxRule> where TInfluxRule : Contr
                     if (!swmmValue.Equals(influxValue))
                     {
                         changed |= influxValue == null || !enumerable.Cast<object>().SequenceEqual(((System.Collections.IEnumerable)influxValue).Cast<object>());
-                        object properyValue = property.Value.GetValue(entity);
-                        property.Value.PropertyType.GetMethod("Clear")!.Invoke(properyValue, new object[0]);
+                        object propertyValue = property.Value.GetValue(entity);
+                        property.Value.PropertyType.GetMethod("Clear")!.Invoke(propertyValue, new object[0]);
                         foreach (object value in enumerable)
                         {
-                            property.Value.PropertyType.GetMethod("Add")!.Invoke(properyValue, new object[] { value });
+                            property.Value.PropertyType.GetMethod("Add")!.Invoke(propertyValue, new object[] { value });
                         }
                     }
                 }
